@@ -1,0 +1,187 @@
+using System;
+using Ellavan.NOMBA.Exchange;
+
+public sealed class MailboxInfo
+{
+    private string alias;
+    private string serverVersion;
+    private string category;
+    private string suffix;
+    private string remarks;
+    private string rolesText;
+    private string displayLabel;
+
+    public MailboxInfo(string alias, string serverVersion, string category, string suffix, string rolesText)
+    {
+        this.alias = alias;
+        this.serverVersion = serverVersion;
+        this.category = category;
+        this.suffix = suffix;
+        this.rolesText = rolesText;
+    }
+
+    public string GetDisplayLabel()
+    {
+        return displayLabel;
+    }
+
+    public void SetDisplayLabel(string value)
+    {
+        displayLabel = value;
+    }
+
+    public string GetRemarks()
+    {
+        return remarks;
+    }
+
+    public void SetRemarks(string value)
+    {
+        remarks = value;
+    }
+
+    public string GetAlias()
+    {
+        return alias;
+    }
+
+    public void SetAlias(string value)
+    {
+        alias = value;
+    }
+
+    public string GetServerVersion()
+    {
+        return serverVersion;
+    }
+
+    public void SetServerVersion(string value)
+    {
+        serverVersion = value;
+    }
+
+    public string GetCategory()
+    {
+        return category;
+    }
+
+    public void SetCategory(string value)
+    {
+        category = value;
+    }
+
+    public string GetSuffix()
+    {
+        return suffix;
+    }
+
+    public void SetSuffix(string value)
+    {
+        suffix = value;
+    }
+
+    public string GetRolesText()
+    {
+        return rolesText;
+    }
+
+    public string FormatKey()
+    {
+        return string.Format(ResourceStrings.GetString(884600230), alias.ToLower(), suffix.ToLower());
+    }
+
+    public override string ToString()
+    {
+        return alias + ResourceStrings.GetString(884595520) + serverVersion + ResourceStrings.GetString(884595537) + category + ResourceStrings.GetString(884595559) + suffix;
+    }
+
+    public static string BuildDisplayName(MailboxInfo info)
+    {
+        if (info.GetSuffix().Length > 0)
+            return info.GetAlias().ToUpper() + ResourceStrings.GetString(884600334) + info.GetSuffix().ToUpper();
+        return info.GetAlias().ToUpper();
+    }
+
+    public bool HasMailboxRole()
+    {
+        try
+        {
+            ExchangeRoles roles = (ExchangeRoles)Enum.Parse(typeof(ExchangeRoles), rolesText);
+            return (roles & ExchangeRoles.MailboxRole) != 0;
+        }
+        catch (Exception)
+        {
+            return false;
+        }
+    }
+
+    public ExchangeVersion GetExchangeVersion()
+    {
+        switch (ParseServerVersion())
+        {
+            case ExchangeVersionId.Unknown:
+            case ExchangeVersionId.Exchange2003:
+                return ExchangeVersion.Unknown;
+            case ExchangeVersionId.Exchange2007:
+            case ExchangeVersionId.Exchange2007SP1:
+            case ExchangeVersionId.Exchange2007SP2:
+            case ExchangeVersionId.Exchange2007SP3:
+                return ExchangeVersion.Exchange2007;
+            case ExchangeVersionId.Exchange2010:
+            case ExchangeVersionId.Exchange2010SP1:
+            case ExchangeVersionId.Exchange2010SP2:
+            case ExchangeVersionId.Exchange2010SP3:
+                return ExchangeVersion.Exchange2010;
+            case ExchangeVersionId.Exchange2013:
+                return ExchangeVersion.Exchange2013;
+            case ExchangeVersionId.Exchange2016:
+                return ExchangeVersion.Exchange2016;
+            case ExchangeVersionId.Exchange2019:
+                return ExchangeVersion.Exchange2019;
+            default:
+                return ExchangeVersion.Unknown;
+        }
+    }
+
+    public ExchangeVersionId ParseServerVersion()
+    {
+        ExchangeVersionId version = ExchangeVersionId.Unknown;
+        try
+        {
+            if (string.IsNullOrEmpty(serverVersion))
+                return ExchangeVersionId.Unknown;
+
+            string[] parts = serverVersion.Trim().Split('.');
+            string major = parts[0];
+            string minor = parts.Length >= 2 ? parts[1] : null;
+
+            if (major == ResourceStrings.GetString(884596652))
+                version = ExchangeVersionId.Exchange2003;
+            else if (major == ResourceStrings.GetString(884596660))
+                version = SelectByMinor(minor, ExchangeVersionId.Exchange2007, ExchangeVersionId.Exchange2007SP1, ExchangeVersionId.Exchange2007SP2, ExchangeVersionId.Exchange2007SP3);
+            else if (major == ResourceStrings.GetString(884596668))
+                version = SelectByMinor(minor, ExchangeVersionId.Exchange2010, ExchangeVersionId.Exchange2010SP1, ExchangeVersionId.Exchange2010SP2, ExchangeVersionId.Exchange2010SP3);
+            else if (major == ResourceStrings.GetString(884596677))
+                version = SelectByMinor(minor, ExchangeVersionId.Exchange2013, ExchangeVersionId.Exchange2016, ExchangeVersionId.Exchange2019);
+            else
+                version = ExchangeVersionId.Unknown;
+        }
+        catch (Exception)
+        {
+        }
+        return version;
+    }
+
+    private static ExchangeVersionId SelectByMinor(string minor, params ExchangeVersionId[] versions)
+    {
+        if (string.IsNullOrEmpty(minor) || minor == ResourceStrings.GetString(884596686))
+            return versions[0];
+        if (versions.Length > 1 && minor == ResourceStrings.GetString(884596694))
+            return versions[1];
+        if (versions.Length > 2 && minor == ResourceStrings.GetString(884596702))
+            return versions[2];
+        if (versions.Length > 3 && minor == ResourceStrings.GetString(884596710))
+            return versions[3];
+        return versions[0];
+    }
+}

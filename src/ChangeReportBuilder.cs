@@ -1,0 +1,352 @@
+using System;
+using System.Collections.Generic;
+using EllaVanLib.NOMBA;
+using NOMBA;
+using NOMBA.DataModel;
+using ActionType = NOMBA.DataModel.ActionType;
+using ChangeType = EllaVanLib.NOMBA.ChangeType;
+
+using Strings = Ellavan.Strings.GeneratedStrings;
+
+#nullable enable
+// ReSharper disable once CheckNamespace
+internal sealed class ChangeReportBuilder : ChangeProcessorBase
+{
+    private bool headerInserted = false;
+
+    public ChangeReportBuilder()
+    {
+    }
+
+    private static int CompareByTimestamp(Change first, Change second)
+    {
+        DateTime timestamp = first.GetSubjectInfo().GetTimestamp();
+        int result = timestamp.CompareTo(second.GetSubjectInfo().GetTimestamp());
+        return result;
+    }
+
+    private static ActionType ToActionType(ChangeType ChangeType)
+    {
+        switch (ChangeType)
+        {
+            case ChangeType.ReadPermission:
+            case ChangeType.ReadContent:
+                return ActionType.Read;
+            case ChangeType.ModifiedPermissions:
+            case ChangeType.Removed:
+                return ActionType.Removed;
+            case ChangeType.Added:
+            case ChangeType.FolderCreated:
+                return ActionType.Added;
+            case ChangeType.Modified:
+                return ActionType.Modified;
+            case ChangeType.Sent:
+                return ActionType.Sent;
+            case ChangeType.Move:
+            case ChangeType.FileCopied:
+                return ActionType.Moved;
+            case ChangeType.ChangeOwner:
+            case ChangeType.Label:
+            case ChangeType.ModifyExpiration:
+            case ChangeType.Dynamics365Entity:
+                return ActionType.Modified;
+        }
+
+        return ActionType.Modified;
+    }
+
+    private static string BuildObjectName(ChangeEvent changeEvent)
+    {
+        string text = changeEvent.yk();
+        string text2 = changeEvent.zg() ? " -> " : " <- ";
+        
+        if (changeEvent.ys() != MessageType.Folder)
+        {
+            if (changeEvent.ys() != MessageType.MailboxItem && changeEvent.xw() != ChangeType.Move)
+            {
+                if (!changeEvent.yk().EndsWith("\\..\\") && string.IsNullOrEmpty(changeEvent.yg()))
+                {
+                    text += "\\..\\";
+                }
+            }
+            else
+            {
+                text = text + text2 + (string.IsNullOrEmpty(changeEvent.yg()) ? "\\..\\" : changeEvent.yg());
+            }
+        }
+        else if (changeEvent.xw() == ChangeType.FileCopied)
+        {
+            if (!changeEvent.zg())
+            {
+                text = text + text2 + changeEvent.yo();
+            }
+            else
+            {
+                text = changeEvent.yo();
+            }
+        }
+
+        text = changeEvent.xo() + (!(text.StartsWith(" <- ") || text.StartsWith(" -> ")) ? text2 : string.Empty) + text;
+        return text;
+    }
+
+    private static ChangeObjectProperty? BuildTargetItemAttributes(ChangeEvent changeEvent)
+    {
+        ChangeObjectProperty changeObjectProperty;
+        ChangeObjectProperty? result;
+        
+        if (changeEvent.xw() != ChangeType.Sent || !CollectionHelpers.HasElements(changeEvent.yq()))
+        {
+            result = null;
+        }
+        else
+        {
+            changeObjectProperty = new ChangeObjectProperty(Strings.NOMBA_TargetItemAttributes);
+            foreach (string text in changeEvent.yq())
+            {
+                changeObjectProperty.GetValues().Add(text);
+            }
+            
+            result = changeObjectProperty;
+        }
+        
+        return result;
+    }
+
+    private static ChangeObjectProperty? BuildServerProperty(ChangeEvent changeEvent)
+    {
+        ChangeObjectProperty? result;
+
+        if (changeEvent.xw() != ChangeType.Sent)
+        {
+            result = null;
+        }
+        else if (changeEvent.zc() == 0 || string.IsNullOrEmpty(changeEvent.ze()))
+        {
+            result = null;
+        }
+        else
+        {
+            ChangeObjectProperty changeObjectProperty = new ChangeObjectProperty(changeEvent.zc().ToString());
+            changeObjectProperty.GetValues().Add(changeEvent.ze());
+            result = changeObjectProperty;
+        }
+
+        return result;
+    }
+
+    private static ChangeObjectProperty? BuildMessageClassProperty(ChangeEvent changeEvent)
+    {
+        ChangeObjectProperty? changeObjectProperty = null;
+        if (!string.IsNullOrEmpty(changeEvent.xs()))
+        {
+            changeObjectProperty = new ChangeObjectProperty(Strings.NOMBA_ChangedMessageClass);
+            changeObjectProperty!.GetValues().Add(changeEvent.xs());
+        }
+
+        ChangeObjectProperty? result;
+        result = changeObjectProperty;
+        return result;
+    }
+
+    private static ChangeObjectProperty? BuildImportanceProperty(ChangeEvent changeEvent)
+    {
+        string text;
+        ChangeObjectProperty? changeObjectProperty = null;
+
+        if (!string.IsNullOrEmpty(changeEvent.xu()))
+        {
+            text = changeEvent.xu();
+            if (text.StartsWith("MessageImportanceNormal", StringComparison.OrdinalIgnoreCase))
+            {
+                var array = changeEvent.xu().Split('=');
+                if (array.Length >= 2)
+                {
+                    text = array[1];
+                    int num = text.IndexOf(" ", StringComparison.OrdinalIgnoreCase);
+                    if (num > 0)
+                    {
+                        text = text.Substring(0, num);
+                    }
+                    if (text.Equals("[High]", StringComparison.OrdinalIgnoreCase))
+                    {
+                        text = "HIGH";
+                    }
+                    else if (text.Equals("[Low]", StringComparison.OrdinalIgnoreCase))
+                    {
+                        text = "LOW";
+                    }
+                }
+            }
+
+            changeObjectProperty = new ChangeObjectProperty(Strings.NOMBA_ChangedMessageImportance);
+            changeObjectProperty!.GetValues().Add(text);
+        }
+
+        ChangeObjectProperty? result = changeObjectProperty;
+        return result;
+    }
+
+    private static ChangeDetail? BuildMoveDetail(ChangeEvent changeEvent)
+    {
+        ChangeDetail? dFileInfo = null;
+
+        if (changeEvent.xw() == ChangeType.FileCopied || changeEvent.xw() == ChangeType.Move)
+        {
+            dFileInfo = new ChangeDetail();
+            dFileInfo.SetFieldName(Strings.NOMBA_MovedTo);
+            dFileInfo.SetDisplayName(Strings.NOMBA_MovedFrom);
+            dFileInfo.SetIsChanged(false);
+            dFileInfo.SetIsVisible(false);
+            dFileInfo.GetPreviousValues().Add(changeEvent.yk());
+            dFileInfo.GetCurrentValues().Add(changeEvent.yc());
+        }
+
+        return dFileInfo;
+    }
+
+    private string GetObjectTypeName(MessageType messageType)
+    {
+        string result;
+
+        if (messageType == MessageType.MailboxItem)
+        {
+            result = AuditPaths.acm();
+        }
+        else if (messageType == MessageType.Folder)
+        {
+            result = AuditPaths.acl();
+        }
+        else
+        {
+            result = messageType.ToString();
+        }
+            
+        return result;
+    }
+
+    public void ConvertChange(ref ChangeIndex returnChanges, ChangeEvent changeEvent, AppSettings settings)
+    {
+        Change change;
+        List<Change>? value = null;
+        zs = new();
+
+        //Preparations output of changes
+        if (returnChanges.GetChangesByKey().ContainsKey(changeEvent.ObjectName))
+        {
+            value = returnChanges.GetChangesByKey()[changeEvent.ObjectName];
+        }
+        else
+        {
+            value = new();
+            returnChanges.GetChangesByKey().Add(changeEvent.ObjectName, value);
+        }
+
+        if (changeEvent.xq() == ChangeStage.Change)
+        {
+            switch (changeEvent.xw())
+            {
+                case ChangeType.ReadPermission:
+                case ChangeType.ModifiedPermissions:
+                case ChangeType.ReadContent:
+                case ChangeType.Removed:
+                case ChangeType.FolderCreated:
+                case ChangeType.Modified:
+                case ChangeType.Added:
+                case ChangeType.Dynamics365Entity:
+                    if (changeEvent.yu() != null && !changeEvent.yu().qa())
+                    {
+                        return;
+                    }
+
+                    break;
+            }
+
+            if (settings.GetChangeTypes().Contains(changeEvent.xw()))
+            {
+                return;
+            }
+
+            change = new Change();
+            change.SetAction(ToActionType(changeEvent.xw()));
+            change.SetChangeType(changeEvent.xw());
+            change.SetObjectType(GetObjectTypeName(changeEvent.ys()));
+            change.SetServerName(string.IsNullOrEmpty(changeEvent.ze()) ? changeEvent.xo() : changeEvent.ze());
+            change.GetSubjectInfo().SetInitiator(changeEvent.xm());
+            change.GetSubjectInfo().SetOriginatingServer((changeEvent.GetErrorDetail()?.ToLower()) ?? changeEvent.ObjectName.ToLower());
+            change.GetSubjectInfo().SetTimestamp(changeEvent.GetTimestamp());
+            change.SetLogGeneration(LogGeneration.Hooked);
+            change.SetChangeId(Guid.NewGuid());
+            change.SetObjectName(BuildObjectName(changeEvent));
+
+            var changeObjectProperty = BuildTargetItemAttributes(changeEvent);
+            if (changeObjectProperty != null)
+            {
+                change.GetObjectProperties().Add(changeObjectProperty);
+            }
+
+            var changeObjectProperty2 = BuildServerProperty(changeEvent);
+            if (changeObjectProperty2 != null)
+            {
+                if (!settings.GetUserSettings().avm() && CollectionHelpers.HasEntries(changeObjectProperty2.GetValues()))
+                {
+                    change.SetServerName(changeObjectProperty2.GetValues()[0]);
+                }
+                change.GetObjectProperties().Add(changeObjectProperty2);
+            }
+
+            var changeObjectProperty3 = BuildMessageClassProperty(changeEvent);
+            if (changeObjectProperty3 != null)
+            {
+                change.GetObjectProperties().Add(changeObjectProperty3);
+            }
+
+            var changeObjectProperty4 = BuildImportanceProperty(changeEvent);
+            if (changeObjectProperty4 != null)
+            {
+                change.GetObjectProperties().Add(changeObjectProperty4);
+            }
+
+            var changeDetail = BuildMoveDetail(changeEvent);
+            if (changeDetail != null)
+            {
+                change.GetChangeDetails().Add(changeDetail);
+            }
+
+            if (zx(change))
+            {
+                return;
+            }
+            
+            if (changeEvent.yu() != null && !changeEvent.yu().qa())
+            {
+                return;
+            }
+
+            if (!zw(change))
+            {
+                return;
+            }
+    
+            value.Add(change);
+        }
+        else if (changeEvent.xq() == ChangeStage.Message)
+        {
+            DumpFileEntry item = new DumpFileEntry();
+            item.SetCategory(changeEvent.ObjectName);
+            item.SetFileName(string.Format(Strings.NOMBA_LogLinePattern, changeEvent.GetTimestamp().ToLocalTime().ToString(), changeEvent.ym()));
+            item.SetTimestamp(changeEvent.GetTimestamp());
+            zs.Add(item);
+        }
+
+        if (headerInserted == false && !changeEvent.xl() && changeEvent.xq() == ChangeStage.Change)
+        {
+            headerInserted = true;
+            DumpFileEntry item2 = new DumpFileEntry();
+            item2.SetFileName(AuditPaths.acu());
+            item2.SetTimestamp(DateTime.Now);
+            item2.SetCategory(changeEvent.ObjectName);
+            zs.Insert(0, item2);
+        }
+    }
+}

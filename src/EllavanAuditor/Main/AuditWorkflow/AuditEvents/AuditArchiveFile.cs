@@ -1,0 +1,59 @@
+using System;
+
+internal sealed class DumpFileEntry : IComparable
+{
+    private DateTime m_timestamp;
+    private string m_fileName;
+    private string m_category;
+
+    public DateTime GetTimestamp()
+    {
+        return m_timestamp;
+    }
+
+    public void SetTimestamp(DateTime value)
+    {
+        m_timestamp = value;
+    }
+
+    public string GetFileName()
+    {
+        return m_fileName;
+    }
+
+    public void SetFileName(string value)
+    {
+        m_fileName = value;
+    }
+
+    public string GetCategory()
+    {
+        return m_category;
+    }
+
+    public void SetCategory(string value)
+    {
+        m_category = value;
+    }
+
+    public AuditContext.ContextEntry ToRecord()
+    {
+        var file = new AuditContext.ContextEntry(m_fileName, false, 0, m_category, m_timestamp);
+        return file;
+    }
+
+    public int CompareTo(object obj)
+    {
+        var other = (DumpFileEntry)obj;
+
+        int idComparison = m_category.CompareTo(other.GetCategory());
+        bool areScopesDifferent = idComparison != 0;
+
+        if (areScopesDifferent)
+        {
+            return idComparison;
+        }
+
+        return m_timestamp.CompareTo(other.GetTimestamp());
+    }
+}

@@ -1,0 +1,94 @@
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Linq;
+using Ellavan.ADA.Powershell.Helper.MailboxAuditLog.IdentityParser;
+using Ellavan.Auditing.Workflow;
+using NOMBA;
+using NOMBA.DataModel;
+
+internal sealed class MailboxAuditDataProvider : IAuditDataProvider<NOMBA.DataModel.Change>
+{
+    private readonly LazyRecordEnumerator itemExtractor;
+
+    private readonly AdChangeProcessor adProcessor;
+
+    private readonly ChangeReportBuilder reportBuilder;
+
+    private readonly GroupedChangeBuilder groupedBuilder;
+
+    private readonly AuditContext context;
+
+    private readonly AppSettings settings;
+
+    private readonly ResultSink resultSink;
+
+    private readonly IIdentityParser identityParser;
+
+    public IEnumerable<NOMBA.DataModel.Change> CollectAuditData()
+    {
+        IDictionary<string, CacheEntry> dictionary = CacheBuilder.BuildEntries(resultSink);
+        Trace.TraceInformation(ResourceStrings.GetString(884592275));
+        foreach (AuditRecord record in AuditEventExtensions.FilterAuditEvents(hookedItems().Distinct(new ItemEqualityComparer()), dictionary, identityParser))
+        {
+            ChangeIndex changes = new ChangeIndex();
+            ServerConfig serverConfig = record as ServerConfig;
+            if (serverConfig != null)
+            {
+                adProcessor.ProcessChange(serverConfig, ref changes);
+                context.GetEntries().AddRange(adProcessor.GetEntries());
+            }
+            else
+            {
+                reportBuilder.ConvertChange(ref changes, record as ChangeEvent, settings);
+                context.GetEntries().AddRange(reportBuilder.GetEntries());
+            }
+            changes = groupedBuilder.Group(changes);
+            List<NOMBA.DataModel.Change> list = new List<NOMBA.DataModel.Change>();
+            foreach (KeyValuePair<string, List<NOMBA.DataModel.Change>> keyValuePair in changes.GetChangesByKey())
+            {
+                list.AddRange(keyValuePair.Value);
+            }
+            foreach (NOMBA.DataModel.Change change in list)
+            {
+                yield return change;
+            }
+        }
+        itemExtractor.Dispose();
+    }
+
+    private IEnumerable<AuditRecord> hookedItems()
+    {
+        AuditRecord record;
+        while ((record = itemExtractor.GetNextRecord()) != null)
+        {
+            yield return record;
+        }
+        yield break;
+    }
+
+    public MailboxAuditDataProvider(NOMBA.LogGeneration logGen, AuditContext context, AppSettings settings, ResultSink sink, IIdentityParser iparser)
+    {
+        this.settings = settings;
+        this.context = context;
+        SourceScanner scanner = new SourceScanner(context, logGen);
+        this.itemExtractor = new LazyRecordEnumerator(scanner, this.settings);
+        this.adProcessor = new AdChangeProcessor(settings.GetScopeSettings().Name);
+        this.reportBuilder = new ChangeReportBuilder();
+        this.groupedBuilder = new GroupedChangeBuilder(settings.GetScopeSettings().Name);
+        this.resultSink = sink;
+        this.identityParser = iparser;
+    }
+
+    private sealed class ItemEqualityComparer : IEqualityComparer<AuditRecord>
+    {
+        public bool Equals(AuditRecord x, AuditRecord y)
+        {
+            return object.ReferenceEquals(x, y) || (!(x == null) && !(y == null) && x.GetWorkstation() != null && y.GetWorkstation() != null && x.GetWorkstation() == y.GetWorkstation());
+        }
+
+        public int GetHashCode(AuditRecord x)
+        {
+            return x.GetWorkstation() == null ? 0 : x.GetWorkstation().GetHashCode();
+        }
+    }
+}

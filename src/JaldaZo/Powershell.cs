@@ -1,0 +1,87 @@
+using Ellavan.AuditCoreHelpers.ConfigurationDataModel;
+using Ellavan.Powershell;
+using Ellavan.Powershell.Exchange;
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Linq;
+
+internal sealed class PowershellRunner
+{
+    #region Methods
+
+    internal static IDictionary<string, string> RunScript(NameMapEntry Parent, AccountInfo WhoAccountInfo, ref bool ErrorReported)
+    {
+        string command;
+
+        ErrorReported = true;
+        using (var PowershellConnection = GetPowershellConnection(Parent.GetValue(), WhoAccountInfo.UserName, Ellavan.Common.Services.Security.SecureStringServices.SecureStringToString(WhoAccountInfo.Password)))
+        {
+            ErrorReported = false;
+            command = ResourceStrings.GetString(884597093);
+        
+        string FormattedCommand = string.Format(command, PowershellHelpers.CommonHelper.EscapeString(Parent.GetValue()));
+        
+        Trace.TraceInformation(ResourceStrings.GetString(884596887), PowershellHelpers.CommonHelper.EscapeString(Parent.GetValue()));
+            using (var PowershellCommand = PowershellConnection.CreateCommand())
+                return ParseAttributes(PowershellCommand.Execute(FormattedCommand));
+        }
+    }
+    #region Fetch AgentDirectory Users
+
+    private static PowershellConnection GetPowershellConnection(string ex2010ServerName, string username, string password)
+    {
+        var exchange2010ConnectionStringBuilder = new Exchange2010ConnectionStringBuilder(true)
+        {
+            ComputerName = ex2010ServerName,
+            UserName = username,
+            Password = password
+        };
+        Trace.TraceInformation(ResourceStrings.GetString(884596939), ex2010ServerName);
+
+        var maxRetryAttempts = ConfigDefaults.GetAttemptLimit();
+            var sleepDurationBetweenRetryAttempts = ConfigDefaults.GetMinuteIntervalSeconds();
+            var retryInterval = ConfigDefaults.GetHalfMinuteSeconds();
+
+        var PowershellConnection = new PowershellConnection(exchange2010ConnectionStringBuilder.ConnectionString, username, Ellavan.Common.Services.Security.SecureStringServices.StringToSecureString(password), maxRetryAttempts, sleepDurationBetweenRetryAttempts, retryInterval);
+        PowershellConnection.Open(ResourceStrings.GetString(884596973));
+        Trace.TraceInformation(ResourceStrings.GetString(884597304), ex2010ServerName);
+        return PowershellConnection;
+    }
+
+    public static IDictionary<string, string> ParseAttributes(IEnumerable<System.Management.Automation.PSObject> resultCollection)
+    {
+        Trace.TraceInformation(ResourceStrings.GetString(884597126), resultCollection.Count());
+
+        string UserName, Database;
+        var RetVal = new Dictionary<string, string>();
+        foreach (System.Management.Automation.PSObject Result in resultCollection)
+        {
+            UserName = PowershellHelpers.PSObjectHelper.GetAttribute(Result, ResourceStrings.GetString(884596753));
+            Database = PowershellHelpers.PSObjectHelper.GetAttribute(Result, ResourceStrings.GetString(884596772));
+
+            Trace.TraceInformation(ResourceStrings.GetString(884597184) + UserName + ResourceStrings.GetString(884597194) + Database);
+
+
+            if (string.IsNullOrEmpty(Database) || string.Compare(Database, ResourceStrings.GetString(884597170), true) != 0)
+            {
+                Trace.TraceInformation(ResourceStrings.GetString(884597184) + UserName + ResourceStrings.GetString(884597222));
+                continue;
+            }
+            if (!string.IsNullOrEmpty(UserName))
+            {
+                var ServerName = PowershellHelpers.PSObjectHelper.GetAttribute(Result, ResourceStrings.GetString(884596785));
+                RetVal.Add(UserName, ServerName);
+                Trace.TraceInformation(ResourceStrings.GetString(884596809), UserName, ServerName);
+            }
+            else
+            {
+                Trace.TraceWarning(ResourceStrings.GetString(884596852));
+            }
+
+            #endregion
+        }
+        return RetVal;
+    }
+    #endregion
+}

@@ -1,0 +1,65 @@
+using System;
+using System.Linq;
+using NOMBA.DataModel;
+
+#nullable enable
+// ReSharper disable once CheckNamespace
+internal sealed class LazyRecordEnumerator : IDisposable
+{
+    private readonly SourceScanner scanner;
+
+    private readonly Lazy<ITryResolver> resolver;
+
+    private readonly AppSettings settings;
+
+    private LogEntryEnumerator? enumerator;
+
+    public LazyRecordEnumerator(SourceScanner scanner, AppSettings settings)
+    {
+        this.resolver = new Lazy<ITryResolver>(() => CreateResolver(this.settings));
+        this.settings = settings;
+        this.scanner = scanner;
+    }
+
+    private ITryResolver CreateResolver(AppSettings settings)
+    {
+        var mailboxes = InstanceFactory<DirectoryAccountReader>.Create().QueryAllAccounts(settings.GetScopeSettings().Name, settings.GetScopeSettings().AccountInfo.UserName, settings.GetScopeSettings().AccountInfo.Password);
+        var entries = mailboxes.Select(mailbox =>
+        {
+            var entry = new NameMapEntry();
+            entry.SetSource(mailbox.GetExchangeVersion());
+            entry.SetValue(mailbox.FormatKey());
+            entry.SetKey(mailbox.GetAlias());
+            entry.SetLabel(mailbox.GetSuffix());
+            return entry;
+        });
+        var table = new TranslationTable(entries);
+        return table;
+    }
+
+    public AuditRecord? GetNextRecord()
+    {
+        if (enumerator == null)
+        {
+            enumerator = new(scanner.CollectEntries(), settings.GetScopeSettings().Name);
+        }
+
+        enumerator.MoveNext();
+        var current = enumerator.Current;
+        if (current != null && resolver.Value.TryResolve(current.GetClientAddress(), out var Domain))
+        {
+            current.SetErrorDetail(Domain);
+        }
+
+        return current;
+    }
+
+    public void Dispose()
+    {
+        if (enumerator != null)
+        {
+            enumerator.Dispose();
+            enumerator = null;
+        }
+    }
+}

@@ -1,0 +1,31 @@
+using System;
+
+public static class ArgumentValidator
+{
+    public static void ThrowIfNull(object value, string name)
+    {
+        bool isNull = value == null;
+        if (isNull)
+        {
+            throw new ArgumentNullException(name);
+        }
+    }
+
+    public static void ThrowIfNullOrEmpty(string value, string name)
+    {
+        bool isEmpty = string.IsNullOrEmpty(value);
+        if (isEmpty)
+        {
+            throw new ArgumentException(name + ResourceStrings.GetString(884596718), name);
+        }
+    }
+
+    public static void ThrowIfEmptyGuid(Guid value, string name)
+    {
+        bool isEmpty = value == Guid.Empty;
+        if (isEmpty)
+        {
+            throw new ArgumentException(name + ResourceStrings.GetString(884596494), name);
+        }
+    }
+}

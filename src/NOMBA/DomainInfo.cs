@@ -1,0 +1,58 @@
+using System.Collections.Generic;
+using System.DirectoryServices.ActiveDirectory;
+
+public sealed class DomainInfo
+{
+	protected string DomainName;
+
+	protected Domain Domain;
+
+	protected List<string> ControllerNames;
+
+	public DomainInfo(string netbiosName)
+	{
+		this.DomainName = netbiosName;
+	}
+
+	public DomainInfo(Domain domain) : this(domain.Name)
+	{
+		this.Domain = domain;
+	}
+
+	public string GetDomainName()
+	{
+		string result = DomainName;
+		return result;
+	}
+
+	public void SetDomainName(string value)
+	{
+		DomainName = value;
+	}
+
+	public Domain GetDomain()
+	{
+		Domain result = Domain;
+		return result;
+	}
+
+	public void SetDomain(Domain value)
+	{
+		Domain = value;
+	}
+
+	public List<string> GetControllerNames()
+	{
+		if (ControllerNames == null)
+		{
+			ControllerNames = new List<string>();
+
+			foreach (DomainController dc in Domain.DomainControllers)
+			{
+				ControllerNames.Add(dc.Name);
+			}
+		}
+
+		return ControllerNames;
+	}
+}

@@ -1,0 +1,93 @@
+using System;
+using System.Globalization;
+using System.Text.RegularExpressions;
+
+internal static class FileTimeUtils
+{
+    public static DateTime FileTimeToDateTime(uint seconds)
+    {
+        try
+        {
+            ulong fileTime = (ulong)seconds * 10000000ul + 116444736000000000ul;
+            DateTime result = DateTime.FromFileTimeUtc((long)fileTime);
+            return result;
+        }
+        catch
+        {
+            DateTime fallback = DateTime.MinValue;
+            return fallback;
+        }
+    }
+    public static uint DateTimeToFileTime(DateTime value)
+    {
+        uint seconds = (uint)((value.ToFileTimeUtc() - 116444736000000000L) / 10000000L);
+        return seconds;
+    }
+    public static string GetPrefixBeforeMarker(string text)
+    {
+        string prefix = string.Empty;
+        bool hasMarker = text.IndexOf(ResourceStrings.GetString(884597708)) > 0;
+        if (hasMarker)
+        {
+            prefix = text.Substring(0, text.IndexOf(ResourceStrings.GetString(884597708)));
+        }
+        string result = prefix;
+        return result;
+    }
+    public static string FormatRecord(string processName, string keyPath, uint firstValue, DateTime firstTime, uint secondValue, DateTime secondTime)
+    {
+        string record = string.Format(ResourceStrings.GetString(884589959), new object[]
+        {
+            processName,
+            keyPath,
+            firstValue,
+            DateTimeToFileTime(firstTime),
+            secondValue,
+            DateTimeToFileTime(secondTime)
+        });
+        return record;
+    }
+    public static void ParseLogLine(string line, out string processName, out string keyPath, out uint firstValue, out DateTime firstTime, out uint secondValue, out DateTime secondTime)
+    {
+        Match match = Regex.Match(line, ResourceStrings.GetString(884590003), RegexOptions.IgnoreCase);
+        bool matched = match.Success;
+        if (matched)
+        {
+            processName = match.Groups[1].Value;
+            keyPath = match.Groups[2].Value;
+            int start = 0;
+            bool hasSeparator = line.LastIndexOf(ResourceStrings.GetString(884597806)) != -1;
+            if (hasSeparator)
+            {
+                start = line.LastIndexOf(ResourceStrings.GetString(884597806)) + 1;
+            }
+            try
+            {
+                processName = line.Substring(start, line.IndexOf(keyPath) - 1 - start);
+            }
+            catch
+            {
+                processName = string.Empty;
+            }
+            firstValue = uint.Parse(match.Groups[3].Value, NumberStyles.HexNumber);
+            firstTime = FileTimeToDateTime(uint.Parse(match.Groups[4].Value, NumberStyles.HexNumber));
+            secondValue = uint.Parse(match.Groups[5].Value, NumberStyles.HexNumber);
+            secondTime = FileTimeToDateTime(uint.Parse(match.Groups[6].Value, NumberStyles.HexNumber));
+        }
+        else
+        {
+            match = Regex.Match(line, ResourceStrings.GetString(884589835), RegexOptions.IgnoreCase);
+            bool notMatched = !match.Success;
+            if (notMatched)
+            {
+                throw new Exception(ResourceStrings.GetString(884589915));
+            }
+            processName = match.Groups[1].Value;
+            keyPath = ResourceStrings.GetString(884589949);
+            firstValue = uint.Parse(match.Groups[2].Value, NumberStyles.HexNumber);
+            firstTime = FileTimeToDateTime(uint.Parse(match.Groups[3].Value, NumberStyles.HexNumber));
+            secondValue = uint.Parse(match.Groups[4].Value, NumberStyles.HexNumber);
+            secondTime = FileTimeToDateTime(uint.Parse(match.Groups[5].Value, NumberStyles.HexNumber));
+        }
+    }
+}

@@ -1,0 +1,212 @@
+using Ellavan.Common.Services;
+using Ellavan.Common.Services.IO;
+using NOMBA;
+using NOMBA.DataModel;
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Text;
+
+internal sealed class LogEntryEnumerator : IEnumerator<AuditRecord>, IDisposable, IEnumerator
+{
+    private int position;
+    private bool disposed;
+    private readonly string context;
+    private List<LogFileEntry> entries;
+    [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+    private AuditRecord current;
+    private List<LogFileInfo> logFiles = new List<LogFileInfo>();
+    private List<PositionableStreamReader> readers = new List<PositionableStreamReader>();
+
+    public LogEntryEnumerator(IEnumerable<LogFileInfo> files, string context)
+    {
+        this.context = context;
+        logFiles.AddRange(files.OrderBy(file => file.GetEndTime()));
+    }
+    private List<LogFileEntry> GetEntries()
+    {
+        bool notLoaded = entries == null;
+        if (notLoaded)
+        {
+            entries = new List<LogFileEntry>();
+            LoadEntries();
+        }
+        List<LogFileEntry> result = entries;
+        return result;
+    }
+    public AuditRecord Current
+    {
+        get
+        {
+            AuditRecord record = current;
+            return record;
+        }
+    }
+    private void SetCurrent(AuditRecord record)
+    {
+        current = record;
+    }
+    public void Dispose()
+    {
+        bool notDisposed = !disposed;
+        if (notDisposed)
+        {
+            readers.ForEach(reader =>
+            {
+                reader.Dispose();
+            });
+            disposed = true;
+        }
+    }
+    object IEnumerator.Current
+    {
+        get
+        {
+            object record = Current;
+            return record;
+        }
+    }
+    public bool MoveNext()
+    {
+        ThrowHelper.ThrowIfDisposed(disposed, ResourceStrings.GetString(884593047));
+        bool result;
+        bool noFiles = !CollectionHelpers.HasEntries<LogFileInfo>(logFiles);
+        if (noFiles)
+        {
+            result = false;
+        }
+        else
+        {
+            bool finished = position >= GetEntries().Count;
+            if (finished)
+            {
+                SetCurrent(null);
+                result = false;
+            }
+            else
+            {
+                List<LogFileEntry> list = GetEntries();
+                int index;
+                int next = position;
+                index = next;
+                next = index + 1;
+                position = next;
+                LogFileEntry entry = list[index];
+                entry.GetReader().Position = entry.GetOffset();
+                SetCurrent(ReadRecord(entry.GetReader(), entry.GetSource(), context));
+                result = true;
+            }
+        }
+        return result;
+    }
+    public void Reset()
+    {
+        ThrowHelper.ThrowIfDisposed(disposed, ResourceStrings.GetString(884593047));
+        position = 0;
+    }
+    private static AuditRecord ReadRecord(TextReader reader, LogFileInfo file, string context)
+    {
+        string line = reader.ReadLine();
+        bool isEmpty = string.IsNullOrEmpty(line);
+        AuditRecord record;
+        if (isEmpty)
+        {
+            record = null;
+        }
+        else
+        {
+            bool isPlain = !file.GetIsCompressed() && !(file.GetGeneration() == LogGeneration.Hooked);
+            if (isPlain)
+            {
+                record = new ServerConfig(line, file.GetSource());
+            }
+            else
+            {
+                record = new ChangeEvent(line, file.GetSource(), file.GetIsCompressed(), context);
+            }
+        }
+        return record;
+    }
+    private void LoadEntries()
+    {
+        foreach (LogFileInfo file in logFiles)
+        {
+            CompressedFile compressedFile = new CompressedFile(file.GetFileName());
+            PositionableStreamReader reader = new PositionableStreamReader(compressedFile.BeginUsingStream(), Encoding.UTF8, false);
+            readers.Add(reader);
+            while (true)
+            {
+                long offset = reader.Position;
+                AuditRecord record = ReadRecord(reader, file, context);
+                bool endOfFile = record == null;
+                if (endOfFile)
+                {
+                    break;
+                }
+                DateTime timestamp = DateTime.MinValue;
+                timestamp = record.GetTimestamp();
+                bool hasTimestamp = timestamp != DateTime.MinValue;
+                if (hasTimestamp)
+                {
+                    LogFileEntry entry = new LogFileEntry();
+                    entry.SetTimestamp(timestamp);
+                    entry.SetReader(reader);
+                    entry.SetOffset(offset);
+                    entry.SetSource(file);
+                    entries.Add(entry);
+                }
+            }
+        }
+        entries.Sort((LogFileEntry left, LogFileEntry right) => left.GetTimestampValue().CompareTo(right.GetTimestampValue()));
+    }
+    private sealed class LogFileEntry
+    {
+        [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+        private DateTime timestamp;
+        [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+        private PositionableStreamReader reader;
+        [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+        private long offset;
+        [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+        private LogFileInfo source;
+        internal DateTime GetTimestampValue()
+        {
+            DateTime value = this.timestamp;
+            return value;
+        }
+        internal void SetTimestamp(DateTime value)
+        {
+            timestamp = value;
+        }
+        internal PositionableStreamReader GetReader()
+        {
+            PositionableStreamReader value = reader;
+            return value;
+        }
+        internal void SetReader(PositionableStreamReader value)
+        {
+            reader = value;
+        }
+        internal long GetOffset()
+        {
+            long value = offset;
+            return value;
+        }
+        internal void SetOffset(long value)
+        {
+            offset = value;
+        }
+        internal LogFileInfo GetSource()
+        {
+            LogFileInfo value = source;
+            return value;
+        }
+        internal void SetSource(LogFileInfo value)
+        {
+            source = value;
+        }
+    }
+}

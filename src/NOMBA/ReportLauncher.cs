@@ -1,0 +1,68 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using NOMBA.Logging;
+using System.Text;
+
+internal sealed partial class ReportLauncher
+{
+	private static string ConvertToBase64(string text)
+	{
+		byte[] bytes = Encoding.UTF8.GetBytes(text);
+		string result = Convert.ToBase64String(bytes);
+		return result;
+	}
+
+	private static void ConvertPaths(ReportOptions options)
+	{
+		try
+		{
+			int num = ConfigDefaults.GetHourIntervalSeconds();
+			string fileName = Path.Combine(options.GetSender(), AuditPaths.GetConverterFileName());
+			string arguments = string.Format(ResourceStrings.GetString(884597746), new object[]
+			{
+				ConvertToBase64(options.GetTemplate().GetValue()),
+				ConvertToBase64(options.GetSubject()),
+				options.GetFooter(),
+				options.GetGreeting(),
+				options.GetHeader(),
+				options.GetSignature(),
+				options.GetDisclaimer(),
+				options.GetBatchSize()
+			});
+			bool assigned = false;
+			global::Ellavan.Common.Services.Threading.WatchDog.StartProcessAndWait(fileName, arguments, num, out assigned);
+			if (assigned)
+			{
+				List<ServiceRecord> records = new List<ServiceRecord>();
+				records.Add(new ServiceRecord
+				{
+					Message = string.Format(ResourceStrings.GetString(884597609), options.GetTemplate().GetValue()),
+					Location = options.GetTemplate().GetValue(),
+					Status = Status.Error
+				});
+				XmlFile.WriteXmlFile<List<ServiceRecord>>(options.GetHeader(), records);
+			}
+		}
+		catch (Exception ex)
+		{
+			Trace.TraceError(ResourceStrings.GetString(884597404), new object[]
+			{
+				ex.ToString()
+			});
+		}
+	}
+
+	private static string GetConvertedFilePath(string folder, string name)
+	{
+		string directory = Path.Combine(folder, AuditPaths.GetConvertedFolderName());
+		if (!Directory.Exists(directory))
+		{
+			Directory.CreateDirectory(directory);
+		}
+
+		string result = Path.Combine(directory, string.Format(AuditPaths.GetConvertedFileNameFormat(), name, Guid.NewGuid().ToString(ResourceStrings.GetString(884597430))));
+		return result;
+	}
+}

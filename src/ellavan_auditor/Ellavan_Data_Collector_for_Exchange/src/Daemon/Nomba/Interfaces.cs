@@ -1,0 +1,57 @@
+using System;
+using System.Collections.Generic;
+
+internal interface IStateSource
+{
+    IIterator GetState();
+}
+
+public interface IChange
+{
+    NOMBA.DataModel.ActionType GetAction();
+    void SetAction(NOMBA.DataModel.ActionType action);
+    EllaVanLib.NOMBA.ChangeType GetChangeType();
+    void SetChangeType(EllaVanLib.NOMBA.ChangeType changeType);
+    string GetObjectName();
+    void SetObjectName(string objectName);
+    string GetObjectType();
+    void SetObjectType(string objectType);
+    string GetTitle();
+    void SetTitle(string title);
+    NOMBA.DataModel.Subject GetSubjectInfo();
+    List<NOMBA.DataModel.ChangeDetail> GetChangeDetails();
+    List<NOMBA.DataModel.ChangeObjectProperty> GetObjectProperties();
+    Guid GetChangeId();
+    void SetChangeId(Guid changeId);
+    string GetServerName();
+    void SetServerName(string serverName);
+    NOMBA.LogGeneration GetLogGeneration();
+    void SetLogGeneration(NOMBA.LogGeneration logGeneration);
+}
+
+internal interface ITryResolver
+{
+    bool TryResolve(string value, out string result);
+}
+
+internal interface IIterator
+{
+    bool MoveNext();
+    object GetCurrentValue();
+    void Reset();
+}
+
+internal interface IClosable
+{
+    void Close();
+}
+
+internal interface ITypedSource<T> : IStateSource
+{
+    ITypedIterator<T> GetEnumerator();
+}
+
+internal interface ITypedIterator<T> : IIterator, IClosable
+{
+    new T GetCurrentValue();
+}
