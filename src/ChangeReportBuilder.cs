@@ -229,7 +229,7 @@ internal sealed class ChangeReportBuilder : ChangeProcessorBase
     {
         Change change;
         List<Change>? value = null;
-        zs = new();
+        DumpEntries = new();
 
         //Preparations output of changes
         if (returnChanges.GetChangesByKey().ContainsKey(changeEvent.ObjectName))
@@ -288,7 +288,7 @@ internal sealed class ChangeReportBuilder : ChangeProcessorBase
             var changeObjectProperty2 = BuildServerProperty(changeEvent);
             if (changeObjectProperty2 != null)
             {
-                if (!settings.GetUserSettings().avm() && CollectionHelpers.HasEntries(changeObjectProperty2.GetValues()))
+                if (!settings.GetUserSettings().GetCopyEnabled() && CollectionHelpers.HasEntries(changeObjectProperty2.GetValues()))
                 {
                     change.SetServerName(changeObjectProperty2.GetValues()[0]);
                 }
@@ -313,7 +313,7 @@ internal sealed class ChangeReportBuilder : ChangeProcessorBase
                 change.GetChangeDetails().Add(changeDetail);
             }
 
-            if (zx(change))
+            if (IsDuplicate(change))
             {
                 return;
             }
@@ -323,7 +323,7 @@ internal sealed class ChangeReportBuilder : ChangeProcessorBase
                 return;
             }
 
-            if (!zw(change))
+            if (!IsAccepted(change))
             {
                 return;
             }
@@ -336,7 +336,7 @@ internal sealed class ChangeReportBuilder : ChangeProcessorBase
             item.SetCategory(changeEvent.ObjectName);
             item.SetFileName(string.Format(Strings.NOMBA_LogLinePattern, changeEvent.GetTimestamp().ToLocalTime().ToString(), changeEvent.ym()));
             item.SetTimestamp(changeEvent.GetTimestamp());
-            zs.Add(item);
+            DumpEntries.Add(item);
         }
 
         if (headerInserted == false && !changeEvent.xl() && changeEvent.xq() == ChangeStage.Change)
@@ -346,7 +346,7 @@ internal sealed class ChangeReportBuilder : ChangeProcessorBase
             item2.SetFileName(AuditPaths.acu());
             item2.SetTimestamp(DateTime.Now);
             item2.SetCategory(changeEvent.ObjectName);
-            zs.Insert(0, item2);
+            DumpEntries.Insert(0, item2);
         }
     }
 }

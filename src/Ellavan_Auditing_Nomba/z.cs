@@ -591,6 +591,10 @@ internal static class ResourceStrings
 
 public sealed class SafeFileRepositoryManager : DateTimeFileRepositoryManager
 {
+	public SafeFileRepositoryManager(string directory) : base(directory)
+	{
+	}
+
 	public override IList<string> GetFiles()
 	{
 		if (!System.IO.Directory.Exists(base.Directory))

@@ -20,13 +20,18 @@ internal sealed class PowershellRunner
             ErrorReported = false;
             command = ResourceStrings.GetString(884597093);
         
-        string FormattedCommand = string.Format(command, PowershellHelpers.CommonHelper.EscapeString(Parent.GetValue()));
+        string FormattedCommand = string.Format(command, Ellavan.Powershell.PowershellHelpers.CommonHelper.EscapeString(Parent.GetValue()));
         
-        Trace.TraceInformation(ResourceStrings.GetString(884596887), PowershellHelpers.CommonHelper.EscapeString(Parent.GetValue()));
+        Trace.TraceInformation(ResourceStrings.GetString(884596887), Ellavan.Powershell.PowershellHelpers.CommonHelper.EscapeString(Parent.GetValue()));
             using (var PowershellCommand = PowershellConnection.CreateCommand())
                 return ParseAttributes(PowershellCommand.Execute(FormattedCommand));
         }
     }
+    internal static void TestConnection(string serverName, string username, System.Security.SecureString password)
+    {
+        using (GetPowershellConnection(serverName, username, Ellavan.Common.Services.Security.SecureStringServices.SecureStringToString(password))) { }
+    }
+
     #region Fetch AgentDirectory Users
 
     private static PowershellConnection GetPowershellConnection(string ex2010ServerName, string username, string password)
@@ -57,8 +62,8 @@ internal sealed class PowershellRunner
         var RetVal = new Dictionary<string, string>();
         foreach (System.Management.Automation.PSObject Result in resultCollection)
         {
-            UserName = PowershellHelpers.PSObjectHelper.GetAttribute(Result, ResourceStrings.GetString(884596753));
-            Database = PowershellHelpers.PSObjectHelper.GetAttribute(Result, ResourceStrings.GetString(884596772));
+            UserName = Ellavan.Powershell.PowershellHelpers.PSObjectHelper.GetAttribute(Result, ResourceStrings.GetString(884596753));
+            Database = Ellavan.Powershell.PowershellHelpers.PSObjectHelper.GetAttribute(Result, ResourceStrings.GetString(884596772));
 
             Trace.TraceInformation(ResourceStrings.GetString(884597184) + UserName + ResourceStrings.GetString(884597194) + Database);
 
@@ -70,7 +75,7 @@ internal sealed class PowershellRunner
             }
             if (!string.IsNullOrEmpty(UserName))
             {
-                var ServerName = PowershellHelpers.PSObjectHelper.GetAttribute(Result, ResourceStrings.GetString(884596785));
+                var ServerName = Ellavan.Powershell.PowershellHelpers.PSObjectHelper.GetAttribute(Result, ResourceStrings.GetString(884596785));
                 RetVal.Add(UserName, ServerName);
                 Trace.TraceInformation(ResourceStrings.GetString(884596809), UserName, ServerName);
             }

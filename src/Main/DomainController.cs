@@ -60,7 +60,7 @@ public sealed class DirectoryAccountReader : InstanceFactory<DirectoryAccountRea
             connection.Bind();
             string[] attributes = new[] { "dNSHostName", "serverReferenceBL", "distinguishedName", "objectSid", ResourceStrings.GetString(884594065) };
             RootDse rootDse = new RootDse(connection);
-            string base_DN = string.Format("ou=Domain Controllers{0}", rootDse.ConfigurationNamingContext);
+            string base_DN = string.Format("ou=Domain Controllers,{0}", rootDse.ConfigurationNamingContext);
             Trace.TraceInformation("Trying to get ADconnectionManager.GetDomainControllersInforFromLdap " + base_DN);
             string filter = ResourceStrings.GetString(884594160) + rootDse.RootDomainNamingContext + ResourceStrings.GetString(884593983);
             Trace.TraceInformation(ResourceStrings.GetString(884594026) + filter);
@@ -128,6 +128,7 @@ public sealed class DirectoryAccountReader : InstanceFactory<DirectoryAccountRea
         string address = String.Empty;
         string rawServerReferenceBL = string.Empty;
         string extraValue = string.Empty;
+        string sobjectSid = string.Empty;
 
         foreach (DirectoryAttribute attribute in resultEntry.Attributes.Values)
         {
@@ -157,9 +158,7 @@ public sealed class DirectoryAccountReader : InstanceFactory<DirectoryAccountRea
                                 directoryName = directoryName.Substring(startIndex, endIndex - startIndex).Trim();
                             break;
                         case "objectSid":
-                            string sobjectSid = GetStringAttribute(attribute);
-                            address = ExtractAddress(sobjectSid);
-                            domainSuffix = ExtractDomainSuffix(sobjectSid, dnsHostName);
+                            sobjectSid = GetStringAttribute(attribute);
                             break;
                         default:
                             if (attributeName == ResourceStrings.GetString(884594065))
@@ -176,6 +175,8 @@ public sealed class DirectoryAccountReader : InstanceFactory<DirectoryAccountRea
             }
         }
 
+        address = ExtractAddress(sobjectSid);
+        domainSuffix = ExtractDomainSuffix(sobjectSid, dnsHostName);
         MailboxInfo dcInfo = new MailboxInfo(dnsHostName, serverReferenceBL, directoryName, domainSuffix, extraValue);
         dcInfo.SetRemarks(address);
         dcInfo.SetDisplayLabel(rawServerReferenceBL);

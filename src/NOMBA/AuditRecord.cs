@@ -21,6 +21,10 @@ public class AuditRecord
         InitializeRecord();
     }
 
+    protected AuditRecord()
+    {
+    }
+
     public string GetWorkstation()
     {
         return _workstation;

@@ -41,7 +41,7 @@ internal sealed class AuditWorkItem : IWorkItem
 			AddAutoAuditInformation(originalStoredServiceRec, newData, m_settings);
 		}
 
-		m_context.GetSections().AddRange(newData);
+		m_context.GetEntries().AddRange(newData);
 		
 		try
 		{
@@ -63,7 +63,7 @@ internal sealed class AuditWorkItem : IWorkItem
 		}
 		catch (Exception ex)
 		{
-			m_context.LastError = ResourceStrings.GetString(884590838) + ex.Message;
+			m_context.ErrorMessage = ResourceStrings.GetString(884590838) + ex.Message;
 
 			Trace.TraceError(ResourceStrings.GetString(884590634) + ex.Message + ResourceStrings.GetString(884590659) + ex.StackTrace);
 		}

@@ -17,11 +17,11 @@ internal sealed class AuditWorkflowExecutor : SynchronizedWorkflowExecutor
 
 	protected override IWorkflow CreateWorkflow()
 	{
-		LogGeneration workFlowType = LogGeneration.EventsDbDataContainer;
+		LogGeneration workFlowType = LogGeneration.Simple;
 		bool autoConfigureAgents = m_settings.IsEnabled() && m_settings.GetUserSettings().Agents;
 		if (autoConfigureAgents)
 		{
-			workFlowType = LogGeneration.AuditPathsHealthReport;
+			workFlowType = LogGeneration.Hooked;
 		}
 		var builder = new WorkflowBuilder(workFlowType, m_settings, m_context);
 

@@ -56,7 +56,7 @@ internal sealed class SourceScanner
                 {
                 }
 
-                _context.GetContextEntries().Add(new AuditContext.ContextEntry(message, false, index, sourceName, DateTime.Now));
+                _context.GetEntries().Add(new AuditContext.ContextEntry(message, false, index, sourceName, DateTime.Now));
             }
         }
 

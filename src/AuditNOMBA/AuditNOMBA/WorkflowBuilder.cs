@@ -23,7 +23,7 @@ internal sealed class WorkflowBuilder
     }
     public IWorkflow BuildWorkflow()
     {
-        if (!new LicenseHelper.LicenseVerifier().CheckLicense(_settings.GetUserSettings().Id) && _settings.IsEnabled())
+        if (!new Ellavan.AuditCoreHelpers.LicenseHelper.LicenseVerifier().CheckLicense(_settings.GetUserSettings().Id) && _settings.IsEnabled())
         {
             return
                 new Ellavan.Auditing.Workflow.Workflow(
@@ -47,7 +47,7 @@ internal sealed class WorkflowBuilder
         var streamingWorkflowBuilder = new BinaryBufferedWorkflowBuilder<Change>(
                 streamingFilePath, ProviderFor(resultSink), exceptionHandler);
         streamingWorkflowBuilder.Handlers.Add(UploadHandlerFor(streamingFilePath));
-        if (_settings.GetUserSettings().IsReportingEnabled())
+        if (_settings.GetUserSettings().GetNotificationsEnabled())
         {
             streamingWorkflowBuilder.Handlers.Add(ReportHandlerFor(streamingFilePath));
         }
@@ -110,7 +110,7 @@ internal sealed class WorkflowBuilder
         var handlerName = "Report Handler for " + Path.GetFileNameWithoutExtension(fileName);
         var auditArchivePath = new ArchivePaths(_settings.GetCommonSettings().AuditArchive.ShortTermArchivePath);
         var shortTermArchivePath = auditArchivePath.GetContainerSubfolder(_settings.GetUserSettings().ContainerId);
-        AuditDataHandler<Change> handler = new MailBatchProcessor(_settings, _monitor, shortTermArchivePath) { Name = handlerName };
+        AuditDataHandler<Change> handler = new ChangeSummaryHandler(_settings, _monitor) { Name = handlerName };
         return handler;
     }
     private static AuditDataHandler<Change> StorageHandlerFor(string fileName)

@@ -231,8 +231,8 @@ internal sealed class AdChangeProcessor : ChangeProcessorBase
             }
 
             Change change = new Change();
-            change.GetSubjectInfo().SetServerName(messageEntry.ServerName);
-            change.GetSubjectInfo().SetObjectName(messageEntry.ObjectName.ToLower());
+            change.GetSubjectInfo().SetInitiator(messageEntry.ServerName);
+            change.GetSubjectInfo().SetOriginatingServer(messageEntry.ObjectName.ToLower());
             change.SetServerName(messageEntry.Label);
             change.GetSubjectInfo().SetTimestamp(messageEntry.GetTimestamp());
             change.SetChangeType(EllaVanLib.NOMBA.ChangeType.Unknown);

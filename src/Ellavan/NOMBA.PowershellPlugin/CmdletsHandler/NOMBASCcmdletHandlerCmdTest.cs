@@ -35,7 +35,7 @@ internal sealed class ChangeSummaryHandler : AuditDataHandler<Change>
 			list.Add(bookmarkedItem.Item);
 		}
 		Trace.TraceInformation(ResourceStrings.GetString(884596528));
-		if (!settings.GetUserSettings().avm())
+		if (!settings.GetUserSettings().GetCopyEnabled())
 		{
 			list = ChangeBatchHelper.FilterDuplicates(list, 1800);
 			ChangeBatchHelper.MarkAsRead(list);
@@ -45,7 +45,7 @@ internal sealed class ChangeSummaryHandler : AuditDataHandler<Change>
 		string configurationChangedBy = ReportBuilder.GetModeLabel(settings.GetUserSettings());
 		ReportMetaInfo reportMetaInfo = ReportBuilder.CreateReportMetaInfo(settings.GetUserSettings());
 		list2 = new List<IACNode>();
-		XsltPack xsltPack = settings.GetUserSettings().avm() ? XsltPack.Summary : XsltPack.Simple;
+		XsltPack xsltPack = settings.GetUserSettings().GetCopyEnabled() ? XsltPack.Summary : XsltPack.Simple;
 		Trace.TraceInformation(ResourceStrings.GetString(884596559));
 		try
 		{

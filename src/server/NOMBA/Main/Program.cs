@@ -49,6 +49,7 @@ internal static class ServiceStarter
     [STAThread]
     private static void Main(string[] args)
     {
+        AppDomain.CurrentDomain.UnhandledException += ProcessExit;
         Trace.TraceInformation(ResourceStrings.GetString(884604580) + string.Join(" ", args));
 
         var entryPoint = new EntryPoint();

@@ -24,7 +24,7 @@ public sealed class AuditWorkflowFactory
         m_collectionState = collectionState;
         m_auditArchiveFileControl = new ArchivePaths(m_settings.CommonSettings.AuditArchive.ShortTermArchivePath);
         m_netAppConnectionSettingsStorage = new AuditMailSettings();
-        var configLoader = new AuditSystemConfigLoader(m_settings.Id);
+        var configLoader = new AuditSystemConfigLoader(m_settings.Id, Ellavan.AuditCoreHelpers.ConfigServerHelpers.ConfigServerFactory.GetInstance());
         configLoader.ApplyConfiguration(m_netAppConnectionSettingsStorage);
     }
 
@@ -65,7 +65,7 @@ public sealed class AuditWorkflowFactory
         list.AddRange(dataProvider());
         Trace.TraceInformation("Catch dumps with parameters: date - from {0}, to {1} ;");
         list.ForEach(dump => Trace.TraceInformation(dump.DumpPath));
-        var dataProviderSorted = new SortedDumpsCompletedAuditDataProvider<Change, DateTime>(list, SerializableCollectionStorageReaderFactory<Change>.CreateRetryBinaryReader, (change => change.GetSubjectInfo().GetWhen()), new DateTimeComparer(), new DumpInfoUpdater(), delegate(IEnumerable<DumpInfo> dumpsToDelete)
+        var dataProviderSorted = new SortedDumpsCompletedAuditDataProvider<Change, DateTime>(list, SerializableCollectionStorageReaderFactory<Change>.CreateRetryBinaryReader, (change => change.GetSubjectInfo().GetTimestamp()), new DateTimeComparer(), new DumpInfoUpdater(), delegate(IEnumerable<DumpInfo> dumpsToDelete)
         {
             foreach (var item in dumpsToDelete)
             {

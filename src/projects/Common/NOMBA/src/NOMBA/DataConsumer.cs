@@ -39,13 +39,13 @@ public sealed class ChangeNodeConverter : IAuditDataToNodeConverter<Change>, IDi
         else
         {
             change.SetAttribute(ResourceStrings.GetString(884592320), data.GetObjectType());
-            change.SetAttribute(ResourceStrings.GetString(884602541), data.GetModifiedBy());
+            change.SetAttribute(ResourceStrings.GetString(884602541), data.GetServerName());
             change.SetAttribute(ResourceStrings.GetString(884592337), (int)data.GetAction());
         }
 
         change.SetAttribute(ResourceStrings.GetString(884592350), recId);
-        change.SetAttribute(ResourceStrings.GetString(884592366), data.GetSubjectInfo().LocalTimeToUtc().ToFileTimeUtc());
-        change.SetAttribute(ResourceStrings.GetString(884592377), data.GetSubjectInfo().LocalTimeToUtc().ToFileTimeUtc());
+        change.SetAttribute(ResourceStrings.GetString(884592366), data.GetSubjectInfo().GetTimestamp().ToUniversalTime().ToFileTimeUtc());
+        change.SetAttribute(ResourceStrings.GetString(884592377), data.GetSubjectInfo().GetTimestamp().ToUniversalTime().ToFileTimeUtc());
         change.SetAttribute(ResourceStrings.GetString(884592136), data.GetChangeId());
         change.SetAttribute(ResourceStrings.GetString(884592156), srcMetadata.AuditSystemGuid);
         change.SetAttribute(ResourceStrings.GetString(884592174), srcMetadata.ManagedObjectGuid);

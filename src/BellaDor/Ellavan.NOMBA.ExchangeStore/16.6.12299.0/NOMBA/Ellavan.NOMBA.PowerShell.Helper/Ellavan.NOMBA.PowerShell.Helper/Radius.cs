@@ -68,7 +68,7 @@ internal sealed class HostResolver
             {
                 verified = ch.GetSource() >= ExchangeVersion.Exchange2013;
                 if (verified)
-                    PowershellConnector.TestConnection(ch.GetValue(), ac.GetScopeSettings().AccountInfo.UserName, ac.GetScopeSettings().AccountInfo.Password);
+                    PowershellRunner.TestConnection(ch.GetValue(), ac.GetScopeSettings().AccountInfo.UserName, ac.GetScopeSettings().AccountInfo.Password);
             }
             catch (Exception ex)
             {

@@ -18,6 +18,7 @@ internal sealed class ServerConfig : AuditRecord
 
     protected override void InitializeRecord()
     {
+        SetWorkstation(AccountName);
         string[] items = AccountName.Split(ResourceStrings.GetString(884600921).ToCharArray());
         foreach (string item in items)
         {
@@ -50,6 +51,7 @@ internal sealed class ServerConfig : AuditRecord
                     if (pair[0].CompareTo(ResourceStrings.GetString(884591416)) == 0)
                     {
                         Label = pair[1];
+                        SetServer(Label);
                     }
                 }
             }
