@@ -42,7 +42,7 @@ namespace Ellavan.Auditing.Workflow
         string CreatePath(string name);
     }
 
-    // Context files (a handler's committed bookmark) beside the buffers: <folder>/<name>.context
+    // Context files (a handler's committed bookmark) beside the buffers: <folder>/<name>.context (the folder is created)
     public sealed class BufferContextPathCreator : IBufferContextPathCreator
     {
         private readonly string folder;
@@ -50,6 +50,7 @@ namespace Ellavan.Auditing.Workflow
         public BufferContextPathCreator(string folder)
         {
             this.folder = folder;
+            Directory.CreateDirectory(folder);
         }
 
         public string CreatePath(string name)

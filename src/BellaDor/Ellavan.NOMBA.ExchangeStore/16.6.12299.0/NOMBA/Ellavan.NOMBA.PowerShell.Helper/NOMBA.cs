@@ -53,12 +53,12 @@ public sealed class ImpersonatedWorkflowRunner : WorkflowComponent
         winAssemblypathInpersonatedProcess.UseShellExecute = false;
         //Specify the path to the executable and the command line arguments, UserShellExecute = false
         //indicates that a new process will be created by using the CreateProcessWithLogonW API.
-        winAssemblypathInpersonatedProcess.Domain = scopeAccount.Domain;
+        if (OperatingSystem.IsWindows()) winAssemblypathInpersonatedProcess.Domain = scopeAccount.Domain;
         if (scopeAccount.Format == AccountFormat.DownLevelLogonName)
             winAssemblypathInpersonatedProcess.UserName = scopeAccount.InitialAccount;
         else
             winAssemblypathInpersonatedProcess.UserName = scopeAccount.UserName;
-        winAssemblypathInpersonatedProcess.Password = scopeSettings.AccountInfo.Password;
+        if (OperatingSystem.IsWindows()) winAssemblypathInpersonatedProcess.Password = scopeSettings.AccountInfo.Password;
         return new Ellavan.Auditing.Workflow.ImpersonatedProcessWorkflowComponent(winAssemblypathInpersonatedProcess, timeout);
     }//End CreateProcessComponent
 }//End class
