@@ -231,14 +231,7 @@ namespace Ellavan.Auditing.Workflow
 
         public override void Process(IBookmarkBasedBatch<T> batch)
         {
-            var items = new List<T>();
-            Bookmark last = null;
-            while (!batch.BatchReader.EndOfContext)
-            {
-                BookmarkedItem<T> item = batch.BatchReader.Read();
-                items.Add(item.Item);
-                last = item.Bookmark;
-            }
+            List<T> items = ReadAll(batch, out Bookmark last);
             if (items.Count > 0) serializer.AppendAll(fileName, items);
             Trace.TraceInformation("Stored {0} items in {1}", items.Count, fileName);
             if (last != null) batch.BatchReader.Commit(last);

@@ -135,6 +135,20 @@ namespace Ellavan.Auditing.Workflow
         public string Name { get; set; }
         public abstract void Process(IBookmarkBasedBatch<T> batch);
         public override string ToString() => Name ?? GetType().Name;
+
+        // The items of the batch and the bookmark of its last item (null when empty).
+        protected static List<T> ReadAll(IBookmarkBasedBatch<T> batch, out Bookmark last)
+        {
+            var items = new List<T>();
+            last = null;
+            while (!batch.BatchReader.EndOfContext)
+            {
+                BookmarkedItem<T> item = batch.BatchReader.Read();
+                items.Add(item.Item);
+                last = item.Bookmark;
+            }
+            return items;
+        }
     }
 
     // A reporting handler's failure: reported as a warning rather than an error.

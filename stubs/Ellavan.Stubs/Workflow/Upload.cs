@@ -160,14 +160,7 @@ namespace Ellavan.Auditing.Workflow
 
         public override void Process(IBookmarkBasedBatch<T> batch)
         {
-            var items = new List<T>();
-            Bookmark last = null;
-            while (!batch.BatchReader.EndOfContext)
-            {
-                BookmarkedItem<T> item = batch.BatchReader.Read();
-                items.Add(item.Item);
-                last = item.Bookmark;
-            }
+            List<T> items = ReadAll(batch, out Bookmark last);
             uploader.Upload(session, items);
             if (last != null) batch.BatchReader.Commit(last);
         }
