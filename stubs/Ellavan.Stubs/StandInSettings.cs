@@ -1,4 +1,4 @@
-// Stand-in for the hosts' settings and process start: the environment variables the stand-ins read (see NOTES.md)
+// Stand-in for the hosts' settings and process start: the environment variables the stand-ins read (see the README's stand-ins table)
 // with their defaults, and starting the programs the code starts on this machine.
 using System;
 using System.Diagnostics;

@@ -8,7 +8,7 @@ using NOMBA;
 using NOMBA.DataModel;
 
 // The scope run behind the licence: the work item, provider and handlers joined as WorkflowBuilder.BuildWorkflow
-// joins them past its licence check (which the stand-in always refuses). Needs the LDAP stand-in (stubs/ldap/start-slapd.sh).
+// joins them past its licence check (which the stand-in always refuses); and from the real start, where the refused licence ends the run. Needs the LDAP stand-in (stubs/ldap/start-slapd.sh).
 public class ScopeRunTests
 {
     internal static AuditContext RunScope(StandInHost host)
@@ -70,5 +70,17 @@ public class ScopeRunTests
         int uploads = host.Files(host.AuditCore).Length;
         RunScope(host);
         Assert.Equal(uploads, host.Files(host.AuditCore).Length);
+    }
+
+    [Fact]
+    public void RefusedLicenceStopsTheScopeRunEvenWhenNombaIsDisabled()
+    {
+        var host = new StandInHost(root => root.Descendants("NOMBA").Single().SetAttributeValue("Enabled", "false"));
+
+        new ContainerScopeJob(StandInHost.ContainerId, StandInHost.ScopeId, Path.Combine(host.Root, "status.txt")).DataProcessingItem();
+
+        Assert.Empty(host.Files(host.AuditCore));
+        Assert.Empty(host.Files(new ArchivePaths(host.Archive).GetWorkingFolder(StandInHost.ScopeId)));
+        Assert.Contains("Summary Alert", Assert.Single(host.Files(host.Mail, "*.eml").Select(File.ReadAllText)));
     }
 }

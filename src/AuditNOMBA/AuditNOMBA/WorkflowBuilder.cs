@@ -23,7 +23,7 @@ internal sealed class WorkflowBuilder
     }
     public IWorkflow BuildWorkflow()
     {
-        if (!new Ellavan.AuditCoreHelpers.LicenseHelper.LicenseVerifier().CheckLicense(_settings.GetUserSettings().Id) && _settings.IsEnabled())
+        if (!new Ellavan.AuditCoreHelpers.LicenseHelper.LicenseVerifier().CheckLicense(_settings.GetUserSettings().Id))
         {
             return
                 new Ellavan.Auditing.Workflow.Workflow(
