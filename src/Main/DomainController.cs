@@ -60,7 +60,7 @@ public sealed class DirectoryAccountReader : InstanceFactory<DirectoryAccountRea
             connection.Bind();
             string[] attributes = new[] { "dNSHostName", "serverReferenceBL", "distinguishedName", "objectSid", ResourceStrings.GetString(884594065) };
             RootDse rootDse = new RootDse(connection);
-            string base_DN = string.Format("ou=Domain Controllers,{0}", rootDse.ConfigurationNamingContext);
+            string base_DN = rootDse.ConfigurationNamingContext;
             Trace.TraceInformation("Trying to get ADconnectionManager.GetDomainControllersInforFromLdap " + base_DN);
             string filter = ResourceStrings.GetString(884594160) + rootDse.RootDomainNamingContext + ResourceStrings.GetString(884593983);
             Trace.TraceInformation(ResourceStrings.GetString(884594026) + filter);

@@ -47,7 +47,7 @@ public sealed class DomainInfo
 		{
 			ControllerNames = new List<string>();
 
-			foreach (DomainController dc in Domain.DomainControllers)
+			foreach (DomainController dc in (Domain ?? Domain.GetDomain(new DirectoryContext(DirectoryContextType.Domain, DomainName))).DomainControllers)
 			{
 				ControllerNames.Add(dc.Name);
 			}

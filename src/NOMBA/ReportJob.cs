@@ -110,8 +110,9 @@ internal sealed class ReportJob
 					}
 				}
 			}
-			catch (Exception)
+			catch (Exception ex)
 			{
+				Trace.TraceError(ResourceStrings.GetString(884599202) + m_IPAddress + ResourceStrings.GetString(884599253) + Environment.NewLine + ex.ToString());
 			}
 		}
 		finally

@@ -138,6 +138,27 @@ public class ChangeRulesTests
         Assert.Empty(Changes(line));
     }
 
+    // A 1009 event whose caller and mailbox were both looked up before (the caches): the owner's SID in the caller's
+    // SID history makes them one account; any other owner is a non-owner access.
+    [Fact]
+    public void Event1009FromTheCachesIsNoChangeWhenTheOwnerIsInTheCallersSidHistory()
+    {
+        byte[] caller = { 1, 5, 0, 9 }, owner = { 1, 5, 0, 1 }, other = { 1, 5, 0, 2 };
+        ServiceStarter.BinaryCache["NOMBA\\migrated"] = caller;
+        ServiceStarter.ChunkMap[caller] = new List<byte[]> { owner };
+        foreach (var (label, sid) in new[] { ("/o=NOMBA/cn=ceo", owner), ("/o=NOMBA/cn=hr", other) })
+        {
+            var entry = new DirectoryCacheEntry(label);
+            entry.SetResolved(true);
+            entry.SetSid(sid);
+            entry.SetResolvedName(label.Substring(12) + "@nomba.test");
+            ServiceStarter.ObjectCache[label] = entry;
+        }
+
+        Assert.Empty(Changes("#EI~1009#TW~2026-11-26T02:00:00Z#IS01~NOMBA\\migrated#IS02~/o=NOMBA/cn=ceo"));
+        Assert.Equal("hr@nomba.test", Assert.Single(Changes("#EI~1009#TW~2026-11-26T02:00:00Z#IS01~NOMBA\\migrated#IS02~/o=NOMBA/cn=hr")).GetServerName());
+    }
+
     [Theory]
     [InlineData("LogonUser=NOMBA\\svc-backup")]
     [InlineData("MailboxOwner=DiscoverySearchMailbox{D919BA05-46A6-415f-80AD-7E09334BB852}@nomba.test")]

@@ -89,7 +89,7 @@ namespace NOMBA
                     System.Diagnostics.Trace.TraceInformation(String.Format(Properties.Resources.STR_WRN_FAIL_NOTIF_ADMIN, strAddr, strLastError), "WRN");
                 }
             }
-            return true;
+            return bAllMessagesSent;
         }
 
         private void SendMailToPolicyAdmins()
@@ -100,7 +100,7 @@ namespace NOMBA
 
                 msg.Subject =  Properties.Resources.STR_MAIL_SUBJ_ADMIN_POLICY;
                 msg.IsBodyHtml = true;
-                if(report.Length > 0)
+                if (!String.IsNullOrEmpty(reportPolicy))
                     msg.Body = reportPolicy;
                 else
                 {

@@ -55,7 +55,10 @@ internal sealed class AdChangeProcessor : ChangeProcessorBase
                 if (ServiceStarter.BinaryCache.TryGetValue(messageEntry.ServerName, out Identifier))
                 {
                     if (Identifier != null)
+                    {
                         Success = true;
+                        HasHistory = ServiceStarter.ChunkMap.ContainsKey(Identifier);
+                    }
                 }
                 else
                 {
@@ -161,7 +164,7 @@ internal sealed class AdChangeProcessor : ChangeProcessorBase
                 {
                     if (HasHistory)
                     {
-                        byte[] cachedIdentifier = ServiceStarter.ObjectCache[messageEntry.Label].GetSid();
+                        byte[] cachedIdentifier = AccountIdentifier;
                         foreach (byte[] history in ServiceStarter.ChunkMap[Identifier])
                         {
                             if (IsSameAccount(history, cachedIdentifier))

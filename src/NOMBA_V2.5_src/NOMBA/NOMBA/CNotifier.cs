@@ -255,6 +255,26 @@ namespace NOMBA
                         }
 
                     }
+                }
+                catch (Exception ex)
+                {
+                    Trace.TraceInformation("NOTIFIER: Error generating report:");
+                    Trace.TraceInformation(ex.Message);
+                    Trace.TraceInformation(ex.StackTrace);
+                    if (String.IsNullOrEmpty(CTaskInfo.strError))
+                    {
+                        CTaskInfo.strError = "NOTIFIER: " + Properties.Resources.STR_ERR_REPORT_GENERAL + ex.Message;
+                        CEventLog.GetInstance().LogEvent("ERROR", CTaskInfo.strError);
+                    }
+                    if (String.IsNullOrEmpty(m_TaskInfo.strErrorGP))
+                    {
+                        m_TaskInfo.strErrorGP = "NOTIFIER: " + Properties.Resources.STR_ERR_REPORT_GENERAL + ex.Message;
+                        Trace.TraceError(m_TaskInfo.strErrorGP);
+                        CEventLog.GetInstance().LogEvent("ERROR", m_TaskInfo.strErrorGP);
+                    }
+                }
+                finally
+                {
                     if (i == snap.lstPathDumps.Count - 1)
                     {
                         if (rcWithChanges > 0)
@@ -280,23 +300,6 @@ namespace NOMBA
                             }
                         }
                         sReportHeadAndData.Append(reportPuzzle.reportFooter);
-                    }
-                }
-                catch (Exception ex)
-                {
-                    Trace.TraceInformation("NOTIFIER: Error generating report:");
-                    Trace.TraceInformation(ex.Message);
-                    Trace.TraceInformation(ex.StackTrace);
-                    if (String.IsNullOrEmpty(CTaskInfo.strError))
-                    {
-                        CTaskInfo.strError = "NOTIFIER: " + Properties.Resources.STR_ERR_REPORT_GENERAL + ex.Message;
-                        CEventLog.GetInstance().LogEvent("ERROR", CTaskInfo.strError);
-                    }
-                    if (String.IsNullOrEmpty(m_TaskInfo.strErrorGP))
-                    {
-                        CTaskInfo.strError = "NOTIFIER: " + Properties.Resources.STR_ERR_REPORT_GENERAL + ex.Message;
-                        Trace.TraceError(CTaskInfo.strError);
-                        CEventLog.GetInstance().LogEvent("ERROR", m_TaskInfo.strErrorGP);
                     }
                 }
             }

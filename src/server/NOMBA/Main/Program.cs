@@ -102,8 +102,8 @@ internal static class ServiceStarter
         if (key != null && key.GetValue("AD_TIMEOUT_MIN") != null)
         {
             result = new TimeSpan(0
-                , 0
-                , (int)key.GetValue("AD_TIMEOUT_MIN"));
+                , (int)key.GetValue("AD_TIMEOUT_MIN")
+                , 0);
         }
         else
         {

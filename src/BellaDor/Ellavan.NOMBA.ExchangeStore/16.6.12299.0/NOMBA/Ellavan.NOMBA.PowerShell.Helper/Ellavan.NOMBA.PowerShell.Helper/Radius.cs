@@ -29,7 +29,7 @@ internal sealed class HostResolver
                     new_ch.SetValue(IPaddress);
                 }
 
-                if (new_ch.GetSource() != ExchangeVersion.Unknown)
+                if (success)
                 {
                     new_ch.SetValue(IPaddress);
                     new_ch_list.Add(new_ch);
