@@ -4,7 +4,7 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using NOMBA;
 
-// The strings resource the build makes from src/Ellavan_Auditing_Nomba/Strings.txt, and the log file names
+// The strings resource the build makes from src/Strings.txt, and the log file names
 // FileTimeUtils writes and the log readers parse back.
 public class StringsTests
 {
@@ -12,13 +12,13 @@ public class StringsTests
     {
         for (var dir = new DirectoryInfo(AppContext.BaseDirectory); dir != null; dir = dir.Parent)
         {
-            string path = Path.Combine(dir.FullName, "src", "Ellavan_Auditing_Nomba", "Strings.txt");
+            string path = Path.Combine(dir.FullName, "src", "Strings.txt");
             if (File.Exists(path))
             {
                 return path;
             }
         }
-        throw new FileNotFoundException("src/Ellavan_Auditing_Nomba/Strings.txt not found above " + AppContext.BaseDirectory);
+        throw new FileNotFoundException("src/Strings.txt not found above " + AppContext.BaseDirectory);
     }
 
     [Fact]
