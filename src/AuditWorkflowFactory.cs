@@ -28,9 +28,9 @@ public sealed class AuditWorkflowFactory
         configLoader.ApplyConfiguration(m_netAppConnectionSettingsStorage);
     }
 
-    public IWorkflow CreateWorkflow3()
+    public IWorkflow CreateWorkflow()
     {
-        return CreateWorkflow2(CollectDumps);
+        return CreateWorkflow(CollectDumps);
     }
 
     protected IEnumerable<DumpInfo> CollectDumps()
@@ -50,7 +50,7 @@ public sealed class AuditWorkflowFactory
         return result;
     }
 
-    internal IWorkflow CreateWorkflow2(Func<IEnumerable<DumpInfo>> dataProvider)
+    internal IWorkflow CreateWorkflow(Func<IEnumerable<DumpInfo>> dataProvider)
     {
         Trace.TraceInformation("Building workflow...");
         DateTime now = DateTime.UtcNow;

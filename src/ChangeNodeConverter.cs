@@ -32,7 +32,7 @@ public sealed class ChangeNodeConverter : IAuditDataToNodeConverter<Change>, IDi
 
         if ((int)data.GetChangeType() == -1)
         {
-            change.SetAttribute(ResourceStrings.GetString(884592320), AuditPaths.GetCreatedLabel());
+            change.SetAttribute(ResourceStrings.GetString(884592320), AuditPaths.GetMailboxLabel());
             change.SetAttribute(ResourceStrings.GetString(884592337), 7);
             change.SetAttribute(ResourceStrings.GetString(884602541), data.GetServerName());
         }

@@ -57,36 +57,36 @@ internal sealed class ChangeReportBuilder : ChangeProcessorBase
 
     private static string BuildObjectName(ChangeEvent changeEvent)
     {
-        string text = changeEvent.yk();
-        string text2 = changeEvent.zg() ? " -> " : " <- ";
+        string text = changeEvent.GetFolderPath();
+        string text2 = changeEvent.IsOutgoing() ? " -> " : " <- ";
         
-        if (changeEvent.ys() != MessageType.Folder)
+        if (changeEvent.GetItemType() != MessageType.Folder)
         {
-            if (changeEvent.ys() != MessageType.MailboxItem && changeEvent.xw() != ChangeType.Move)
+            if (changeEvent.GetItemType() != MessageType.MailboxItem && changeEvent.GetChangeType() != ChangeType.Move)
             {
-                if (!changeEvent.yk().EndsWith("\\..\\") && string.IsNullOrEmpty(changeEvent.yg()))
+                if (!changeEvent.GetFolderPath().EndsWith("\\..\\") && string.IsNullOrEmpty(changeEvent.GetItemSubject()))
                 {
                     text += "\\..\\";
                 }
             }
             else
             {
-                text = text + text2 + (string.IsNullOrEmpty(changeEvent.yg()) ? "\\..\\" : changeEvent.yg());
+                text = text + text2 + (string.IsNullOrEmpty(changeEvent.GetItemSubject()) ? "\\..\\" : changeEvent.GetItemSubject());
             }
         }
-        else if (changeEvent.xw() == ChangeType.FileCopied)
+        else if (changeEvent.GetChangeType() == ChangeType.FileCopied)
         {
-            if (!changeEvent.zg())
+            if (!changeEvent.IsOutgoing())
             {
-                text = text + text2 + changeEvent.yo();
+                text = text + text2 + changeEvent.GetDestination();
             }
             else
             {
-                text = changeEvent.yo();
+                text = changeEvent.GetDestination();
             }
         }
 
-        text = changeEvent.xo() + (!(text.StartsWith(" <- ") || text.StartsWith(" -> ")) ? text2 : string.Empty) + text;
+        text = changeEvent.GetMailboxOwner() + (!(text.StartsWith(" <- ") || text.StartsWith(" -> ")) ? text2 : string.Empty) + text;
         return text;
     }
 
@@ -95,14 +95,14 @@ internal sealed class ChangeReportBuilder : ChangeProcessorBase
         ChangeObjectProperty changeObjectProperty;
         ChangeObjectProperty? result;
         
-        if (changeEvent.xw() != ChangeType.Sent || !CollectionHelpers.HasElements(changeEvent.yq()))
+        if (changeEvent.GetChangeType() != ChangeType.Sent || !CollectionHelpers.HasElements(changeEvent.GetRecipients()))
         {
             result = null;
         }
         else
         {
             changeObjectProperty = new ChangeObjectProperty(Strings.NOMBA_TargetItemAttributes);
-            foreach (string text in changeEvent.yq())
+            foreach (string text in changeEvent.GetRecipients())
             {
                 changeObjectProperty.GetValues().Add(text);
             }
@@ -117,18 +117,18 @@ internal sealed class ChangeReportBuilder : ChangeProcessorBase
     {
         ChangeObjectProperty? result;
 
-        if (changeEvent.xw() != ChangeType.Sent)
+        if (changeEvent.GetChangeType() != ChangeType.Sent)
         {
             result = null;
         }
-        else if (changeEvent.zc() == 0 || string.IsNullOrEmpty(changeEvent.ze()))
+        else if (changeEvent.GetSendAs() == 0 || string.IsNullOrEmpty(changeEvent.GetSendAsUser()))
         {
             result = null;
         }
         else
         {
-            ChangeObjectProperty changeObjectProperty = new ChangeObjectProperty(changeEvent.zc().ToString());
-            changeObjectProperty.GetValues().Add(changeEvent.ze());
+            ChangeObjectProperty changeObjectProperty = new ChangeObjectProperty(changeEvent.GetSendAs().ToString());
+            changeObjectProperty.GetValues().Add(changeEvent.GetSendAsUser());
             result = changeObjectProperty;
         }
 
@@ -138,10 +138,10 @@ internal sealed class ChangeReportBuilder : ChangeProcessorBase
     private static ChangeObjectProperty? BuildMessageClassProperty(ChangeEvent changeEvent)
     {
         ChangeObjectProperty? changeObjectProperty = null;
-        if (!string.IsNullOrEmpty(changeEvent.xs()))
+        if (!string.IsNullOrEmpty(changeEvent.GetItemClass()))
         {
             changeObjectProperty = new ChangeObjectProperty(Strings.NOMBA_ChangedMessageClass);
-            changeObjectProperty!.GetValues().Add(changeEvent.xs());
+            changeObjectProperty!.GetValues().Add(changeEvent.GetItemClass());
         }
 
         ChangeObjectProperty? result;
@@ -154,12 +154,12 @@ internal sealed class ChangeReportBuilder : ChangeProcessorBase
         string text;
         ChangeObjectProperty? changeObjectProperty = null;
 
-        if (!string.IsNullOrEmpty(changeEvent.xu()))
+        if (!string.IsNullOrEmpty(changeEvent.GetImportance()))
         {
-            text = changeEvent.xu();
+            text = changeEvent.GetImportance();
             if (text.StartsWith("MessageImportanceNormal", StringComparison.OrdinalIgnoreCase))
             {
-                var array = changeEvent.xu().Split('=');
+                var array = changeEvent.GetImportance().Split('=');
                 if (array.Length >= 2)
                 {
                     text = array[1];
@@ -191,15 +191,15 @@ internal sealed class ChangeReportBuilder : ChangeProcessorBase
     {
         ChangeDetail? dFileInfo = null;
 
-        if (changeEvent.xw() == ChangeType.FileCopied || changeEvent.xw() == ChangeType.Move)
+        if (changeEvent.GetChangeType() == ChangeType.FileCopied || changeEvent.GetChangeType() == ChangeType.Move)
         {
             dFileInfo = new ChangeDetail();
             dFileInfo.SetFieldName(Strings.NOMBA_MovedTo);
             dFileInfo.SetDisplayName(Strings.NOMBA_MovedFrom);
             dFileInfo.SetIsChanged(false);
             dFileInfo.SetIsVisible(false);
-            dFileInfo.GetPreviousValues().Add(changeEvent.yk());
-            dFileInfo.GetCurrentValues().Add(changeEvent.yc());
+            dFileInfo.GetPreviousValues().Add(changeEvent.GetFolderPath());
+            dFileInfo.GetCurrentValues().Add(changeEvent.GetDestFolderPath());
         }
 
         return dFileInfo;
@@ -211,11 +211,11 @@ internal sealed class ChangeReportBuilder : ChangeProcessorBase
 
         if (messageType == MessageType.MailboxItem)
         {
-            result = AuditPaths.acm();
+            result = AuditPaths.GetMailboxItemLabel();
         }
         else if (messageType == MessageType.Folder)
         {
-            result = AuditPaths.acl();
+            result = AuditPaths.GetFolderLabel();
         }
         else
         {
@@ -242,9 +242,9 @@ internal sealed class ChangeReportBuilder : ChangeProcessorBase
             returnChanges.GetChangesByKey().Add(changeEvent.ObjectName, value);
         }
 
-        if (changeEvent.xq() == ChangeStage.Change)
+        if (changeEvent.GetStage() == ChangeStage.Change)
         {
-            switch (changeEvent.xw())
+            switch (changeEvent.GetChangeType())
             {
                 case ChangeType.ReadPermission:
                 case ChangeType.ModifiedPermissions:
@@ -254,7 +254,7 @@ internal sealed class ChangeReportBuilder : ChangeProcessorBase
                 case ChangeType.Modified:
                 case ChangeType.Added:
                 case ChangeType.Dynamics365Entity:
-                    if (changeEvent.yu() != null && !changeEvent.yu().qa())
+                    if (changeEvent.GetLogon() != null && !changeEvent.GetLogon().IsNonOwner())
                     {
                         return;
                     }
@@ -262,17 +262,17 @@ internal sealed class ChangeReportBuilder : ChangeProcessorBase
                     break;
             }
 
-            if (settings.GetChangeTypes().Contains(changeEvent.xw()))
+            if (settings.GetChangeTypes().Contains(changeEvent.GetChangeType()))
             {
                 return;
             }
 
             change = new Change();
-            change.SetAction(ToActionType(changeEvent.xw()));
-            change.SetChangeType(changeEvent.xw());
-            change.SetObjectType(GetObjectTypeName(changeEvent.ys()));
-            change.SetServerName(string.IsNullOrEmpty(changeEvent.ze()) ? changeEvent.xo() : changeEvent.ze());
-            change.GetSubjectInfo().SetInitiator(changeEvent.xm());
+            change.SetAction(ToActionType(changeEvent.GetChangeType()));
+            change.SetChangeType(changeEvent.GetChangeType());
+            change.SetObjectType(GetObjectTypeName(changeEvent.GetItemType()));
+            change.SetServerName(string.IsNullOrEmpty(changeEvent.GetSendAsUser()) ? changeEvent.GetMailboxOwner() : changeEvent.GetSendAsUser());
+            change.GetSubjectInfo().SetInitiator(changeEvent.GetLogonUser());
             change.GetSubjectInfo().SetOriginatingServer((changeEvent.GetErrorDetail()?.ToLower()) ?? changeEvent.ObjectName.ToLower());
             change.GetSubjectInfo().SetTimestamp(changeEvent.GetTimestamp());
             change.SetLogGeneration(LogGeneration.Hooked);
@@ -318,7 +318,7 @@ internal sealed class ChangeReportBuilder : ChangeProcessorBase
                 return;
             }
             
-            if (changeEvent.yu() != null && !changeEvent.yu().qa())
+            if (changeEvent.GetLogon() != null && !changeEvent.GetLogon().IsNonOwner())
             {
                 return;
             }
@@ -330,20 +330,20 @@ internal sealed class ChangeReportBuilder : ChangeProcessorBase
     
             value.Add(change);
         }
-        else if (changeEvent.xq() == ChangeStage.Message)
+        else if (changeEvent.GetStage() == ChangeStage.Message)
         {
             DumpFileEntry item = new DumpFileEntry();
             item.SetCategory(changeEvent.ObjectName);
-            item.SetFileName(string.Format(Strings.NOMBA_LogLinePattern, changeEvent.GetTimestamp().ToLocalTime().ToString(), changeEvent.ym()));
+            item.SetFileName(string.Format(Strings.NOMBA_LogLinePattern, changeEvent.GetTimestamp().ToLocalTime().ToString(), changeEvent.GetMessage()));
             item.SetTimestamp(changeEvent.GetTimestamp());
             DumpEntries.Add(item);
         }
 
-        if (headerInserted == false && !changeEvent.xl() && changeEvent.xq() == ChangeStage.Change)
+        if (headerInserted == false && !changeEvent.IsCompressed() && changeEvent.GetStage() == ChangeStage.Change)
         {
             headerInserted = true;
             DumpFileEntry item2 = new DumpFileEntry();
-            item2.SetFileName(AuditPaths.acu());
+            item2.SetFileName(AuditPaths.GetNonOwnerAccessFoundText());
             item2.SetTimestamp(DateTime.Now);
             item2.SetCategory(changeEvent.ObjectName);
             DumpEntries.Insert(0, item2);

@@ -12,18 +12,18 @@ internal static class ExchangeChecker
         {
             foreach (var pair in PowershellRunner.RunScript(exchangeClient, emailMgmt.GetScopeSettings().AccountInfo, ref logMessageToConOnly))
             {
-                if (pair.Value.Equals(AuditPaths.acj(), StringComparison.OrdinalIgnoreCase)
+                if (pair.Value.Equals(AuditPaths.GetAuditDisabledValue(), StringComparison.OrdinalIgnoreCase)
                     && exchangeClient.GetSource() == ExchangeVersion.Exchange2019)
                 {
                     continue;
                 }
 
-                if (pair.Value.Equals(AuditPaths.aci(), StringComparison.OrdinalIgnoreCase))
+                if (pair.Value.Equals(AuditPaths.GetAuditEnabledValue(), StringComparison.OrdinalIgnoreCase))
                 {
                     continue;
                 }
 
-                var message = AuditPaths.ach();
+                var message = AuditPaths.GetAuditNotEnabledFormat();
                 message = string.Format(message, pair.Key, exchangeClient.GetValue());
                 serviceRecords.Add(new ServiceRecord()
                 {
@@ -47,7 +47,7 @@ internal static class ExchangeChecker
             }
             else
             {
-                var message = string.Format(AuditPaths.acg(), exchangeClient.GetValue(), ex.Message);
+                var message = string.Format(AuditPaths.GetPowershellConnectionErrorFormat(), exchangeClient.GetValue(), ex.Message);
                 serviceRecords.Add(new ServiceRecord()
                 {
                     Location = exchangeClient.GetValue(),

@@ -26,7 +26,7 @@ internal sealed class OmitContainerFactory
 
         if (!File.Exists(path))
         {
-            File.WriteAllText(path, AuditPaths.acr());
+            File.WriteAllText(path, AuditPaths.GetDefaultOmitFileContent());
         }
     }
 }

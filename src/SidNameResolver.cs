@@ -179,10 +179,10 @@ public sealed class SidNameResolver : EllaVanLib.ADChangeSecure
 				}
 				catch (Exception ex)
 				{
-					result = string.Format(AuditPaths.ada(), origSid, domain, ex.Message);
+					result = string.Format(AuditPaths.GetSidResolveErrorFormat(), origSid, domain, ex.Message);
 					if (ex.InnerException is COMException && (ex.InnerException as COMException).ErrorCode == -2147016646)
 					{
-						result = string.Format(AuditPaths.ada(), origSid, domain, ex.InnerException.Message);
+						result = string.Format(AuditPaths.GetSidResolveErrorFormat(), origSid, domain, ex.InnerException.Message);
 					}
 					Trace.TraceWarning(ResourceStrings.GetString(884601929), origSid, domain, ex);
 					throw new Exception(result, ex);

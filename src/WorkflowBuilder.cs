@@ -32,7 +32,7 @@ internal sealed class WorkflowBuilder
         var compositeWorkflow = new CompositeWorkflow();
         var resultSink = new ResultSink();
         compositeWorkflow.AddWorkflow(new Ellavan.Auditing.Workflow.Workflow(new AuditWorkItem(_settings, _monitor, resultSink), true));
-        var exceptionHandler = new WorkflowErrorHandler2(
+        var exceptionHandler = new ScopeWorkflowErrorHandler(
             _monitor, _settings.GetScopeSettings().Name);
         var checkUtcTime = DateTime.UtcNow;
         var auditArchivePath = new ArchivePaths(_settings.GetCommonSettings().AuditArchive.ShortTermArchivePath);

@@ -101,5 +101,5 @@ internal static class ActiveDirectoryHelper
             return result;
         }
     }
-	internal static df DefaultStore = new df(ConfigDirectory, ResourceStrings.GetString(884600312));
+	internal static StoreFile DefaultStore = new StoreFile(ConfigDirectory, ResourceStrings.GetString(884600312));
 }

@@ -17,7 +17,7 @@ public sealed class ContainerWorkflowRunner : ContainerWorkflowExecutionManager
 
         CommonContainerConfiguration commonContainerConfiguration = base.CommonContainerConfiguration;
         CommonSettingsUpdater SettingsUpdater = new CommonSettingsUpdater(ConfigServerFactory.GetInstance(), AuditMailSettings.DefaultSettingsId);
-        CommonSettingsUpdaterAccumulated accumulatedSettingsUpdater = new CommonSettingsUpdaterAccumulated(new Guid(AuditPaths.acq()), SettingsUpdater);
+        CommonSettingsUpdaterAccumulated accumulatedSettingsUpdater = new CommonSettingsUpdaterAccumulated(new Guid(AuditPaths.GetAccumulatedSettingsId()), SettingsUpdater);
         accumulatedSettingsUpdater.UpdateCommonSettings(commonContainerConfiguration.CommonSettings);
     }
 
@@ -27,7 +27,7 @@ public sealed class ContainerWorkflowRunner : ContainerWorkflowExecutionManager
         summaryItem.Process();
 
         LicenseManager lic = new LicenseManager(CommonContainerConfiguration.AuditSystemSettings.Id);
-        HealthLog.ReportError(lic.Trial ? AuditPaths.adx() : AuditPaths.ace(), string.Empty);
+        HealthLog.ReportError(lic.Trial ? AuditPaths.GetTrialExpiredMessage() : AuditPaths.GetLicenseExpiredMessage(), string.Empty);
     }
     protected override WorkflowComponent CreateWorkflowComponent(ScopeCommonSettings scopeSettings)
     {
@@ -45,7 +45,7 @@ public sealed class ContainerWorkflowRunner : ContainerWorkflowExecutionManager
 
             HealthLog.RaiseStatus(WorkflowStatusConverter.GetLoggerStatus(status));
             AuditWorkflowFactory docHelper = new AuditWorkflowFactory(base.CommonContainerConfiguration, state);
-            IWorkflow workflow = docHelper.CreateWorkflow3();
+            IWorkflow workflow = docHelper.CreateWorkflow();
             workflow.Run();
             Trace.TraceInformation(ResourceStrings.GetString(884591798));
             return;

@@ -17,7 +17,7 @@ internal sealed class ReportBuilder
         ReportMetaInfo metaInfo = new ReportMetaInfo
         {
             ProductCode = ResourceStrings.GetString(884590258),
-            ProductDisplayName = AuditPaths.adv(),
+            ProductDisplayName = AuditPaths.GetProductName(),
             ComputerFqdn = (properties.HostName + (string.IsNullOrEmpty(properties.DomainName) ? string.Empty : ResourceStrings.GetString(884600334) + properties.DomainName)).ToLower(),
             DaysLeft = licenseManager.GetDaysLeft,
             LicenseType = licenseManager.Type,
@@ -32,7 +32,7 @@ internal sealed class ReportBuilder
 
     public static string GetModeLabel(AuditMailSettings settings)
     {
-        string label = settings.GetCopyEnabled() ? AuditPaths.adm() : AuditPaths.adl();
+        string label = settings.GetCopyEnabled() ? AuditPaths.GetDetailedModeLabel() : AuditPaths.GetSummaryModeLabel();
         string result = label;
         return result;
     }

@@ -60,7 +60,7 @@ internal sealed class ReportJob
 				document.SetParameter(ResourceStrings.GetString(884597863), ResourceStrings.GetString(884599700), ResourceStrings.GetString(884599729), m_settings.GetScopeSettings().Id.ToString(ResourceStrings.GetString(884597700)));
 				document.SetParameter(ResourceStrings.GetString(884599743), ResourceStrings.GetString(884599765), ResourceStrings.GetString(884599780), pathForSaveFiles);
 
-				CompressedFile2 archive = new CompressedFile2(m_filePath);
+				LogIndexWriter archive = new LogIndexWriter(m_filePath);
 				archive.AddFile(Path.GetFileName(pathForSaveFiles), false);
 				archive.AddFile(ResourceStrings.GetString(884598128), true);
 				archive.Close();

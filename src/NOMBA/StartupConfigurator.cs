@@ -12,7 +12,7 @@ internal sealed partial class StartupConfigurator
         ArchivePaths archivePaths = new ArchivePaths(ScopeSettingsBuilder.GetShortTermArchivePath());
         string archivePath = archivePaths.GetArchivePath();
         string settingsPath = Path.Combine(archivePath, ResourceStrings.GetString(884589738));
-        ModuleSettingsReader.CreateIfNotExists(settingsPath, AuditPaths.acn());
+        ModuleSettingsReader.CreateIfNotExists(settingsPath, AuditPaths.GetDefaultModuleSettings());
         T settings = ModuleSettingsReader.ReadModuleConfig<T>(settingsPath);
         Trace.TraceInformation(ResourceStrings.GetString(884589769) + ((object)settings != null ? settings.ToString() : null));
         return settings;
@@ -22,7 +22,7 @@ internal sealed partial class StartupConfigurator
         scopeTimeout = TimeSpanTimeout.InfiniteTimeSpan;
         try
         {
-            CommonModuleSettings commonModuleSettings = arw();
+            CommonModuleSettings commonModuleSettings = ReadCommonModuleSettings();
             bool isScopeRunningTimeoutSet = commonModuleSettings.ScopeRunningTimeout > 0;
             if (isScopeRunningTimeoutSet)
             {
@@ -46,9 +46,9 @@ internal sealed partial class StartupConfigurator
 	{
         try
         {
-            o limits = arx();
-            ThreadPool.SetMinThreads(limits.jn(), limits.jn());
-            ThreadPool.SetMaxThreads(limits.jp(), limits.jp());
+            ScopeThreadPoolSettings limits = ReadScopeThreadPoolSettings();
+            ThreadPool.SetMinThreads(limits.GetMinThreads(), limits.GetMinThreads());
+            ThreadPool.SetMaxThreads(limits.GetMaxThreads(), limits.GetMaxThreads());
             Trace.TraceInformation(ResourceStrings.GetString(884589688));
             return;
         }

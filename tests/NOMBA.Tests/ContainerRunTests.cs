@@ -27,7 +27,7 @@ public class ContainerRunTests
         new ContainerWorkflowRunner(StandInHost.ContainerId, TimeSpan.FromMinutes(5)).Execute();
 
         Assert.Contains("Summary Alert", host.ReadAll(host.Mail, "*.eml"));
-        Assert.Contains("GeneralError\tSample container |  | " + AuditPaths.ace(), File.ReadAllText(host.HealthLog));
+        Assert.Contains("GeneralError\tSample container |  | " + AuditPaths.GetLicenseExpiredMessage(), File.ReadAllText(host.HealthLog));
     }
 
     [Fact]

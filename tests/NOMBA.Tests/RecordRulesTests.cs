@@ -39,7 +39,7 @@ public class RecordRulesTests
     {
         var record = new ChangeEvent($"Kind=Change\tOperation={operation}\tItemType={itemType}\tMailboxGuid={Guid1}", "exch1.nomba.test", false, null);
 
-        Assert.Equal(expected, record.xw());
+        Assert.Equal(expected, record.GetChangeType());
     }
 
     [Fact]
@@ -64,8 +64,8 @@ public class RecordRulesTests
     {
         var record = new ChangeEvent($"Operation=MessageBind\tMailboxGuid={Guid1}\t{fields}", "exch1.nomba.test", false, null);
 
-        Assert.Equal(stage, record.xq());
-        Assert.Equal(nonOwner, record.yu()?.qa());
+        Assert.Equal(stage, record.GetStage());
+        Assert.Equal(nonOwner, record.GetLogon()?.IsNonOwner());
     }
 
     private const string Data1 = "exch1.nomba.test_MailboxAuditLog_00000005_6B03F208_00000007_6B03F300.log";

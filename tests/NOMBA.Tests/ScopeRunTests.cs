@@ -24,7 +24,7 @@ public class ScopeRunTests
         string streamingFolder = Path.Combine(archive.GetStagingFolder(), ".Logs", StandInHost.ScopeId.ToString("D"));
         Directory.CreateDirectory(streamingFolder);
         string streamingFile = new DirectoryFileRepository(streamingFolder, ".stream").CreateFilePath(DateTime.UtcNow);
-        var streaming = new BinaryBufferedWorkflowBuilder<Change>(streamingFile, Join<IAuditDataProvider<Change>>("ProviderFor", sink), new WorkflowErrorHandler2(context, settings.GetScopeSettings().Name));
+        var streaming = new BinaryBufferedWorkflowBuilder<Change>(streamingFile, Join<IAuditDataProvider<Change>>("ProviderFor", sink), new ScopeWorkflowErrorHandler(context, settings.GetScopeSettings().Name));
         streaming.Handlers.Add(Join<AuditDataHandler<Change>>("UploadHandlerFor", streamingFile));
         streaming.Handlers.Add(Join<AuditDataHandler<Change>>("ReportHandlerFor", streamingFile));
         Directory.CreateDirectory(archive.GetWorkingFolder(StandInHost.ScopeId));

@@ -151,7 +151,7 @@ internal sealed class AdChangeProcessor : ChangeProcessorBase
                             DumpCreated = true;
                             DumpFileEntry dumpEntry = new DumpFileEntry();
                             dumpEntry.SetTimestamp(DateTime.Now);
-                            dumpEntry.SetFileName(AuditPaths.GetDumpFilePath());
+                            dumpEntry.SetFileName(AuditPaths.GetUnknownOwnersWarning());
                             DumpEntries.Add(dumpEntry);
                         }
                         Entry = new DirectoryCacheEntry(messageEntry.Label);

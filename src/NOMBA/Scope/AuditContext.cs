@@ -124,7 +124,7 @@ internal sealed class AuditContext
         {
             return null;
         }
-        var archive = new CompressedFile2(index);
+        var archive = new LogIndexWriter(index);
         foreach (string file in files)
         {
             archive.AddFile(Path.GetFileName(file), false);
@@ -186,7 +186,7 @@ internal sealed class AuditContext
         File.WriteAllLines(Path.Combine(folder, StateFileName), state.Select(pair => pair.Key + "\t" + pair.Value[ResultSink.TimestampKey] + "\t" + pair.Value[ResultSink.RecordKey]));
         foreach (string file in Directory.GetFiles(folder).Where(file => File.GetLastWriteTimeUtc(file) < DateTime.UtcNow.AddDays(-days)))
         {
-            FileHelper2.DeleteFileSafely(file);
+            FileDeleter.DeleteFileSafely(file);
         }
     }
 

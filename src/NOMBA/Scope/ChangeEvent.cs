@@ -62,56 +62,56 @@ internal sealed class ChangeEvent : AuditRecord
 
     private string Get(string name) => fields.TryGetValue(name, out string value) ? value : string.Empty;
 
-    public ChangeStage xq() => Get("Kind").Equals("Message", StringComparison.OrdinalIgnoreCase) ? ChangeStage.Message : ChangeStage.Change;
+    public ChangeStage GetStage() => Get("Kind").Equals("Message", StringComparison.OrdinalIgnoreCase) ? ChangeStage.Message : ChangeStage.Change;
 
-    public ChangeType xw()
+    public ChangeType GetChangeType()
     {
         if (!Operations.TryGetValue(Get("Operation"), out ChangeType type))
         {
             return ChangeType.Modified;
         }
-        return type == ChangeType.Added && ys() == MessageType.Folder ? ChangeType.FolderCreated : type;
+        return type == ChangeType.Added && GetItemType() == MessageType.Folder ? ChangeType.FolderCreated : type;
     }
 
-    public MessageType ys() => Enum.TryParse(Get("ItemType"), true, out MessageType type) ? type : MessageType.Undefined;
+    public MessageType GetItemType() => Enum.TryParse(Get("ItemType"), true, out MessageType type) ? type : MessageType.Undefined;
 
     // The folder, the item's subject, the target folder and the target mailbox (or folder) of a move or copy.
-    public string yk() => Get("FolderPath");
+    public string GetFolderPath() => Get("FolderPath");
 
-    public string yg() => Get("ItemSubject");
+    public string GetItemSubject() => Get("ItemSubject");
 
-    public string yc() => Get("DestFolderPath");
+    public string GetDestFolderPath() => Get("DestFolderPath");
 
-    public string yo() => string.IsNullOrEmpty(Get("DestMailbox")) ? yc() : Get("DestMailbox");
+    public string GetDestination() => string.IsNullOrEmpty(Get("DestMailbox")) ? GetDestFolderPath() : Get("DestMailbox");
 
     // The mailbox owner and the user who did it.
-    public string xo() => Get("MailboxOwner");
+    public string GetMailboxOwner() => Get("MailboxOwner");
 
-    public string xm() => Get("LogonUser");
+    public string GetLogonUser() => Get("LogonUser");
 
     // The item went out of the folder or mailbox (move, copy, send).
-    public bool zg()
+    public bool IsOutgoing()
     {
         string operation = Get("Operation");
-        return operation.StartsWith("Move", StringComparison.OrdinalIgnoreCase) || operation.Equals("Copy", StringComparison.OrdinalIgnoreCase) || xw() == ChangeType.Sent;
+        return operation.StartsWith("Move", StringComparison.OrdinalIgnoreCase) || operation.Equals("Copy", StringComparison.OrdinalIgnoreCase) || GetChangeType() == ChangeType.Sent;
     }
 
-    public string[] yq() => Get("Recipients").Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
+    public string[] GetRecipients() => Get("Recipients").Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
 
-    public MailSendType zc() => Enum.TryParse(Get("SendAs"), true, out MailSendType type) ? type : MailSendType.NotDefined;
+    public MailSendType GetSendAs() => Enum.TryParse(Get("SendAs"), true, out MailSendType type) ? type : MailSendType.NotDefined;
 
-    public string ze() => Get("SendAsUser");
+    public string GetSendAsUser() => Get("SendAsUser");
 
-    public string xs() => Get("ItemClass");
+    public string GetItemClass() => Get("ItemClass");
 
-    public string xu() => Get("Importance");
+    public string GetImportance() => Get("Importance");
 
-    public string ym() => Get("Message");
+    public string GetMessage() => Get("Message");
 
-    public bool xl() => isCompressed;
+    public bool IsCompressed() => isCompressed;
 
     // The logon of the record; null when the record does not say.
-    public LogonInfo yu() => fields.ContainsKey("LogonType") ? new LogonInfo(Get("LogonType")) : null;
+    public LogonInfo GetLogon() => fields.ContainsKey("LogonType") ? new LogonInfo(Get("LogonType")) : null;
 
     internal sealed class LogonInfo
     {
@@ -123,6 +123,6 @@ internal sealed class ChangeEvent : AuditRecord
         }
 
         // A non-owner logon (delegate or administrator): the accesses NOMBA reports.
-        public bool qa() => !logonType.Equals("Owner", StringComparison.OrdinalIgnoreCase);
+        public bool IsNonOwner() => !logonType.Equals("Owner", StringComparison.OrdinalIgnoreCase);
     }
 }

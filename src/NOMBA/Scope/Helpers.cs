@@ -48,23 +48,23 @@ public enum ExchangeVersionId
 }
 
 // The scope run's thread pool limits (module settings file, see StartupConfigurator).
-public sealed class o
+public sealed class ScopeThreadPoolSettings
 {
     public int ScopeThreadPoolMinThreads { get; set; } = 4;
 
     public int ScopeThreadPoolMaxThreads { get; set; } = 16;
 
-    public int jn() => ScopeThreadPoolMinThreads;
+    public int GetMinThreads() => ScopeThreadPoolMinThreads;
 
-    public int jp() => ScopeThreadPoolMaxThreads;
+    public int GetMaxThreads() => ScopeThreadPoolMaxThreads;
 
-    public override string ToString() => $"ScopeThreadPoolMinThreads={jn()}, ScopeThreadPoolMaxThreads={jp()}";
+    public override string ToString() => $"ScopeThreadPoolMinThreads={GetMinThreads()}, ScopeThreadPoolMaxThreads={GetMaxThreads()}";
 }
 
 // A file the program keeps in a folder of its own (the default store of ActiveDirectoryHelper).
-internal sealed class df
+internal sealed class StoreFile
 {
-    public df(string directory, string fileName)
+    public StoreFile(string directory, string fileName)
     {
         FilePath = Path.Combine(directory, fileName);
     }
@@ -73,11 +73,11 @@ internal sealed class df
 }
 
 // A log index being written: the names of the data files of one collection and, last, the closed marker.
-internal sealed class CompressedFile2
+internal sealed class LogIndexWriter
 {
     private readonly List<string> lines = new List<string>();
 
-    public CompressedFile2(string filePath)
+    public LogIndexWriter(string filePath)
     {
         FilePath = filePath;
     }

@@ -3,9 +3,9 @@ using Ellavan.Common.Services.Configuration.ModuleSettings;
 
 internal sealed partial class StartupConfigurator
 {
-    private static CommonModuleSettings arw() => ReadModuleSettings<CommonModuleSettings>();
+    private static CommonModuleSettings ReadCommonModuleSettings() => ReadModuleSettings<CommonModuleSettings>();
 
-    private static o arx() => ReadModuleSettings<o>();
+    private static ScopeThreadPoolSettings ReadScopeThreadPoolSettings() => ReadModuleSettings<ScopeThreadPoolSettings>();
 
     // A code for each collection the container starts: the container's hash and a running number.
     public static uint GetContainerCode(Guid containerId)

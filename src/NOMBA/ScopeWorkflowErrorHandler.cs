@@ -2,12 +2,12 @@ using System;
 using System.Diagnostics;
 using Ellavan.Auditing.Workflow;
 
-internal sealed class WorkflowErrorHandler2 : IWorkflowExceptionHandler
+internal sealed class ScopeWorkflowErrorHandler : IWorkflowExceptionHandler
 {
     private AuditContext _context;
     private string _sourceName;
 
-    public WorkflowErrorHandler2(AuditContext context, string sourceName)
+    public ScopeWorkflowErrorHandler(AuditContext context, string sourceName)
     {
         _context = context;
         _sourceName = sourceName;
@@ -21,7 +21,7 @@ internal sealed class WorkflowErrorHandler2 : IWorkflowExceptionHandler
 
         if (string.IsNullOrEmpty(_context.ErrorMessage))
         {
-            string message = ResourceStrings.GetString(884592741) + AuditPaths.GetLogFilePath() + ex.Message;
+            string message = ResourceStrings.GetString(884592741) + AuditPaths.GetProcessingFailedText() + ex.Message;
             _context.ErrorMessage = message;
             HealthLog.ReportError(message, _sourceName);
         }
