@@ -73,7 +73,6 @@ internal sealed class AuditNodeBuilder
             }
         }
 
-        var retVal = networkTypeNode;
-        return retVal;
+        return networkTypeNode;
     }
 }

@@ -21,8 +21,7 @@ internal sealed class ChangeReportBuilder : ChangeProcessorBase
     private static int CompareByTimestamp(Change first, Change second)
     {
         DateTime timestamp = first.GetSubjectInfo().GetTimestamp();
-        int result = timestamp.CompareTo(second.GetSubjectInfo().GetTimestamp());
-        return result;
+        return timestamp.CompareTo(second.GetSubjectInfo().GetTimestamp());
     }
 
     private static ActionType ToActionType(ChangeType ChangeType)
@@ -144,9 +143,7 @@ internal sealed class ChangeReportBuilder : ChangeProcessorBase
             changeObjectProperty!.GetValues().Add(changeEvent.GetItemClass());
         }
 
-        ChangeObjectProperty? result;
-        result = changeObjectProperty;
-        return result;
+        return changeObjectProperty;
     }
 
     private static ChangeObjectProperty? BuildImportanceProperty(ChangeEvent changeEvent)
@@ -183,8 +180,7 @@ internal sealed class ChangeReportBuilder : ChangeProcessorBase
             changeObjectProperty!.GetValues().Add(text);
         }
 
-        ChangeObjectProperty? result = changeObjectProperty;
-        return result;
+        return changeObjectProperty;
     }
 
     private static ChangeDetail? BuildMoveDetail(ChangeEvent changeEvent)

@@ -19,20 +19,17 @@ public sealed class DirectoryAccountReader : InstanceFactory<DirectoryAccountRea
 {
     public List<MailboxInfo> QueryAccounts(string localDomainName, AccountInfo adAccountInfo)
     {
-        List<MailboxInfo> dcInfos = GetAccounts(localDomainName, false, adAccountInfo.UserName, adAccountInfo.Password);
-        return dcInfos;
+        return GetAccounts(localDomainName, false, adAccountInfo.UserName, adAccountInfo.Password);
     }
 
     public List<MailboxInfo> QueryAccounts(string localDomainName, string username, SecureString password)
     {
-        List<MailboxInfo> dcInfos = GetAccounts(localDomainName, false, username, password);
-        return dcInfos;
+        return GetAccounts(localDomainName, false, username, password);
     }
 
     public List<MailboxInfo> QueryAllAccounts(string localDomainName, string username, SecureString password)
     {
-        List<MailboxInfo> dcInfos = GetAccounts(localDomainName, true, username, password);
-        return dcInfos;
+        return GetAccounts(localDomainName, true, username, password);
     }
 
     private List<MailboxInfo> GetAccounts(string localDomainName, bool includeAll, string username, SecureString password)

@@ -30,20 +30,17 @@ internal sealed class DomainScope
 
 	public bool GetUseDomainFilter()
 	{
-		bool result = useDomainFilter;
-		return result;
+		return useDomainFilter;
 	}
 
 	public List<string> GetValidDomains()
 	{
-		List<string> result = validDomains;
-		return result;
+		return validDomains;
 	}
 
 	public List<string> GetDomains()
 	{
-		List<string> result = domains;
-		return result;
+		return domains;
 	}
 
 	public bool HasUsableDomains()
@@ -72,8 +69,7 @@ internal sealed class DomainScope
 			string text2 = array[num].Replace(ResourceStrings.GetString(884602922), ResourceStrings.GetString(884602930)).Replace(ResourceStrings.GetString(884602939), ResourceStrings.GetString(884602947));
 			text = string.Format(ResourceStrings.GetString(884602956), text2, text);
 		}
-		string result = string.Format(ResourceStrings.GetString(884601864), text);
-		return result;
+		return string.Format(ResourceStrings.GetString(884601864), text);
 	}
 
 	private void ValidateDomains()
@@ -133,8 +129,7 @@ internal sealed class DomainScope
 			unknownSids.Add(adObjectSID);
 			throw new UnknownAccountException(adObjectSID);
 		}
-		bool result = MatchesDomain((string)sidNames[adObjectSID]);
-		return result;
+		return MatchesDomain((string)sidNames[adObjectSID]);
 	}
 
 	private bool MatchesDomain(string userName)
@@ -195,7 +190,6 @@ internal sealed class TranslationTable : ITryResolver
 		{
 			key = oldName.Substring(0, num);
 		}
-		bool result = nameMap.TryGetValue(key, out newName);
-		return result;
+		return nameMap.TryGetValue(key, out newName);
 	}
 }

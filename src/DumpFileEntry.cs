@@ -38,8 +38,7 @@ internal sealed class DumpFileEntry : IComparable
 
     public AuditContext.ContextEntry ToRecord()
     {
-        var file = new AuditContext.ContextEntry(m_fileName, false, 0, m_category, m_timestamp);
-        return file;
+        return new AuditContext.ContextEntry(m_fileName, false, 0, m_category, m_timestamp);
     }
 
     public int CompareTo(object obj)

@@ -26,8 +26,7 @@ public sealed class ForestContext
 
 	public string GetDomainName()
 	{
-		string result = domainName;
-		return result;
+		return domainName;
 	}
 
 	public void SetDomainName(string value)
@@ -37,8 +36,7 @@ public sealed class ForestContext
 
 	public Forest GetForest()
 	{
-		Forest result = forest;
-		return result;
+		return forest;
 	}
 
 	public void SetForest(Forest value)
@@ -48,8 +46,7 @@ public sealed class ForestContext
 
 	public Dictionary<string, DomainInfo> GetDomainEntries()
 	{
-		Dictionary<string, DomainInfo> result = domainEntries;
-		return result;
+		return domainEntries;
 	}
 
 	public void SetDomainEntries(Dictionary<string, DomainInfo> value)

@@ -33,8 +33,7 @@ internal sealed class LazyRecordEnumerator : IDisposable
             entry.SetLabel(mailbox.GetSuffix());
             return entry;
         });
-        var table = new TranslationTable(entries);
-        return table;
+        return new TranslationTable(entries);
     }
 
     public AuditRecord? GetNextRecord()

@@ -12,8 +12,7 @@ internal sealed class OmitContainerFactory
         EnsureFileExists(text);
         var text2 = Path.Combine(paths.GetScopeFolder(settings), "OmitProtectedObjects_NOMBA.cfg");
         EnsureFileExists(text2);
-        IOmitContainer result = new CompositeOmitContainer(OmitContainersLoader.LoadOmitPathContainer(text), OmitContainersLoader.LoadOmitPathContainer(text2), false);
-        return result;
+        return new CompositeOmitContainer(OmitContainersLoader.LoadOmitPathContainer(text), OmitContainersLoader.LoadOmitPathContainer(text2), false);
     }
 
     private static void EnsureFileExists(string path)

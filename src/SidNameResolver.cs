@@ -199,7 +199,6 @@ public sealed class SidNameResolver : EllaVanLib.ADChangeSecure
 		{
 			stringBuilder.AppendFormat(ResourceStrings.GetString(884603777), b.ToString(ResourceStrings.GetString(884603788)));
 		}
-		string result = stringBuilder.ToString();
-		return result;
+		return stringBuilder.ToString();
 	}
 }

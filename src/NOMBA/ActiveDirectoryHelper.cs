@@ -22,8 +22,7 @@ internal static class ActiveDirectoryHelper
     {
         List<string> paths = cachedDomainPaths ?? CollectDomainPaths(domainName);
         cachedDomainPaths = paths;
-        List<string> result = paths;
-        return result;
+        return paths;
     }
     public static string GetBooleanLabel(bool value)
     {
@@ -37,8 +36,7 @@ internal static class ActiveDirectoryHelper
         {
             label = ResourceStrings.GetString(884600098);
         }
-        string result = label;
-        return result;
+        return label;
     }
     private static List<string> CollectDomainPaths(string domainName)
     {
@@ -75,10 +73,7 @@ internal static class ActiveDirectoryHelper
         {
             paths.Count
         });
-        {
-            List<string> result = paths;
-            return result;
-        }
+        return paths;
     }
     private static string GetDnsRoot(string server)
     {
@@ -96,10 +91,7 @@ internal static class ActiveDirectoryHelper
                 dnsRoot = (string)item.Properties[ResourceStrings.GetString(884600033)].Value;
             }
         }
-        {
-            string result = dnsRoot;
-            return result;
-        }
+        return dnsRoot;
     }
 	internal static StoreFile DefaultStore = new StoreFile(ConfigDirectory, ResourceStrings.GetString(884600312));
 }

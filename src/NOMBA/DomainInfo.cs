@@ -21,8 +21,7 @@ public sealed class DomainInfo
 
 	public string GetDomainName()
 	{
-		string result = DomainName;
-		return result;
+		return DomainName;
 	}
 
 	public void SetDomainName(string value)
@@ -32,8 +31,7 @@ public sealed class DomainInfo
 
 	public Domain GetDomain()
 	{
-		Domain result = Domain;
-		return result;
+		return Domain;
 	}
 
 	public void SetDomain(Domain value)

@@ -9,19 +9,16 @@ internal static class FileTimeUtils
         try
         {
             ulong fileTime = (ulong)seconds * 10000000ul + 116444736000000000ul;
-            DateTime result = DateTime.FromFileTimeUtc((long)fileTime);
-            return result;
+            return DateTime.FromFileTimeUtc((long)fileTime);
         }
         catch
         {
-            DateTime fallback = DateTime.MinValue;
-            return fallback;
+            return DateTime.MinValue;
         }
     }
     public static uint DateTimeToFileTime(DateTime value)
     {
-        uint seconds = (uint)((value.ToFileTimeUtc() - 116444736000000000L) / 10000000L);
-        return seconds;
+        return (uint)((value.ToFileTimeUtc() - 116444736000000000L) / 10000000L);
     }
     public static string GetPrefixBeforeMarker(string text)
     {
@@ -31,8 +28,7 @@ internal static class FileTimeUtils
         {
             prefix = text.Substring(0, text.IndexOf(ResourceStrings.GetString(884597708)));
         }
-        string result = prefix;
-        return result;
+        return prefix;
     }
     public static string FormatRecord(string processName, string keyPath, uint firstValue, DateTime firstTime, uint secondValue, DateTime secondTime)
     {

@@ -34,15 +34,13 @@ internal sealed class LogEntryEnumerator : IEnumerator<AuditRecord>, IDisposable
             entries = new List<LogFileEntry>();
             LoadEntries();
         }
-        List<LogFileEntry> result = entries;
-        return result;
+        return entries;
     }
     public AuditRecord Current
     {
         get
         {
-            AuditRecord record = current;
-            return record;
+            return current;
         }
     }
     private void SetCurrent(AuditRecord record)
@@ -65,8 +63,7 @@ internal sealed class LogEntryEnumerator : IEnumerator<AuditRecord>, IDisposable
     {
         get
         {
-            object record = Current;
-            return record;
+            return Current;
         }
     }
     public bool MoveNext()
@@ -174,8 +171,7 @@ internal sealed class LogEntryEnumerator : IEnumerator<AuditRecord>, IDisposable
         private LogFileInfo source;
         internal DateTime GetTimestampValue()
         {
-            DateTime value = this.timestamp;
-            return value;
+            return this.timestamp;
         }
         internal void SetTimestamp(DateTime value)
         {
@@ -183,8 +179,7 @@ internal sealed class LogEntryEnumerator : IEnumerator<AuditRecord>, IDisposable
         }
         internal PositionableStreamReader GetReader()
         {
-            PositionableStreamReader value = reader;
-            return value;
+            return reader;
         }
         internal void SetReader(PositionableStreamReader value)
         {
@@ -192,8 +187,7 @@ internal sealed class LogEntryEnumerator : IEnumerator<AuditRecord>, IDisposable
         }
         internal long GetOffset()
         {
-            long value = offset;
-            return value;
+            return offset;
         }
         internal void SetOffset(long value)
         {
@@ -201,8 +195,7 @@ internal sealed class LogEntryEnumerator : IEnumerator<AuditRecord>, IDisposable
         }
         internal LogFileInfo GetSource()
         {
-            LogFileInfo value = source;
-            return value;
+            return source;
         }
         internal void SetSource(LogFileInfo value)
         {

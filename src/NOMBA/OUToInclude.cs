@@ -57,8 +57,7 @@ namespace NOMBA
             string canonicalName = (string)obj.Properties[CANONICALNAME][0];
 
             cash[item] = canonicalName;
-            bool result1 = UserIsIncludeList(canonicalName);
-            return result1;
+            return UserIsIncludeList(canonicalName);
         }
 
         private bool UserIsIncludeList(string canonicalName)

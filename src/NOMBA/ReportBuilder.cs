@@ -33,8 +33,7 @@ internal sealed class ReportBuilder
     public static string GetModeLabel(AuditMailSettings settings)
     {
         string label = settings.GetCopyEnabled() ? AuditPaths.GetDetailedModeLabel() : AuditPaths.GetSummaryModeLabel();
-        string result = label;
-        return result;
+        return label;
     }
 
     public static List<IACNode> BuildIacNodes(AuditSystemCommonSettings settings, List<Change> changes)

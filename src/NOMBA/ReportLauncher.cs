@@ -10,8 +10,7 @@ internal sealed partial class ReportLauncher
 	private static string ConvertToBase64(string text)
 	{
 		byte[] bytes = Encoding.UTF8.GetBytes(text);
-		string result = Convert.ToBase64String(bytes);
-		return result;
+		return Convert.ToBase64String(bytes);
 	}
 
 	private static void ConvertPaths(ReportOptions options)
@@ -62,7 +61,6 @@ internal sealed partial class ReportLauncher
 			Directory.CreateDirectory(directory);
 		}
 
-		string result = Path.Combine(directory, string.Format(AuditPaths.GetConvertedFileNameFormat(), name, Guid.NewGuid().ToString(ResourceStrings.GetString(884597430))));
-		return result;
+		return Path.Combine(directory, string.Format(AuditPaths.GetConvertedFileNameFormat(), name, Guid.NewGuid().ToString(ResourceStrings.GetString(884597430))));
 	}
 }

@@ -207,8 +207,7 @@ namespace NOMBA.DataModel
 
         public override string ToString()
         {
-            var s = string.Format(ResourceStrings.GetString(884598154), GetName(), GetAddress(), GetFirstSeen(), GetLastSeen());
-            return s;
+            return string.Format(ResourceStrings.GetString(884598154), GetName(), GetAddress(), GetFirstSeen(), GetLastSeen());
         }
     }
 
