@@ -261,8 +261,7 @@ internal sealed class LogFile : IComparable<LogFile>
                 }
                 foreach (string item in list)
                 {
-                    bool flag5 = !list2.Contains(item);
-                    if (flag5)
+                    if (!list2.Contains(item))
                     {
                         result = flag;
                         return result;

@@ -63,15 +63,13 @@ public sealed class SidNameResolver : EllaVanLib.ADChangeSecure
 		bool flag = !string.IsNullOrEmpty(domain);
 		if (flag)
 		{
-			bool flag2 = TryTranslateSid(sid, domain, out text);
-			if (flag2)
+			if (TryTranslateSid(sid, domain, out text))
 			{
 				return text;
 			}
 		}
 		text = GetNameBySID(sid, domain);
-		bool flag3 = !string.IsNullOrEmpty(text) && !text.Contains(ResourceStrings.GetString(884597806));
-		if (flag3)
+		if (!string.IsNullOrEmpty(text) && !text.Contains(ResourceStrings.GetString(884597806)))
 		{
 			bool flag4 = string.IsNullOrEmpty(domain);
 			text = (flag4 ? string.Format(ResourceStrings.GetString(884602473), Environment.UserDomainName, text) : string.Format(ResourceStrings.GetString(884602473), domain, text));

@@ -27,8 +27,7 @@ internal static class ActiveDirectoryHelper
     public static string GetBooleanLabel(bool value)
     {
         string label;
-        bool isSet = value;
-        if (isSet)
+        if (value)
         {
             label = ResourceStrings.GetString(884600085);
         }
@@ -83,8 +82,7 @@ internal static class ActiveDirectoryHelper
         ObjectQuery query = new ObjectQuery(ResourceStrings.GetString(884599992));
         ManagementObjectSearcher searcher = new ManagementObjectSearcher(scope, query);
         results = searcher.Get();
-        bool single = results.Count == 1;
-        if (single)
+        if (results.Count == 1)
         {
             foreach (ManagementObject item in results)
             {

@@ -4,8 +4,7 @@ public static class ArgumentValidator
 {
     public static void ThrowIfNull(object value, string name)
     {
-        bool isNull = value == null;
-        if (isNull)
+        if (value == null)
         {
             throw new ArgumentNullException(name);
         }

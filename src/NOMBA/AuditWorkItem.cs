@@ -90,7 +90,7 @@ internal sealed class AuditWorkItem : IWorkItem
 	{
 		try
 		{
-			List<NameMapEntry> filteredEntries = originalStoredServiceRec.Where(entry => (int)entry.GetSource() >= 3).ToList();
+			List<NameMapEntry> filteredEntries = originalStoredServiceRec.Where(entry => entry.GetSource() >= ExchangeVersion.Exchange2013).ToList();
 			if (!CollectionHelpers.HasEntries(filteredEntries))
 			{
 				Trace.TraceInformation(ResourceStrings.GetString(884590674));

@@ -82,8 +82,7 @@ public sealed class ContainerWorkflowRunner : ContainerWorkflowExecutionManager
         CommonContainerConfigurationProvider provider = new CommonContainerConfigurationProvider(containerId, AuditMailSettings.DefaultSettingsId);
         CommonContainerConfiguration configuration = provider.GetConfiguration();
         string storagePath = Path.Combine(configuration.CommonSettings.AuditArchive.ShortTermArchivePath, ResourceStrings.GetString(884591645));
-        bool missing = !Directory.Exists(storagePath);
-        if (missing)
+        if (!Directory.Exists(storagePath))
         {
             try
             {

@@ -9,8 +9,7 @@ internal static class FileDeleter
 
     public static void DeleteFileSafely(string path)
     {
-        bool exists = File.Exists(path);
-        if (exists)
+        if (File.Exists(path))
         {
             try
             {

@@ -46,8 +46,7 @@ internal static class FileTimeUtils
     public static void ParseLogLine(string line, out string processName, out string keyPath, out uint firstValue, out DateTime firstTime, out uint secondValue, out DateTime secondTime)
     {
         Match match = Regex.Match(line, ResourceStrings.GetString(884590003), RegexOptions.IgnoreCase);
-        bool matched = match.Success;
-        if (matched)
+        if (match.Success)
         {
             processName = match.Groups[1].Value;
             keyPath = match.Groups[2].Value;
@@ -73,8 +72,7 @@ internal static class FileTimeUtils
         else
         {
             match = Regex.Match(line, ResourceStrings.GetString(884589835), RegexOptions.IgnoreCase);
-            bool notMatched = !match.Success;
-            if (notMatched)
+            if (!match.Success)
             {
                 throw new Exception(ResourceStrings.GetString(884589915));
             }

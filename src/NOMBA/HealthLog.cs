@@ -71,8 +71,7 @@ internal static class HealthLog
 
 	public static void RaiseStatus(Ellavan.Auditing.Services.EllavanLogging.Status newStatus)
 	{
-		bool condition = (int)newStatus > (int)m_status;
-		if (condition)
+		if (newStatus > m_status)
 		{
 			m_status = newStatus;
 		}

@@ -28,8 +28,7 @@ internal sealed class LogEntryEnumerator : IEnumerator<AuditRecord>, IDisposable
     }
     private List<LogFileEntry> GetEntries()
     {
-        bool notLoaded = entries == null;
-        if (notLoaded)
+        if (entries == null)
         {
             entries = new List<LogFileEntry>();
             LoadEntries();
@@ -49,8 +48,7 @@ internal sealed class LogEntryEnumerator : IEnumerator<AuditRecord>, IDisposable
     }
     public void Dispose()
     {
-        bool notDisposed = !disposed;
-        if (notDisposed)
+        if (!disposed)
         {
             readers.ForEach(reader =>
             {
@@ -70,15 +68,13 @@ internal sealed class LogEntryEnumerator : IEnumerator<AuditRecord>, IDisposable
     {
         ThrowHelper.ThrowIfDisposed(disposed, ResourceStrings.GetString(884593047));
         bool result;
-        bool noFiles = !CollectionHelpers.HasEntries<LogFileInfo>(logFiles);
-        if (noFiles)
+        if (!CollectionHelpers.HasEntries<LogFileInfo>(logFiles))
         {
             result = false;
         }
         else
         {
-            bool finished = position >= GetEntries().Count;
-            if (finished)
+            if (position >= GetEntries().Count)
             {
                 SetCurrent(null);
                 result = false;
@@ -138,15 +134,13 @@ internal sealed class LogEntryEnumerator : IEnumerator<AuditRecord>, IDisposable
             {
                 long offset = reader.Position;
                 AuditRecord record = ReadRecord(reader, file, context);
-                bool endOfFile = record == null;
-                if (endOfFile)
+                if (record == null)
                 {
                     break;
                 }
                 DateTime timestamp = DateTime.MinValue;
                 timestamp = record.GetTimestamp();
-                bool hasTimestamp = timestamp != DateTime.MinValue;
-                if (hasTimestamp)
+                if (timestamp != DateTime.MinValue)
                 {
                     LogFileEntry entry = new LogFileEntry();
                     entry.SetTimestamp(timestamp);

@@ -14,7 +14,7 @@ internal sealed partial class StartupConfigurator
         string settingsPath = Path.Combine(archivePath, ResourceStrings.GetString(884589738));
         ModuleSettingsReader.CreateIfNotExists(settingsPath, AuditPaths.GetDefaultModuleSettings());
         T settings = ModuleSettingsReader.ReadModuleConfig<T>(settingsPath);
-        Trace.TraceInformation(ResourceStrings.GetString(884589769) + ((object)settings != null ? settings.ToString() : null));
+        Trace.TraceInformation(ResourceStrings.GetString(884589769) + (settings != null ? settings.ToString() : null));
         return settings;
     }
     public static void ApplyScopeTimeout(out TimeSpan scopeTimeout)
@@ -26,7 +26,7 @@ internal sealed partial class StartupConfigurator
             bool isScopeRunningTimeoutSet = commonModuleSettings.ScopeRunningTimeout > 0;
             if (isScopeRunningTimeoutSet)
             {
-                scopeTimeout = TimeSpan.FromSeconds((double)commonModuleSettings.ScopeRunningTimeout);
+                scopeTimeout = TimeSpan.FromSeconds(commonModuleSettings.ScopeRunningTimeout);
             }
             else
             {

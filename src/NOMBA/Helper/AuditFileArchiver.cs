@@ -60,8 +60,7 @@ internal sealed class ExclusionList
 
         foreach (DictionaryEntry rule in _filtersList)
         {
-            bool matches = WildcardMatcher.MatchesWildcard(itemValue, (string)rule.Key);
-            if (matches)
+            if (WildcardMatcher.MatchesWildcard(itemValue, (string)rule.Key))
             {
                 return true;
             }
