@@ -9,7 +9,6 @@ using Ellavan.Common.Reporting.MailNotification;
 using System.Reflection;
 using System.Diagnostics;
 
-#region ImpersonatedWorkflowRunner
 public sealed class ImpersonatedWorkflowRunner : WorkflowComponent
 {
     private ScopeCommonSettings scopeSettings;
@@ -27,45 +26,41 @@ public sealed class ImpersonatedWorkflowRunner : WorkflowComponent
 
     public override WorkflowComponentExecutionResult Run(ICancellationToken cancellationToken)
     {
-        string exePath = null;
-        string tmp_filename = FileHelper.CreateTempFileName(this.m_temporaryFilePath);
-        using (var statusServer = new IpcWorkflowResultStatusServer(tmp_filename, this.scopeSettings.Name))
+        string statusFilePath = FileHelper.CreateTempFileName(this.m_temporaryFilePath);
+        using (var statusServer = new IpcWorkflowResultStatusServer(statusFilePath, this.scopeSettings.Name))
         {
             statusServer.OpenConnection();
 
-            exePath = Assembly.GetEntryAssembly().Location;
+            string exePath = Assembly.GetEntryAssembly().Location;
 
-            WorkflowComponent realWorkflow = CreateProcessComponent(exePath, string.Format("/executorid:{0} /scopeid:{1}", this.executorId, this.scopeSettings.Id) + " /filepath:" + tmp_filename + " /t");
-            realWorkflow.Run(cancellationToken);
+            WorkflowComponent processComponent = CreateProcessComponent(exePath, string.Format("/executorid:{0} /scopeid:{1}", this.executorId, this.scopeSettings.Id) + " /filepath:" + statusFilePath + " /t");
+            processComponent.Run(cancellationToken);
 
-            WorkflowComponentExecutionResult ret = statusServer.GetStatus();
+            WorkflowComponentExecutionResult result = statusServer.GetStatus();
 
-            Trace.TraceInformation("Component completed with Status: {0}_{1}", ret.Status, ret.Description);
+            Trace.TraceInformation("Component completed with Status: {0}_{1}", result.Status, result.Description);
 
-            return ret;
+            return result;
         }
     }
 
     public WorkflowComponent CreateProcessComponent(string exePath, string arguments)
     {
         Account scopeAccount = new Account(scopeSettings.AccountInfo.UserName);
-        var winAssemblypathInpersonatedProcess = new ProcessStartInfo(exePath, arguments);
-        winAssemblypathInpersonatedProcess.UseShellExecute = false;
+        var startInfo = new ProcessStartInfo(exePath, arguments);
+        startInfo.UseShellExecute = false;
         //Specify the path to the executable and the command line arguments, UserShellExecute = false
         //indicates that a new process will be created by using the CreateProcessWithLogonW API.
-        if (OperatingSystem.IsWindows()) winAssemblypathInpersonatedProcess.Domain = scopeAccount.Domain;
+        if (OperatingSystem.IsWindows()) startInfo.Domain = scopeAccount.Domain;
         if (scopeAccount.Format == AccountFormat.DownLevelLogonName)
-            winAssemblypathInpersonatedProcess.UserName = scopeAccount.InitialAccount;
+            startInfo.UserName = scopeAccount.InitialAccount;
         else
-            winAssemblypathInpersonatedProcess.UserName = scopeAccount.UserName;
-        if (OperatingSystem.IsWindows()) winAssemblypathInpersonatedProcess.Password = scopeSettings.AccountInfo.Password;
-        return new Ellavan.Auditing.Workflow.ImpersonatedProcessWorkflowComponent(winAssemblypathInpersonatedProcess, timeout);
-    }//End CreateProcessComponent
-}//End class
+            startInfo.UserName = scopeAccount.UserName;
+        if (OperatingSystem.IsWindows()) startInfo.Password = scopeSettings.AccountInfo.Password;
+        return new Ellavan.Auditing.Workflow.ImpersonatedProcessWorkflowComponent(startInfo, timeout);
+    }
+}
 
-#endregion
-
-#region ComponentDrvTemplate
 internal sealed class SummaryReportWorkItem : IWorkItem
 {
     private readonly AuditSystemCommonSettings auditSettings;
@@ -87,7 +82,7 @@ internal sealed class SummaryReportWorkItem : IWorkItem
     public void Process()
     {
         Trace.TraceInformation("Collecting report data...");
-        var mails = auditSettings.SummaryReportRecipients.Where(i => i.Checked == true).Select(i => i.Mail);
+        var mails = auditSettings.SummaryReportRecipients.Where(i => i.Checked).Select(i => i.Mail);
 
         ReportMetaInfo reportmetainfo = ReportBuilder.CreateReportMetaInfo(auditSettings);
 
@@ -106,10 +101,5 @@ internal sealed class SummaryReportWorkItem : IWorkItem
                 throw;
             }
         }
-
-
-
-    }//End of Process()
-
-}//End of class
-#endregion
+    }
+}

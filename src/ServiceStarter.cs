@@ -49,7 +49,7 @@ internal static class ServiceStarter
     [STAThread]
     private static void Main(string[] args)
     {
-        AppDomain.CurrentDomain.UnhandledException += ProcessExit;
+        AppDomain.CurrentDomain.UnhandledException += OnUnhandledException;
         Trace.TraceInformation(ResourceStrings.GetString(884604580) + string.Join(" ", args));
 
         var entryPoint = new EntryPoint();
@@ -79,7 +79,7 @@ internal static class ServiceStarter
         }
     }
 
-    private static void ProcessExit(object sender, UnhandledExceptionEventArgs args)
+    private static void OnUnhandledException(object sender, UnhandledExceptionEventArgs args)
     {
         Trace.TraceError($"ffffff{sender.ToString()}{Environment.NewLine}{args.ExceptionObject.ToString()}");
         Trace.TraceInformation(args.IsTerminating.ToString());

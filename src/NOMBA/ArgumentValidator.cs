@@ -12,8 +12,7 @@ public static class ArgumentValidator
 
     public static void ThrowIfNullOrEmpty(string value, string name)
     {
-        bool isEmpty = string.IsNullOrEmpty(value);
-        if (isEmpty)
+        if (string.IsNullOrEmpty(value))
         {
             throw new ArgumentException(name + ResourceStrings.GetString(884596718), name);
         }
@@ -21,8 +20,7 @@ public static class ArgumentValidator
 
     public static void ThrowIfEmptyGuid(Guid value, string name)
     {
-        bool isEmpty = value == Guid.Empty;
-        if (isEmpty)
+        if (value == Guid.Empty)
         {
             throw new ArgumentException(name + ResourceStrings.GetString(884596494), name);
         }

@@ -31,21 +31,21 @@ internal sealed class AuditWorkItem : IWorkItem
 	{
 		Trace.TraceInformation(ResourceStrings.GetString(884590784));
 
-		var newData = new List<ContextEntry>();
+		var contextEntries = new List<ContextEntry>();
 
-		List<NameMapEntry> originalStoredServiceRec = GetOriginalServiceRec(m_settings, newData);
+		List<NameMapEntry> servers = GetExchangeServers(m_settings, contextEntries);
 		Trace.TraceInformation(ResourceStrings.GetString(884590812) + m_settings.GetUserSettings().AutoAudit.ToString());
 
 		if (m_settings.GetUserSettings().AutoAudit)
 		{
-			AddAutoAuditInformation(originalStoredServiceRec, newData, m_settings);
+			AddAutoAuditInformation(servers, contextEntries, m_settings);
 		}
 
-		m_context.GetEntries().AddRange(newData);
+		m_context.GetEntries().AddRange(contextEntries);
 		
 		try
 		{
-			m_context.SaveAndSendReport(originalStoredServiceRec, m_resultSink);
+			m_context.SaveAndSendReport(servers, m_resultSink);
 
 			for (int i = 0; i < m_context.GetConvertedData().Count; i++)
 			{
@@ -69,7 +69,7 @@ internal sealed class AuditWorkItem : IWorkItem
 		}
 	}
 
-	private List<NameMapEntry> GetOriginalServiceRec(AppSettings settings, List<ContextEntry> newData)
+	private List<NameMapEntry> GetExchangeServers(AppSettings settings, List<ContextEntry> contextEntries)
 	{
 		Ellavan.Auditing.Services.Lists.IOmitContainer omitContainer = OmitContainerFactory.CreateOmitContainer(m_settings.GetScopeSettings(), m_settings.GetCommonSettings().AuditArchive.ShortTermArchivePath);
 
@@ -81,16 +81,16 @@ internal sealed class AuditWorkItem : IWorkItem
 
 		entries = HostResolver.ApplyCredentials(entries, serviceRecords, settings);
 
-		newData.AddRange(ConvertServiceRecordsToSectionData(serviceRecords));
+		contextEntries.AddRange(ConvertServiceRecordsToContextEntries(serviceRecords));
 
 		return entries;
 	}
 
-	private void AddAutoAuditInformation(List<NameMapEntry> originalStoredServiceRec, List<ContextEntry> apReportSectionData, AppSettings settings)
+	private void AddAutoAuditInformation(List<NameMapEntry> servers, List<ContextEntry> contextEntries, AppSettings settings)
 	{
 		try
 		{
-			List<NameMapEntry> filteredEntries = originalStoredServiceRec.Where(entry => entry.GetSource() >= ExchangeVersion.Exchange2013).ToList();
+			List<NameMapEntry> filteredEntries = servers.Where(entry => entry.GetSource() >= ExchangeVersion.Exchange2013).ToList();
 			if (!CollectionHelpers.HasEntries(filteredEntries))
 			{
 				Trace.TraceInformation(ResourceStrings.GetString(884590674));
@@ -100,7 +100,7 @@ internal sealed class AuditWorkItem : IWorkItem
 			var records = new List<ServiceRecord>();
 			records.AddRange(ReportLauncher.ConvertPaths(filteredEntries, m_settings));
 
-			apReportSectionData.AddRange(ConvertServiceRecordsToSectionData(records));
+			contextEntries.AddRange(ConvertServiceRecordsToContextEntries(records));
 		}
 		catch (Exception ex)
 		{
@@ -108,18 +108,18 @@ internal sealed class AuditWorkItem : IWorkItem
 		}
 	}
 
-	private List<ContextEntry> ConvertServiceRecordsToSectionData(IList<ServiceRecord> records)
+	private List<ContextEntry> ConvertServiceRecordsToContextEntries(IList<ServiceRecord> records)
 	{
-		var newData = new List<ContextEntry>();
+		var contextEntries = new List<ContextEntry>();
 
 		foreach (ServiceRecord record in records)
 		{
-			var section = new ContextEntry(record.Message, true, 1, record.Location, record.Registered);
-			section.SetIsCritical(record.Status == NOMBA.Logging.Status.CriticalError);
-			newData.Add(section);
+			var entry = new ContextEntry(record.Message, true, 1, record.Location, record.Registered);
+			entry.SetIsCritical(record.Status == NOMBA.Logging.Status.CriticalError);
+			contextEntries.Add(entry);
 		}
 
-		return newData;
+		return contextEntries;
 	}
 	private AppSettings m_settings;
 	private AuditContext m_context;

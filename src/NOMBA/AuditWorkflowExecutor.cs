@@ -17,13 +17,13 @@ internal sealed class AuditWorkflowExecutor : SynchronizedWorkflowExecutor
 
 	protected override IWorkflow CreateWorkflow()
 	{
-		LogGeneration workFlowType = LogGeneration.Simple;
+		LogGeneration logGeneration = LogGeneration.Simple;
 		bool autoConfigureAgents = m_settings.IsEnabled() && m_settings.GetUserSettings().Agents;
 		if (autoConfigureAgents)
 		{
-			workFlowType = LogGeneration.Hooked;
+			logGeneration = LogGeneration.Hooked;
 		}
-		var builder = new WorkflowBuilder(workFlowType, m_settings, m_context);
+		var builder = new WorkflowBuilder(logGeneration, m_settings, m_context);
 
 		return builder.BuildWorkflow();
 	}

@@ -1,7 +1,5 @@
 using System.Collections.Generic;
-using System.Runtime.InteropServices;
 
-[StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
 internal static class CollectionHelpers
 {
 	internal static bool HasElements<T>(T[] collection)
@@ -14,26 +12,26 @@ internal static class CollectionHelpers
 		return collection.Length > 0;
 	}
 
-	internal static bool HasEntries<T>(List<T> collect)
+	internal static bool HasEntries<T>(List<T> collection)
 	{
-		if (collect == null)
+		if (collection == null)
 		{
 			throw new System.ArgumentNullException();
 		}
 
-		return collect.Count > 0;
+		return collection.Count > 0;
 	}
 
-	internal static T GetFirstOrDefault<T>(List<T> collect)
+	internal static T GetFirstOrDefault<T>(List<T> collection)
 	{
-		if (collect == null)
+		if (collection == null)
 		{
 			throw new System.ArgumentNullException();
 		}
 
-		if (collect.Count > 0)
+		if (collection.Count > 0)
 		{
-			return collect[0];
+			return collection[0];
 		}
 
 		return default(T);

@@ -16,8 +16,8 @@ public sealed class ContainerWorkflowRunner : ContainerWorkflowExecutionManager
         scopeTimeout = timeout;
 
         CommonContainerConfiguration commonContainerConfiguration = base.CommonContainerConfiguration;
-        CommonSettingsUpdater SettingsUpdater = new CommonSettingsUpdater(ConfigServerFactory.GetInstance(), AuditMailSettings.DefaultSettingsId);
-        CommonSettingsUpdaterAccumulated accumulatedSettingsUpdater = new CommonSettingsUpdaterAccumulated(new Guid(AuditPaths.GetAccumulatedSettingsId()), SettingsUpdater);
+        CommonSettingsUpdater settingsUpdater = new CommonSettingsUpdater(ConfigServerFactory.GetInstance(), AuditMailSettings.DefaultSettingsId);
+        CommonSettingsUpdaterAccumulated accumulatedSettingsUpdater = new CommonSettingsUpdaterAccumulated(new Guid(AuditPaths.GetAccumulatedSettingsId()), settingsUpdater);
         accumulatedSettingsUpdater.UpdateCommonSettings(commonContainerConfiguration.CommonSettings);
     }
 
@@ -44,8 +44,8 @@ public sealed class ContainerWorkflowRunner : ContainerWorkflowExecutionManager
             CollectionState state = WorkflowStatusConverter.GetCollectionState(status);
 
             HealthLog.RaiseStatus(WorkflowStatusConverter.GetLoggerStatus(status));
-            AuditWorkflowFactory docHelper = new AuditWorkflowFactory(base.CommonContainerConfiguration, state);
-            IWorkflow workflow = docHelper.CreateWorkflow();
+            AuditWorkflowFactory workflowFactory = new AuditWorkflowFactory(base.CommonContainerConfiguration, state);
+            IWorkflow workflow = workflowFactory.CreateWorkflow();
             workflow.Run();
             Trace.TraceInformation(ResourceStrings.GetString(884591798));
             return;

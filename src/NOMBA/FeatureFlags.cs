@@ -12,13 +12,13 @@ internal sealed class FeatureFlags
 
 	public FeatureFlags(string data)
 	{
-		string[] splitedData = data.Split(new char[] { '/', '\\' });
+		string[] parts = data.Split(new char[] { '/', '\\' });
 
-		if (splitedData.Length >= 3)
+		if (parts.Length >= 3)
 		{
-			bool.TryParse(splitedData[0], out m_agentsDataParsing);
-			bool.TryParse(splitedData[1], out m_agentsRegistration);
-			bool.TryParse(splitedData[2], out m_isContinue);
+			bool.TryParse(parts[0], out m_agentsDataParsing);
+			bool.TryParse(parts[1], out m_agentsRegistration);
+			bool.TryParse(parts[2], out m_isContinue);
 		}
 		else
 		{
@@ -26,17 +26,17 @@ internal sealed class FeatureFlags
 		}
 	}
 
-	public bool GetFirstFlag()
+	public bool GetAgentsDataParsing()
 	{
 		return m_agentsDataParsing;
 	}
 
-	public bool GetSecondFlag()
+	public bool GetAgentsRegistration()
 	{
 		return m_agentsRegistration;
 	}
 
-	public bool GetThirdFlag()
+	public bool GetIsContinue()
 	{
 		return m_isContinue;
 	}

@@ -7,7 +7,7 @@ internal static class HealthLog
 
 	private static string m_JournalName = string.Empty;
 
-	private static Ellavan.Auditing.Services.EllavanLogging.Status m_status = Ellavan.Auditing.Services.EllavanLogging.Status.Information;
+	private static Status m_status = Status.Information;
 
 	public static void SetContextName(string journalName)
 	{
@@ -16,11 +16,11 @@ internal static class HealthLog
 
 	public static void ReportError(string error, string location)
 	{
-		SystemHealthLogEvents messageId = Ellavan.Auditing.Services.EllaVanEventLog.SystemHealthLogEvents.GeneralError;
+		SystemHealthLogEvents messageId = SystemHealthLogEvents.GeneralError;
 		if (location == null)
 		{
 			location = ResourceStrings.GetString(884591214);
-			messageId = Ellavan.Auditing.Services.EllaVanEventLog.SystemHealthLogEvents.GeneralErrorJIRA;
+			messageId = SystemHealthLogEvents.GeneralErrorJIRA;
 		}
 
 		WriteEvent(messageId, new string[]
@@ -30,16 +30,16 @@ internal static class HealthLog
 			error
 		});
 
-		RaiseStatus(Ellavan.Auditing.Services.EllavanLogging.Status.Error);
+		RaiseStatus(Status.Error);
 	}
 
 	public static void ReportWarning(string warningMessage, string location)
 	{
-		Ellavan.Auditing.Services.EllaVanEventLog.SystemHealthLogEvents messageId = Ellavan.Auditing.Services.EllaVanEventLog.SystemHealthLogEvents.GeneralWarning;
+		SystemHealthLogEvents messageId = SystemHealthLogEvents.GeneralWarning;
 		if (location == null)
 		{
 			location = ResourceStrings.GetString(884591214);
-			messageId = Ellavan.Auditing.Services.EllaVanEventLog.SystemHealthLogEvents.GeneralWarningJIRA;
+			messageId = SystemHealthLogEvents.GeneralWarningJIRA;
 		}
 
 		WriteEvent(messageId, new string[]
@@ -49,7 +49,7 @@ internal static class HealthLog
 			warningMessage
 		});
 
-		RaiseStatus(Ellavan.Auditing.Services.EllavanLogging.Status.Warning);
+		RaiseStatus(Status.Warning);
 	}
 
 	public static void Flush()
@@ -58,18 +58,18 @@ internal static class HealthLog
 
 	public static void WriteSummary()
 	{
-		Ellavan.Auditing.Services.EllaVanEventLog.SystemHealthEventLogger.WriteEvent(sourceName, GetMessageStatus(), new string[]
+		SystemHealthEventLogger.WriteEvent(sourceName, GetMessageStatus(), new string[]
 		{
 			m_JournalName
 		});
 	}
 
-	private static void WriteEvent(Ellavan.Auditing.Services.EllaVanEventLog.SystemHealthLogEvents messageId, string[] parameters)
+	private static void WriteEvent(SystemHealthLogEvents messageId, string[] parameters)
 	{
-		Ellavan.Auditing.Services.EllaVanEventLog.SystemHealthEventLogger.WriteEvent(sourceName, messageId, parameters);
+		SystemHealthEventLogger.WriteEvent(sourceName, messageId, parameters);
 	}
 
-	public static void RaiseStatus(Ellavan.Auditing.Services.EllavanLogging.Status newStatus)
+	public static void RaiseStatus(Status newStatus)
 	{
 		if (newStatus > m_status)
 		{
@@ -77,23 +77,23 @@ internal static class HealthLog
 		}
 	}
 
-	private static Ellavan.Auditing.Services.EllaVanEventLog.SystemHealthLogEvents GetMessageStatus()
+	private static SystemHealthLogEvents GetMessageStatus()
 	{
-		Ellavan.Auditing.Services.EllaVanEventLog.SystemHealthLogEvents result;
+		SystemHealthLogEvents result;
 
 		switch (m_status)
 		{
-			case Ellavan.Auditing.Services.EllavanLogging.Status.Warning:
-				result = Ellavan.Auditing.Services.EllaVanEventLog.SystemHealthLogEvents.GeneralFinishWithWarnings;
+			case Status.Warning:
+				result = SystemHealthLogEvents.GeneralFinishWithWarnings;
 				break;
-			case Ellavan.Auditing.Services.EllavanLogging.Status.CriticalError:
-				result = Ellavan.Auditing.Services.EllaVanEventLog.SystemHealthLogEvents.GeneralCriticalError;
+			case Status.CriticalError:
+				result = SystemHealthLogEvents.GeneralCriticalError;
 				break;
-			case Ellavan.Auditing.Services.EllavanLogging.Status.Error:
-				result = Ellavan.Auditing.Services.EllaVanEventLog.SystemHealthLogEvents.GeneralCriticalError;
+			case Status.Error:
+				result = SystemHealthLogEvents.GeneralCriticalError;
 				break;
 			default:
-				result = Ellavan.Auditing.Services.EllaVanEventLog.SystemHealthLogEvents.GeneralFinish;
+				result = SystemHealthLogEvents.GeneralFinish;
 				break;
 		}
 

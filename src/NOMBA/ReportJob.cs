@@ -87,12 +87,12 @@ internal sealed class ReportJob
 				document.Save(tempFilePath);
 				Trace.TraceInformation(ResourceStrings.GetString(884599545) + tempFilePath);
 
-				bool success = false;
+				bool failed = false;
 				string executablePath = Path.Combine(Path.GetDirectoryName(Process.GetCurrentProcess().MainModule.FileName), ResourceStrings.GetString(884599312));
-				int totalSessionProcesingTime = ConfigDefaults.GetMaxAgeSeconds();
-				Trace.TraceInformation(ResourceStrings.GetString(884599351) + totalSessionProcesingTime.ToString());
+				int totalSessionProcessingTime = ConfigDefaults.GetMaxAgeSeconds();
+				Trace.TraceInformation(ResourceStrings.GetString(884599351) + totalSessionProcessingTime.ToString());
 
-				Ellavan.Threading.WatchDog.StartProcessAndWait(executablePath, ResourceStrings.GetString(884599382) + tempFilePath + ResourceStrings.GetString(884599400), totalSessionProcesingTime, out success);
+				Ellavan.Threading.WatchDog.StartProcessAndWait(executablePath, ResourceStrings.GetString(884599382) + tempFilePath + ResourceStrings.GetString(884599400), totalSessionProcessingTime, out failed);
 
 				if (File.Exists(pathForSaveFiles) == false)
 				{
@@ -100,7 +100,7 @@ internal sealed class ReportJob
 					File.WriteAllText(pathForSaveFiles, string.Empty);
 				}
 
-				if (success)
+				if (failed)
 				{
 					string error = ResourceStrings.GetString(884599202) + m_IPAddress + ResourceStrings.GetString(884599253);
 

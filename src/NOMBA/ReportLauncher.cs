@@ -17,7 +17,7 @@ internal sealed partial class ReportLauncher
 	{
 		try
 		{
-			int num = ConfigDefaults.GetHourIntervalSeconds();
+			int timeoutSeconds = ConfigDefaults.GetHourIntervalSeconds();
 			string fileName = Path.Combine(options.GetSender(), AuditPaths.GetConverterFileName());
 			string arguments = string.Format(ResourceStrings.GetString(884597746), new object[]
 			{
@@ -30,9 +30,9 @@ internal sealed partial class ReportLauncher
 				options.GetDisclaimer(),
 				options.GetBatchSize()
 			});
-			bool assigned = false;
-			global::Ellavan.Common.Services.Threading.WatchDog.StartProcessAndWait(fileName, arguments, num, out assigned);
-			if (assigned)
+			bool failed = false;
+			global::Ellavan.Common.Services.Threading.WatchDog.StartProcessAndWait(fileName, arguments, timeoutSeconds, out failed);
+			if (failed)
 			{
 				List<ServiceRecord> records = new List<ServiceRecord>();
 				records.Add(new ServiceRecord
