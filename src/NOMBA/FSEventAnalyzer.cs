@@ -115,19 +115,19 @@ namespace NOMBA {
         public void ProcessLogEntry(NOMBAChanges changes, ELEntry ele) {
             if (ele.m_eventid < 0) return;
             if (ele.m_eventid == 1016) {
-                System.Collections.ArrayList item = null;
+                System.Collections.ArrayList computerChanges = null;
                 if (changes.nomba_changes.Contains(ele.m_Computer)) {
-                    item = (System.Collections.ArrayList)changes.nomba_changes[ele.m_Computer];
+                    computerChanges = (System.Collections.ArrayList)changes.nomba_changes[ele.m_Computer];
                 } else {
-                    item = new System.Collections.ArrayList();
-                    changes.nomba_changes[ele.m_Computer] = item;
+                    computerChanges = new System.Collections.ArrayList();
+                    changes.nomba_changes[ele.m_Computer] = computerChanges;
                 }
                 NOMBAElem elem = new NOMBAElem();
                 elem.m_Caller = ele.m_Caller;
                 elem.m_Owner = ele.m_Owner;
                 elem.m_time = ele.m_dt;
                 elem.m_ChangeType = ChangeType.ctMBAccess;
-                item.Add(elem);
+                computerChanges.Add(elem);
             }
         }
 

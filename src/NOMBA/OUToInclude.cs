@@ -52,9 +52,9 @@ namespace NOMBA
                 throw ex;
             }
 
-            DirectoryEntry obj = result.GetDirectoryEntry();
-            obj.RefreshCache(new string[] { CANONICALNAME });
-            string canonicalName = (string)obj.Properties[CANONICALNAME][0];
+            DirectoryEntry accountEntry = result.GetDirectoryEntry();
+            accountEntry.RefreshCache(new string[] { CANONICALNAME });
+            string canonicalName = (string)accountEntry.Properties[CANONICALNAME][0];
 
             cash[item] = canonicalName;
             return UserIsIncludeList(canonicalName);
@@ -64,11 +64,10 @@ namespace NOMBA
         {
             foreach (string ou in ti.lstOUs)
             {
-                string s = ou;
-                string item = s;
-                if(s.LastIndexOf('/') != s.Length - 1)
-                item = item + "/";
-               if (canonicalName.ToUpper().Contains(item.ToUpper()))
+                string ouPath = ou;
+                if(ou.LastIndexOf('/') != ou.Length - 1)
+                ouPath = ouPath + "/";
+               if (canonicalName.ToUpper().Contains(ouPath.ToUpper()))
                 {
                     return true;
                 }
