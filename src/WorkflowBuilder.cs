@@ -13,12 +13,12 @@ using NOMBA.DataModel;
 internal sealed class WorkflowBuilder
 {
     private readonly LogGeneration _logGeneration;
-    private readonly AuditContext _monitor;
+    private readonly AuditContext _context;
     private readonly AppSettings _settings;
-    public WorkflowBuilder(LogGeneration logGeneration, AppSettings settings, AuditContext monitor)
+    public WorkflowBuilder(LogGeneration logGeneration, AppSettings settings, AuditContext context)
     {
         _logGeneration = logGeneration;
-        _monitor = monitor;
+        _context = context;
         _settings = settings;
     }
     public IWorkflow BuildWorkflow()
@@ -31,9 +31,9 @@ internal sealed class WorkflowBuilder
         }
         var compositeWorkflow = new CompositeWorkflow();
         var resultSink = new ResultSink();
-        compositeWorkflow.AddWorkflow(new Ellavan.Auditing.Workflow.Workflow(new AuditWorkItem(_settings, _monitor, resultSink), true));
+        compositeWorkflow.AddWorkflow(new Ellavan.Auditing.Workflow.Workflow(new AuditWorkItem(_settings, _context, resultSink), true));
         var exceptionHandler = new ScopeWorkflowErrorHandler(
-            _monitor, _settings.GetScopeSettings().Name);
+            _context, _settings.GetScopeSettings().Name);
         var checkUtcTime = DateTime.UtcNow;
         var auditArchivePath = new ArchivePaths(_settings.GetCommonSettings().AuditArchive.ShortTermArchivePath);
         var streamingFolderPath = Path.Combine(Path.Combine(auditArchivePath.GetStagingFolder(), ".Logs"), _settings.GetScopeSettings().Id.ToString("D"));
@@ -57,16 +57,16 @@ internal sealed class WorkflowBuilder
         {
             Directory.CreateDirectory(subscriptionLogFolderPath);
         }
-        var logFilePathBulider = new SafeFileRepositoryManager(subscriptionLogFolderPath);
-        var subscriptionlogFilePath = logFilePathBulider.CreateFilePath(checkUtcTime);
-        streamingWorkflowBuilder.Handlers.Add(StorageHandlerFor(subscriptionlogFilePath));
+        var logFilePathBuilder = new SafeFileRepositoryManager(subscriptionLogFolderPath);
+        var subscriptionLogFilePath = logFilePathBuilder.CreateFilePath(checkUtcTime);
+        streamingWorkflowBuilder.Handlers.Add(StorageHandlerFor(subscriptionLogFilePath));
         compositeWorkflow.AddWorkflow(streamingWorkflowBuilder.CreateWorkflow());
 
-        var clearStorageWorkItem = new ActionWorkItem(
+        var healthReportWorkItem = new ActionWorkItem(
             () =>
             {
-                _monitor.GetEntries().Sort();
-                foreach (var item in _monitor.GetEntries())
+                _context.GetEntries().Sort();
+                foreach (var item in _context.GetEntries())
                 {
                     if (item.IsError())
                     {
@@ -88,20 +88,20 @@ internal sealed class WorkflowBuilder
             storageWorkflowBuilder.Handlers.Add(UploadHandlerFor(storageFilePath));
             compositeWorkflow.AddWorkflow(storageWorkflowBuilder.CreateWorkflow());
         }
-        compositeWorkflow.AddWorkflow(new Ellavan.Auditing.Workflow.Workflow(clearStorageWorkItem, true));
+        compositeWorkflow.AddWorkflow(new Ellavan.Auditing.Workflow.Workflow(healthReportWorkItem, true));
         return compositeWorkflow;
     }
     private IAuditDataProvider<Change> ProviderFor(ResultSink resultSink)
     {
         Trace.TraceInformation("Creating the provider that will produce audit records");
         var identityParser = new IdentityParser();
-        IAuditDataProvider<Change> provider = new MailboxAuditDataProvider(_logGeneration, _monitor, _settings, resultSink, identityParser);
+        IAuditDataProvider<Change> provider = new MailboxAuditDataProvider(_logGeneration, _context, _settings, resultSink, identityParser);
         return provider;
     }
     private AuditDataHandler<Change> HandlerFor(string fileName)
     {
         var handlerName = "Console Output handler for " + Path.GetFileNameWithoutExtension(fileName);
-        AuditDataHandler<Change> handler = new ChangeSummaryHandler(_settings, _monitor);
+        AuditDataHandler<Change> handler = new ChangeSummaryHandler(_settings, _context);
         handler.Name = handlerName;
         return handler;
     }
@@ -110,7 +110,7 @@ internal sealed class WorkflowBuilder
         var handlerName = "Report Handler for " + Path.GetFileNameWithoutExtension(fileName);
         var auditArchivePath = new ArchivePaths(_settings.GetCommonSettings().AuditArchive.ShortTermArchivePath);
         var shortTermArchivePath = auditArchivePath.GetContainerSubfolder(_settings.GetUserSettings().ContainerId);
-        AuditDataHandler<Change> handler = new ChangeSummaryHandler(_settings, _monitor) { Name = handlerName };
+        AuditDataHandler<Change> handler = new ChangeSummaryHandler(_settings, _context) { Name = handlerName };
         return handler;
     }
     private static AuditDataHandler<Change> StorageHandlerFor(string fileName)
