@@ -45,13 +45,13 @@ internal sealed class AuditWorkItem : IWorkItem
 		
 		try
 		{
-			m_context.SaveAndSendReport(servers, m_resultSink);
+			m_context.CollectLogs(servers, m_resultSink);
 
-			for (int i = 0; i < m_context.GetConvertedData().Count; i++)
+			for (int i = 0; i < m_context.GetCollectedServers().Count; i++)
 			{
 				try
 				{
-					m_context.ExportLogsAgents(m_context.GetConvertedData()[i], 30, m_settings.IsEnabled(), m_settings.GetUserSettings().Agents);
+					m_context.SaveLastRecordsAndCleanUp(m_context.GetCollectedServers()[i], 30, m_settings.IsEnabled(), m_settings.GetUserSettings().Agents);
 				}
 				catch (Exception ex)
 				{

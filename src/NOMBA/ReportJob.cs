@@ -34,7 +34,7 @@ internal sealed class ReportJob
 
 		m_doneEvent = manualResetEvent;
 
-		m_filePath = new AuditContext(m_settings).GetAuditPathsFolder(m_computerName, false);
+		m_filePath = new AuditContext(m_settings).GetLogIndexPath(m_computerName, false);
 		m_powerShellScriptPath = powerShellScriptPath;
 	}
 
@@ -48,7 +48,7 @@ internal sealed class ReportJob
 		Trace.TraceInformation(ResourceStrings.GetString(884597814) + m_IPAddress);
 		string tempFilePath = Path.GetTempFileName();
 
-		string pathForSaveFiles = Path.Combine(new AuditContext(m_settings).GetAuditPathsSelectedHostFolder(m_computerName, false), FileTimeUtils.FormatRecord(m_computerName, ResourceStrings.GetString(884597839), 1u, DateTime.Now, 1u, DateTime.Now));
+		string pathForSaveFiles = Path.Combine(new AuditContext(m_settings).GetHostFolder(m_computerName, false), FileTimeUtils.FormatRecord(m_computerName, ResourceStrings.GetString(884597839), 1u, DateTime.Now, 1u, DateTime.Now));
 
 		try
 		{

@@ -17,7 +17,7 @@ internal sealed class AuditContext
     private readonly AppSettings settings;
     private readonly List<ContextEntry> entries = new List<ContextEntry>();
     private readonly List<string> sourcePaths = new List<string>();
-    private readonly List<NameMapEntry> convertedData = new List<NameMapEntry>();
+    private readonly List<NameMapEntry> collectedServers = new List<NameMapEntry>();
 
     public AuditContext(AppSettings settings)
     {
@@ -31,7 +31,7 @@ internal sealed class AuditContext
     public List<string> GetSourcePaths() => sourcePaths;
 
     // The servers whose logs this run collected.
-    public List<NameMapEntry> GetConvertedData() => convertedData;
+    public List<NameMapEntry> GetCollectedServers() => collectedServers;
 
     public static string GetFileSuffix(bool hook) => hook ? ".evtidx" : ".idx";
 
@@ -63,7 +63,7 @@ internal sealed class AuditContext
         }
     }
 
-    public string GetAuditPathsSelectedHostFolder(string host, bool hook)
+    public string GetHostFolder(string host, bool hook)
     {
         string folder = Path.Combine(new ArchivePaths(settings.GetCommonSettings().AuditArchive.ShortTermArchivePath).GetStagingFolder(),
             settings.GetScopeSettings().Id.ToString("D"), host.ToLowerInvariant());
@@ -71,11 +71,11 @@ internal sealed class AuditContext
         return folder;
     }
 
-    public string GetAuditPathsFolder(string host, bool hook) => Path.Combine(GetAuditPathsSelectedHostFolder(host, hook), host.ToLowerInvariant() + GetFileSuffix(hook));
+    public string GetLogIndexPath(string host, bool hook) => Path.Combine(GetHostFolder(host, hook), host.ToLowerInvariant() + GetFileSuffix(hook));
 
     // Runs the collector for every server (one ReportJob each, on the thread pool), lists the logs they wrote for
     // SourceScanner and hands the records seen on the previous run to the sink.
-    public void SaveAndSendReport(List<NameMapEntry> servers, ResultSink resultSink)
+    public void CollectLogs(List<NameMapEntry> servers, ResultSink resultSink)
     {
         string script = NombaSettingsManager.Current?.GetValue("PowerShellScript", string.Empty) ?? string.Empty;
         var jobs = new List<ReportJob>();
@@ -98,7 +98,7 @@ internal sealed class AuditContext
             {
                 sourcePaths.Add(eventLogIndex);
             }
-            convertedData.Add(servers[i]);
+            collectedServers.Add(servers[i]);
             resultSink.Add(ReadState(host));
         }
         Trace.TraceInformation("Collected the logs of {0} server(s): {1}", servers.Count, string.Join(", ", sourcePaths));
@@ -107,12 +107,12 @@ internal sealed class AuditContext
     // Lists the event-log files the collector wrote beside its data files in an open index (read as ServerConfig lines).
     private string WriteEventLogIndex(string host)
     {
-        string index = GetAuditPathsFolder(host, true);
+        string index = GetLogIndexPath(host, true);
         File.Delete(index);
         HashSet<string> listed;
         try
         {
-            listed = new HashSet<string>(LogFile.ReadLogFile(GetAuditPathsFolder(host, false), LogGeneration.Simple).GetRelatedPaths());
+            listed = new HashSet<string>(LogFile.ReadLogFile(GetLogIndexPath(host, false), LogGeneration.Simple).GetRelatedPaths());
         }
         catch (Exception ex)
         {
@@ -136,7 +136,7 @@ internal sealed class AuditContext
     private Dictionary<string, IDictionary<string, string>> ReadState(string host)
     {
         var state = new Dictionary<string, IDictionary<string, string>>(StringComparer.OrdinalIgnoreCase);
-        foreach (string line in TextFileHelper.ReadLines(Path.Combine(GetAuditPathsSelectedHostFolder(host, false), StateFileName)))
+        foreach (string line in TextFileHelper.ReadLines(Path.Combine(GetHostFolder(host, false), StateFileName)))
         {
             string[] parts = line.Split('\t');
             if (parts.Length == 3)
@@ -149,14 +149,14 @@ internal sealed class AuditContext
 
     // Saves the last record of each mailbox in the server's logs of this run (the next run's seen records) and
     // deletes the server's collected files older than the given number of days.
-    public void ExportLogsAgents(NameMapEntry server, int days, bool enabled, bool agents)
+    public void SaveLastRecordsAndCleanUp(NameMapEntry server, int days, bool enabled, bool agents)
     {
         string host = server.GetValue();
-        string folder = GetAuditPathsSelectedHostFolder(host, false);
+        string folder = GetHostFolder(host, false);
         var state = ReadState(host);
         LogGeneration generation = enabled && agents ? LogGeneration.Hooked : LogGeneration.Simple;
         var files = new List<LogFileInfo>();
-        foreach (string index in new[] { GetAuditPathsFolder(host, false), GetAuditPathsFolder(host, true) }.Where(File.Exists))
+        foreach (string index in new[] { GetLogIndexPath(host, false), GetLogIndexPath(host, true) }.Where(File.Exists))
         {
             LogFile log = LogFile.ReadLogFile(index, generation);
             foreach (string path in log.GetRelatedPaths())
