@@ -67,7 +67,7 @@ internal static class ServiceStarter
             ArgumentsTraceHelper.TraceArguments(args);
             StartupConfigurator.ApplyThreadPoolLimits();
             var worker = new ContainerScopeJob(arg.ContainerId, arg.ScopeItemId, arg.ErrorFileName);
-            worker.DataProcessingItem();
+            worker.Run();
         }
         else
         {

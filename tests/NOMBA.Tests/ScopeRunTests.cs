@@ -77,7 +77,7 @@ public class ScopeRunTests
     {
         var host = new StandInHost(root => root.Descendants("NOMBA").Single().SetAttributeValue("Enabled", "false"));
 
-        new ContainerScopeJob(StandInHost.ContainerId, StandInHost.ScopeId, Path.Combine(host.Root, "status.txt")).DataProcessingItem();
+        new ContainerScopeJob(StandInHost.ContainerId, StandInHost.ScopeId, Path.Combine(host.Root, "status.txt")).Run();
 
         Assert.Empty(host.Files(host.AuditCore));
         Assert.Empty(host.Files(new ArchivePaths(host.Archive).GetWorkingFolder(StandInHost.ScopeId)));

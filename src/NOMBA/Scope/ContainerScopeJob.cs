@@ -20,7 +20,7 @@ internal sealed class ContainerScopeJob
         this.statusFilePath = statusFilePath;
     }
 
-    public void DataProcessingItem()
+    public void Run()
     {
         WorkflowComponentStatus status;
         string description;
