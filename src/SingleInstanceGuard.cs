@@ -10,7 +10,7 @@ public sealed class SingleInstanceGuard : IDisposable
 		bool result = false;
 		try
 		{
-			this.mutex = global::System.Threading.Mutex.OpenExisting(mutexName);
+			this.mutex = Mutex.OpenExisting(mutexName);
 			if (!this.mutex.WaitOne(100))
 			{
 				this.mutex.Close();
@@ -54,7 +54,7 @@ public sealed class SingleInstanceGuard : IDisposable
 		this.name = name;
 	}
 
-	private global::System.Threading.Mutex mutex;
+	private Mutex mutex;
 
 	private string name;
 }
