@@ -6,23 +6,23 @@ using Ellavan.ADA.Powershell.Helper.MailboxAuditLog.IdentityParser;
 
 public static class AuditEventExtensions
 {
-    public static IEnumerable<AuditRecord> FilterAuditEvents(this IEnumerable<AuditRecord> sourceRecords, IDictionary<string, CacheEntry> dbLastRecords, IIdentityParser guidParser)
+    public static IEnumerable<AuditRecord> FilterAuditEvents(this IEnumerable<AuditRecord> sourceRecords, IDictionary<string, CacheEntry> dbLastRecords, IIdentityParser identityParser)
     {
         var lastEventInfoCache = new Dictionary<Guid, AuditEventExtendedInfo>(8);
         foreach (AuditRecord record in sourceRecords)
         {
-            CacheEntry last;
+            CacheEntry lastRecord;
 
-            if (dbLastRecords.TryGetValue(record.GetServer(), out last))
+            if (dbLastRecords.TryGetValue(record.GetServer(), out lastRecord))
             {
-                bool isDuplicateRecord = last.GetTimestamp() > record.GetTimestamp() || record.GetWorkstation().Equals(last.GetValue());
+                bool isDuplicateRecord = lastRecord.GetTimestamp() > record.GetTimestamp() || record.GetWorkstation().Equals(lastRecord.GetValue());
                 if (isDuplicateRecord)
                 {
                     Trace.TraceInformation(ResourceStrings.GetString(884592552) + record.GetWorkstation() + ResourceStrings.GetString(884592579));
                     continue;
                 }
 
-                if (last.GetTimestamp() == record.GetTimestamp())
+                if (lastRecord.GetTimestamp() == record.GetTimestamp())
                 {
                     Guid guid;
                     bool isValidMailboxGuid = Guid.TryParse(record.GetServer(), out guid);
@@ -32,12 +32,12 @@ public static class AuditEventExtensions
                         bool recordAlreadyPresent = lastEventInfoCache.TryGetValue(guid, out cachedExtendedInfo);
                         if (!recordAlreadyPresent)
                         {
-                            cachedExtendedInfo = guidParser.Parse(last.GetValue(), guid);
+                            cachedExtendedInfo = identityParser.Parse(lastRecord.GetValue(), guid);
                             lastEventInfoCache.Add(guid, cachedExtendedInfo);
                         }
-                        AuditEventExtendedInfo iterationExtendedInfo = guidParser.Parse(record.GetWorkstation(), guid);
+                        AuditEventExtendedInfo recordExtendedInfo = identityParser.Parse(record.GetWorkstation(), guid);
 
-                        if (cachedExtendedInfo.Counter > iterationExtendedInfo.Counter)
+                        if (cachedExtendedInfo.Counter > recordExtendedInfo.Counter)
                         {
                             Trace.TraceInformation(ResourceStrings.GetString(884592552) + record.GetWorkstation() + ResourceStrings.GetString(884592579));
                             continue;

@@ -45,12 +45,11 @@ internal sealed class DumpFileEntry : IComparable
     {
         var other = (DumpFileEntry)obj;
 
-        int idComparison = m_category.CompareTo(other.GetCategory());
-        bool areScopesDifferent = idComparison != 0;
+        int categoryComparison = m_category.CompareTo(other.GetCategory());
 
-        if (areScopesDifferent)
+        if (categoryComparison != 0)
         {
-            return idComparison;
+            return categoryComparison;
         }
 
         return m_timestamp.CompareTo(other.GetTimestamp());

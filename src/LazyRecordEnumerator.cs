@@ -23,14 +23,14 @@ internal sealed class LazyRecordEnumerator : IDisposable
 
     private ITryResolver CreateResolver(AppSettings settings)
     {
-        var mailboxes = InstanceFactory<DirectoryAccountReader>.Create().QueryAllAccounts(settings.GetScopeSettings().Name, settings.GetScopeSettings().AccountInfo.UserName, settings.GetScopeSettings().AccountInfo.Password);
-        var entries = mailboxes.Select(mailbox =>
+        var servers = InstanceFactory<DirectoryAccountReader>.Create().QueryAllAccounts(settings.GetScopeSettings().Name, settings.GetScopeSettings().AccountInfo.UserName, settings.GetScopeSettings().AccountInfo.Password);
+        var entries = servers.Select(server =>
         {
             var entry = new NameMapEntry();
-            entry.SetSource(mailbox.GetExchangeVersion());
-            entry.SetValue(mailbox.FormatKey());
-            entry.SetKey(mailbox.GetAlias());
-            entry.SetLabel(mailbox.GetSuffix());
+            entry.SetSource(server.GetExchangeVersion());
+            entry.SetValue(server.FormatKey());
+            entry.SetKey(server.GetAlias());
+            entry.SetLabel(server.GetSuffix());
             return entry;
         });
         return new TranslationTable(entries);
@@ -45,9 +45,9 @@ internal sealed class LazyRecordEnumerator : IDisposable
 
         enumerator.MoveNext();
         var current = enumerator.Current;
-        if (current != null && resolver.Value.TryResolve(current.GetClientAddress(), out var Domain))
+        if (current != null && resolver.Value.TryResolve(current.GetClientAddress(), out var serverName))
         {
-            current.SetErrorDetail(Domain);
+            current.SetErrorDetail(serverName);
         }
 
         return current;

@@ -20,7 +20,7 @@ internal sealed class LogFile : IComparable<LogFile>
     }
 
     public LogGeneration GetGeneration() {
-        return lgType;
+        return generation;
     }
 
     public string GetFilePath() {
@@ -32,8 +32,7 @@ internal sealed class LogFile : IComparable<LogFile>
     }
 
     public bool GetIsClosed() {
-        LogFile abs = this;
-        return abs.isClosed;
+        return isClosed;
     }
 
     private void SetIsClosed(bool closed) {
@@ -44,28 +43,28 @@ internal sealed class LogFile : IComparable<LogFile>
         return originalPath;
     }
 
-    public void SetOriginalPath(string f) {
-        originalPath = f;
+    public void SetOriginalPath(string path) {
+        originalPath = path;
     }
 
     public List<string> GetRelatedPaths() {
-        return hookfiles;
+        return relatedPaths;
     }
 
     public LogSummary GetSummary() {
-        return hookedBlob;
+        return summary;
     }
     
     public bool HasNoRelatedPaths()
     {
-        return hookfiles.Count == 0;
+        return relatedPaths.Count == 0;
     }
 
     public void DeleteFiles()
     {
         DeleteFile(realPath);
         DeleteFile(originalPath);
-        foreach (string path in hookfiles)
+        foreach (string path in relatedPaths)
         {
             DeleteFile(path);
             DeleteFile(path + ResourceStrings.GetString(884598052));
@@ -75,27 +74,26 @@ internal sealed class LogFile : IComparable<LogFile>
 
     private void DeleteFile(string path)
     {
-        bool flag = default;
-        Exception e = default;
+        bool failed = default;
+        Exception error = default;
         try
         {
-            bool flag2 = !string.IsNullOrEmpty(path) && File.Exists(path);
-            if (flag2)
+            if (!string.IsNullOrEmpty(path) && File.Exists(path))
             {
                 File.Delete(path);
             }
         }
         catch (Exception ex)
         {
-            flag = true;
-            e = ex;
+            failed = true;
+            error = ex;
         }
-        if (flag)
+        if (failed)
         {
             Trace.TraceWarning(ResourceStrings.GetString(884598071), new object[]
             {
                 realPath,
-                e.ToString()
+                error.ToString()
             });
         }
     }
@@ -105,52 +103,48 @@ internal sealed class LogFile : IComparable<LogFile>
         return creationTime.ToLocalTime().ToString();
     }
 
-    public static LogFile ReadLogFile(string realpath, LogGeneration lgType)
+    public static LogFile ReadLogFile(string indexPath, LogGeneration generation)
     {
-        LogFile be = new LogFile();
-        string fileName = Path.GetFileName(realpath);
-        string directoryName = Path.GetDirectoryName(realpath);
-        be.originalPath = realpath;
-        be.realPath = Path.Combine(directoryName, fileName + ResourceStrings.GetString(884598110));
-        be.creationTime = AuditContext.ParseTimestamp(fileName);
-        be.lgType = lgType;
-        using (StreamReader streamReader = File.OpenText(realpath))
+        LogFile logFile = new LogFile();
+        string fileName = Path.GetFileName(indexPath);
+        string directoryName = Path.GetDirectoryName(indexPath);
+        logFile.originalPath = indexPath;
+        logFile.realPath = Path.Combine(directoryName, fileName + ResourceStrings.GetString(884598110));
+        logFile.creationTime = AuditContext.ParseTimestamp(fileName);
+        logFile.generation = generation;
+        using (StreamReader streamReader = File.OpenText(indexPath))
         {
             while (!streamReader.EndOfStream)
             {
-                string text = streamReader.ReadLine().Trim();
-                bool flag2 = text == ResourceStrings.GetString(884598128);
-                if (flag2)
+                string line = streamReader.ReadLine().Trim();
+                if (line == ResourceStrings.GetString(884598128))
                 {
-                    be.SetIsClosed(true);
+                    logFile.SetIsClosed(true);
                 }
                 else
                 {
-                    bool flag3 = !string.IsNullOrEmpty(text);
-                    if (flag3)
+                    if (!string.IsNullOrEmpty(line))
                     {
-                        LogSummary hookedSE = LogSummary.CreateEmpty();
-                        bool flag4 = text.StartsWith(ResourceStrings.GetString(884598143));
-                        if (flag4)
+                        LogSummary lineSummary = LogSummary.CreateEmpty();
+                        if (line.StartsWith(ResourceStrings.GetString(884598143)))
                         {
-                            hookedSE = LogSummary.Parse(text.Substring(2));
+                            lineSummary = LogSummary.Parse(line.Substring(2));
                         }
                         else
                         {
-                            be.hookfiles.Add(Path.Combine(directoryName, text));
-                            hookedSE = LogSummary.Parse(text);
+                            logFile.relatedPaths.Add(Path.Combine(directoryName, line));
+                            lineSummary = LogSummary.Parse(line);
                         }
 
-                        bool flag6 = (be.hookedBlob.GetSize() == 0u) || (hookedSE.GetTimestamp().Ticks > be.hookedBlob.GetTimestamp().Ticks);
-                        if (flag6)
+                        if ((logFile.summary.GetSize() == 0u) || (lineSummary.GetTimestamp().Ticks > logFile.summary.GetTimestamp().Ticks))
                         {
-                            be.hookedBlob = hookedSE;
+                            logFile.summary = lineSummary;
                         }
                     }
                 }
             }
         }
-        return be;
+        return logFile;
     }
 
     public static string FindLatestPath(string rootFilesFolder, bool hook, string name, bool hooked)
@@ -158,29 +152,28 @@ internal sealed class LogFile : IComparable<LogFile>
         string path = Path.Combine(rootFilesFolder, (hooked ? ResourceStrings.GetString(884597915) : ResourceStrings.GetString(884597896)) + name);
         List<LogFile> logs = new List<LogFile>();
         logs.AddRange(ReadDirectory(hook, path, LogGeneration.Hooked));
-        string text = string.Empty;
-        DateTime t = DateTime.MinValue;
-        foreach (LogFile b in logs)
+        string latestPath = string.Empty;
+        DateTime latestTime = DateTime.MinValue;
+        foreach (LogFile logFile in logs)
         {
-            bool flag = b.GetTimestamp() > t;
-            if (flag)
+            if (logFile.GetTimestamp() > latestTime)
             {
-                t = b.GetTimestamp();
-                text = ((b.GetRelatedPaths().Count > 0) ? b.GetRelatedPaths()[0] : text);
+                latestTime = logFile.GetTimestamp();
+                latestPath = ((logFile.GetRelatedPaths().Count > 0) ? logFile.GetRelatedPaths()[0] : latestPath);
             }
         }
-        return text;
+        return latestPath;
     }
 
     public static List<LogFile> GetLogFiles(string basepath, bool hook, string name)
     {
-        string path = Path.Combine(basepath, name);
-        string path2 = Path.Combine(basepath, ResourceStrings.GetString(884597896) + name);
-        string path3 = Path.Combine(basepath, ResourceStrings.GetString(884597915) + name);
+        string oldPath = Path.Combine(basepath, name);
+        string simplePath = Path.Combine(basepath, ResourceStrings.GetString(884597896) + name);
+        string hookedPath = Path.Combine(basepath, ResourceStrings.GetString(884597915) + name);
         List<LogFile> list = new List<LogFile>();
-        list.AddRange(ReadDirectory(hook, path, LogGeneration.Old));
-        list.AddRange(ReadDirectory(hook, path2, LogGeneration.Simple));
-        list.AddRange(ReadDirectory(hook, path3, LogGeneration.Hooked));
+        list.AddRange(ReadDirectory(hook, oldPath, LogGeneration.Old));
+        list.AddRange(ReadDirectory(hook, simplePath, LogGeneration.Simple));
+        list.AddRange(ReadDirectory(hook, hookedPath, LogGeneration.Hooked));
         return list;
     }
 
@@ -189,21 +182,20 @@ internal sealed class LogFile : IComparable<LogFile>
         List<LogFile> list = new List<LogFile>();
         try
         {
-            bool flag = Directory.Exists(path);
-            if (flag)
+            if (Directory.Exists(path))
             {
                 string[] files = Directory.GetFiles(path, ResourceStrings.GetString(884597934) + AuditContext.GetFileSuffix(hook), SearchOption.TopDirectoryOnly);
-                foreach (string realPath in files)
+                foreach (string indexPath in files)
                 {
                     try
                     {
-                        list.Add(ReadLogFile(realPath, logGen));
+                        list.Add(ReadLogFile(indexPath, logGen));
                     }
                     catch (Exception ex)
                     {
                         Trace.TraceWarning(ResourceStrings.GetString(884597943), new object[]
                         {
-                            realPath,
+                            indexPath,
                             ex.Message
                         });
                     }
@@ -218,9 +210,8 @@ internal sealed class LogFile : IComparable<LogFile>
 
     public int CompareTo(LogFile other)
     {
-        bool flag = other == null;
         int result;
-        if (flag)
+        if (other == null)
         {
             result = 1;
         }
@@ -233,49 +224,44 @@ internal sealed class LogFile : IComparable<LogFile>
 
     public override bool Equals(object obj)
     {
-        bool flag = false;
-        bool flag2 = obj == null || !(obj is LogFile);
         bool result;
-        if (flag2)
+        if (obj == null || !(obj is LogFile))
         {
-            result = flag;
+            result = false;
         }
         else
         {
-            LogFile be = (LogFile)obj;
-            bool flag3 = hookfiles != null && be != null && be.hookfiles != null;
-            if (flag3)
+            LogFile other = (LogFile)obj;
+            if (relatedPaths != null && other != null && other.relatedPaths != null)
             {
-                List<string> list = null;
-                List<string> list2 = null;
-                bool flag4 = hookfiles.Count > be.hookfiles.Count;
-                if (flag4)
+                List<string> longerPaths = null;
+                List<string> shorterPaths = null;
+                if (relatedPaths.Count > other.relatedPaths.Count)
                 {
-                    list = hookfiles;
-                    list2 = be.hookfiles;
+                    longerPaths = relatedPaths;
+                    shorterPaths = other.relatedPaths;
                 }
                 else
                 {
-                    list2 = hookfiles;
-                    list = be.hookfiles;
+                    shorterPaths = relatedPaths;
+                    longerPaths = other.relatedPaths;
                 }
-                foreach (string item in list)
+                foreach (string path in longerPaths)
                 {
-                    if (!list2.Contains(item))
+                    if (!shorterPaths.Contains(path))
                     {
-                        result = flag;
+                        result = false;
                         return result;
                     }
                 }
             }
-            bool flag6 = realPath == be.realPath && lgType == be.lgType && originalPath == be.originalPath && creationTime == be.creationTime;
-            if (flag6)
+            if (realPath == other.realPath && generation == other.generation && originalPath == other.originalPath && creationTime == other.creationTime)
             {
                 result = true;
             }
             else
             {
-                result = flag;
+                result = false;
             }
         }
         return result;
@@ -286,16 +272,15 @@ internal sealed class LogFile : IComparable<LogFile>
         return originalPath.GetHashCode();
     }
 
-    internal static LogSummary ComputeSummary(string rootFilesFolder, bool hook, string mailbox, string insName, LogGeneration lgen)
+    internal static LogSummary ComputeSummary(string rootFilesFolder, bool hook, string mailbox, string insName, LogGeneration generation)
     {
         LogSummary result = LogSummary.CreateEmpty();
         List<LogFile> logs = GetLogFiles(rootFilesFolder, hook, insName);
-        foreach (LogFile be in logs)
+        foreach (LogFile logFile in logs)
         {
-            bool flag = lgen == be.GetGeneration() && be.GetSummary().GetSize() > 0u && (result.GetSize() == 0u || be.GetSummary().GetTokenIndex() > result.GetTokenIndex());
-            if (flag)
+            if (generation == logFile.GetGeneration() && logFile.GetSummary().GetSize() > 0u && (result.GetSize() == 0u || logFile.GetSummary().GetTokenIndex() > result.GetTokenIndex()))
             {
-                result = be.GetSummary();
+                result = logFile.GetSummary();
             }
         }
         Trace.TraceInformation(ResourceStrings.GetString(884597992), new object[]
@@ -315,7 +300,7 @@ internal sealed class LogFile : IComparable<LogFile>
 
 	private DateTime creationTime;
 
-	private LogGeneration lgType;
+	private LogGeneration generation;
 
 	private string realPath;
 
@@ -324,7 +309,7 @@ internal sealed class LogFile : IComparable<LogFile>
 
 	private string originalPath;
 
-	private List<string> hookfiles = new List<string>();
+	private List<string> relatedPaths = new List<string>();
 
-	private LogSummary hookedBlob = LogSummary.CreateEmpty();
+	private LogSummary summary = LogSummary.CreateEmpty();
 }

@@ -107,16 +107,14 @@ internal sealed class LogFileInfo
         logFile = null;
         try
         {
-            string sBPath = filePath;
-
-            ParseBinaryFileName(sBPath, out var sHostName2, out var sDateStart2, out var startTime, out var sDateEnd2, out var endTime);
+            ParseBinaryFileName(filePath, out var hostName, out var firstId, out var startTime, out var lastId, out var endTime);
 
             var info = new LogFileInfo(filePath, logGeneration, isCompressed);
-            info.SetSource(sHostName2);
+            info.SetSource(hostName);
             info.SetStartTime(startTime);
-            info.SetFirstId(sDateStart2);
+            info.SetFirstId(firstId);
             info.SetEndTime(endTime);
-            info.SetLastId(sDateEnd2);
+            info.SetLastId(lastId);
             logFile = info;
 
             return true;
@@ -152,7 +150,7 @@ internal sealed class LogFileInfo
         return result;
     }
 
-    private static void ParseBinaryFileName(string sFilePath, out string sHostName, out uint sDateStart, out DateTime scopeCreatedUtc, out uint sDateEnd, out DateTime eventDateUtc)
+    private static void ParseBinaryFileName(string sFilePath, out string sHostName, out uint firstId, out DateTime startTime, out uint lastId, out DateTime endTime)
     {
         sFilePath = System.IO.Path.GetFileName(sFilePath);
         string pattern = GetLogMatchingPattern(sFilePath);
@@ -162,7 +160,7 @@ internal sealed class LogFileInfo
             throw new Exception(AuditPaths.GetInvalidFileNameMessage());
         }
         sHostName = match.Groups[1].Value.Trim();
-        sDateStart = uint.Parse(match.Groups[2].Value, System.Globalization.NumberStyles.HexNumber);
+        firstId = uint.Parse(match.Groups[2].Value, System.Globalization.NumberStyles.HexNumber);
         try
         {
             if (sHostName.Contains(@"\"))
@@ -174,9 +172,9 @@ internal sealed class LogFileInfo
         {
             sHostName = String.Empty;
         }
-        scopeCreatedUtc = DateTimeFunctions.DWORDToTime(uint.Parse(match.Groups[3].Value, System.Globalization.NumberStyles.HexNumber));
-        sDateEnd = uint.Parse(match.Groups[4].Value, System.Globalization.NumberStyles.HexNumber);
-        eventDateUtc = DateTimeFunctions.DWORDToTime(uint.Parse(match.Groups[5].Value, System.Globalization.NumberStyles.HexNumber));
+        startTime = DateTimeFunctions.DWORDToTime(uint.Parse(match.Groups[3].Value, System.Globalization.NumberStyles.HexNumber));
+        lastId = uint.Parse(match.Groups[4].Value, System.Globalization.NumberStyles.HexNumber);
+        endTime = DateTimeFunctions.DWORDToTime(uint.Parse(match.Groups[5].Value, System.Globalization.NumberStyles.HexNumber));
         sHostName = sHostName.Trim('.');
     }
 }

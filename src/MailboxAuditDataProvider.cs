@@ -8,7 +8,7 @@ using NOMBA.DataModel;
 
 internal sealed class MailboxAuditDataProvider : IAuditDataProvider<NOMBA.DataModel.Change>
 {
-    private readonly LazyRecordEnumerator itemExtractor;
+    private readonly LazyRecordEnumerator recordEnumerator;
 
     private readonly AdChangeProcessor adProcessor;
 
@@ -26,9 +26,9 @@ internal sealed class MailboxAuditDataProvider : IAuditDataProvider<NOMBA.DataMo
 
     public IEnumerable<NOMBA.DataModel.Change> CollectAuditData()
     {
-        IDictionary<string, CacheEntry> dictionary = CacheBuilder.BuildEntries(resultSink);
+        IDictionary<string, CacheEntry> lastRecords = CacheBuilder.BuildEntries(resultSink);
         Trace.TraceInformation(ResourceStrings.GetString(884592275));
-        foreach (AuditRecord record in AuditEventExtensions.FilterAuditEvents(hookedItems().Distinct(new ItemEqualityComparer()), dictionary, identityParser))
+        foreach (AuditRecord record in AuditEventExtensions.FilterAuditEvents(ReadRecords().Distinct(new ItemEqualityComparer()), lastRecords, identityParser))
         {
             ChangeIndex changes = new ChangeIndex();
             ServerConfig serverConfig = record as ServerConfig;
@@ -43,40 +43,40 @@ internal sealed class MailboxAuditDataProvider : IAuditDataProvider<NOMBA.DataMo
                 context.GetEntries().AddRange(reportBuilder.GetEntries());
             }
             changes = groupedBuilder.Group(changes);
-            List<NOMBA.DataModel.Change> list = new List<NOMBA.DataModel.Change>();
+            List<NOMBA.DataModel.Change> recordChanges = new List<NOMBA.DataModel.Change>();
             foreach (KeyValuePair<string, List<NOMBA.DataModel.Change>> keyValuePair in changes.GetChangesByKey())
             {
-                list.AddRange(keyValuePair.Value);
+                recordChanges.AddRange(keyValuePair.Value);
             }
-            foreach (NOMBA.DataModel.Change change in list)
+            foreach (NOMBA.DataModel.Change change in recordChanges)
             {
                 yield return change;
             }
         }
-        itemExtractor.Dispose();
+        recordEnumerator.Dispose();
     }
 
-    private IEnumerable<AuditRecord> hookedItems()
+    private IEnumerable<AuditRecord> ReadRecords()
     {
         AuditRecord record;
-        while ((record = itemExtractor.GetNextRecord()) != null)
+        while ((record = recordEnumerator.GetNextRecord()) != null)
         {
             yield return record;
         }
         yield break;
     }
 
-    public MailboxAuditDataProvider(NOMBA.LogGeneration logGen, AuditContext context, AppSettings settings, ResultSink sink, IIdentityParser iparser)
+    public MailboxAuditDataProvider(NOMBA.LogGeneration logGen, AuditContext context, AppSettings settings, ResultSink sink, IIdentityParser identityParser)
     {
         this.settings = settings;
         this.context = context;
         SourceScanner scanner = new SourceScanner(context, logGen);
-        this.itemExtractor = new LazyRecordEnumerator(scanner, this.settings);
+        this.recordEnumerator = new LazyRecordEnumerator(scanner, this.settings);
         this.adProcessor = new AdChangeProcessor(settings.GetScopeSettings().Name);
         this.reportBuilder = new ChangeReportBuilder();
         this.groupedBuilder = new GroupedChangeBuilder(settings.GetScopeSettings().Name);
         this.resultSink = sink;
-        this.identityParser = iparser;
+        this.identityParser = identityParser;
     }
 
     private sealed class ItemEqualityComparer : IEqualityComparer<AuditRecord>

@@ -8,8 +8,8 @@ internal sealed class ServerConfig : AuditRecord
     public string TimestampText;
     public string Comment = null;
 
-    public ServerConfig(string center, string database)
-        : base(center, database)
+    public ServerConfig(string line, string source)
+        : base(line, source)
     {
     }
     public ServerConfig()

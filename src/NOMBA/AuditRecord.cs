@@ -7,17 +7,17 @@ public class AuditRecord
     public int Priority;
     public string ObjectName;
 
-    private string _workstation;
-    private string _clientAddress;
-    private string _server;
+    private string _identity;
+    private string _originatingServer;
+    private string _mailbox;
     private DateTime _timestamp;
-    private string _errorDetail;
+    private string _resolvedServerName;
 
-    public AuditRecord(string accountName, string objectName)
+    public AuditRecord(string line, string source)
     {
-        AccountName = accountName;
+        AccountName = line;
         EventId = -1L;
-        ObjectName = objectName;
+        ObjectName = source;
         InitializeRecord();
     }
 
@@ -27,32 +27,32 @@ public class AuditRecord
 
     public string GetWorkstation()
     {
-        return _workstation;
+        return _identity;
     }
 
-    protected void SetWorkstation(string workstation)
+    protected void SetWorkstation(string identity)
     {
-        _workstation = workstation;
+        _identity = identity;
     }
 
     public string GetClientAddress()
     {
-        return _clientAddress;
+        return _originatingServer;
     }
 
-    protected void SetClientAddress(string clientAddress)
+    protected void SetClientAddress(string originatingServer)
     {
-        _clientAddress = clientAddress;
+        _originatingServer = originatingServer;
     }
 
     public string GetServer()
     {
-        return _server;
+        return _mailbox;
     }
 
-    protected void SetServer(string server)
+    protected void SetServer(string mailbox)
     {
-        _server = server;
+        _mailbox = mailbox;
     }
 
     public DateTime GetTimestamp()
@@ -67,12 +67,12 @@ public class AuditRecord
 
     public string GetErrorDetail()
     {
-        return _errorDetail;
+        return _resolvedServerName;
     }
 
-    public void SetErrorDetail(string errorDetail)
+    public void SetErrorDetail(string resolvedServerName)
     {
-        _errorDetail = errorDetail;
+        _resolvedServerName = resolvedServerName;
     }
 
     protected virtual void InitializeRecord()

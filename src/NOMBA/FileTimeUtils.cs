@@ -30,25 +30,24 @@ internal static class FileTimeUtils
         }
         return prefix;
     }
-    public static string FormatRecord(string processName, string keyPath, uint firstValue, DateTime firstTime, uint secondValue, DateTime secondTime)
+    public static string FormatRecord(string hostName, string keyPath, uint firstValue, DateTime firstTime, uint secondValue, DateTime secondTime)
     {
-        string record = string.Format(ResourceStrings.GetString(884589959), new object[]
+        return string.Format(ResourceStrings.GetString(884589959), new object[]
         {
-            processName,
+            hostName,
             keyPath,
             firstValue,
             DateTimeToFileTime(firstTime),
             secondValue,
             DateTimeToFileTime(secondTime)
         });
-        return record;
     }
-    public static void ParseLogLine(string line, out string processName, out string keyPath, out uint firstValue, out DateTime firstTime, out uint secondValue, out DateTime secondTime)
+    public static void ParseLogLine(string line, out string hostName, out string keyPath, out uint firstValue, out DateTime firstTime, out uint secondValue, out DateTime secondTime)
     {
         Match match = Regex.Match(line, ResourceStrings.GetString(884590003), RegexOptions.IgnoreCase);
         if (match.Success)
         {
-            processName = match.Groups[1].Value;
+            hostName = match.Groups[1].Value;
             keyPath = match.Groups[2].Value;
             int start = 0;
             bool hasSeparator = line.LastIndexOf(ResourceStrings.GetString(884597806)) != -1;
@@ -58,11 +57,11 @@ internal static class FileTimeUtils
             }
             try
             {
-                processName = line.Substring(start, line.IndexOf(keyPath) - 1 - start);
+                hostName = line.Substring(start, line.IndexOf(keyPath) - 1 - start);
             }
             catch
             {
-                processName = string.Empty;
+                hostName = string.Empty;
             }
             firstValue = uint.Parse(match.Groups[3].Value, NumberStyles.HexNumber);
             firstTime = FileTimeToDateTime(uint.Parse(match.Groups[4].Value, NumberStyles.HexNumber));
@@ -76,7 +75,7 @@ internal static class FileTimeUtils
             {
                 throw new Exception(ResourceStrings.GetString(884589915));
             }
-            processName = match.Groups[1].Value;
+            hostName = match.Groups[1].Value;
             keyPath = ResourceStrings.GetString(884589949);
             firstValue = uint.Parse(match.Groups[2].Value, NumberStyles.HexNumber);
             firstTime = FileTimeToDateTime(uint.Parse(match.Groups[3].Value, NumberStyles.HexNumber));

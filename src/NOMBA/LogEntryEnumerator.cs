@@ -14,16 +14,16 @@ internal sealed class LogEntryEnumerator : IEnumerator<AuditRecord>, IDisposable
 {
     private int position;
     private bool disposed;
-    private readonly string context;
+    private readonly string scopeName;
     private List<LogFileEntry> entries;
     [DebuggerBrowsable(DebuggerBrowsableState.Never)]
     private AuditRecord current;
     private List<LogFileInfo> logFiles = new List<LogFileInfo>();
     private List<PositionableStreamReader> readers = new List<PositionableStreamReader>();
 
-    public LogEntryEnumerator(IEnumerable<LogFileInfo> files, string context)
+    public LogEntryEnumerator(IEnumerable<LogFileInfo> files, string scopeName)
     {
-        this.context = context;
+        this.scopeName = scopeName;
         logFiles.AddRange(files.OrderBy(file => file.GetEndTime()));
     }
     private List<LogFileEntry> GetEntries()
@@ -82,14 +82,11 @@ internal sealed class LogEntryEnumerator : IEnumerator<AuditRecord>, IDisposable
             else
             {
                 List<LogFileEntry> list = GetEntries();
-                int index;
-                int next = position;
-                index = next;
-                next = index + 1;
-                position = next;
+                int index = position;
+                position = index + 1;
                 LogFileEntry entry = list[index];
                 entry.GetReader().Position = entry.GetOffset();
-                SetCurrent(ReadRecord(entry.GetReader(), entry.GetSource(), context));
+                SetCurrent(ReadRecord(entry.GetReader(), entry.GetSource(), scopeName));
                 result = true;
             }
         }
@@ -100,12 +97,11 @@ internal sealed class LogEntryEnumerator : IEnumerator<AuditRecord>, IDisposable
         ThrowHelper.ThrowIfDisposed(disposed, ResourceStrings.GetString(884593047));
         position = 0;
     }
-    private static AuditRecord ReadRecord(TextReader reader, LogFileInfo file, string context)
+    private static AuditRecord ReadRecord(TextReader reader, LogFileInfo file, string scopeName)
     {
         string line = reader.ReadLine();
-        bool isEmpty = string.IsNullOrEmpty(line);
         AuditRecord record;
-        if (isEmpty)
+        if (string.IsNullOrEmpty(line))
         {
             record = null;
         }
@@ -118,7 +114,7 @@ internal sealed class LogEntryEnumerator : IEnumerator<AuditRecord>, IDisposable
             }
             else
             {
-                record = new ChangeEvent(line, file.GetSource(), file.GetIsCompressed(), context);
+                record = new ChangeEvent(line, file.GetSource(), file.GetIsCompressed(), scopeName);
             }
         }
         return record;
@@ -133,13 +129,12 @@ internal sealed class LogEntryEnumerator : IEnumerator<AuditRecord>, IDisposable
             while (true)
             {
                 long offset = reader.Position;
-                AuditRecord record = ReadRecord(reader, file, context);
+                AuditRecord record = ReadRecord(reader, file, scopeName);
                 if (record == null)
                 {
                     break;
                 }
-                DateTime timestamp = DateTime.MinValue;
-                timestamp = record.GetTimestamp();
+                DateTime timestamp = record.GetTimestamp();
                 if (timestamp != DateTime.MinValue)
                 {
                     LogFileEntry entry = new LogFileEntry();

@@ -9,9 +9,9 @@ public sealed class TextFileHelper
 	{
 		try
 		{
-			using (StreamWriter sw = new StreamWriter(fileName, true, ActiveDirectoryHelper.WriteEncoding))
+			using (StreamWriter writer = new StreamWriter(fileName, true, ActiveDirectoryHelper.WriteEncoding))
 			{
-				sw.WriteLine(message);
+				writer.WriteLine(message);
 			}
 		}
 		catch (Exception ex)
