@@ -1,11 +1,6 @@
 using System;
 using System.Collections.Generic;
 
-internal interface IStateSource
-{
-    IIterator GetState();
-}
-
 public interface IChange
 {
     NOMBA.DataModel.ActionType GetAction();
@@ -32,26 +27,4 @@ public interface IChange
 internal interface ITryResolver
 {
     bool TryResolve(string value, out string result);
-}
-
-internal interface IIterator
-{
-    bool MoveNext();
-    object GetCurrentValue();
-    void Reset();
-}
-
-internal interface IClosable
-{
-    void Close();
-}
-
-internal interface ITypedSource<T> : IStateSource
-{
-    ITypedIterator<T> GetEnumerator();
-}
-
-internal interface ITypedIterator<T> : IIterator, IClosable
-{
-    new T GetCurrentValue();
 }

@@ -1,11 +1,13 @@
 using System;
+using System.Collections;
+using System.Collections.Generic;
 
 internal static class Iterators
 {
     // The values ResourceStrings mixes into its key: eight xorshift32 steps from Seed. Shaped like a compiler-made
     // iterator: built with state -2 (not started); GetEnumerator on the creating thread starts this instance
     // (state 0), elsewhere a copy.
-    internal sealed class TransformingIterator : ITypedSource<int>, ITypedIterator<int>
+    internal sealed class TransformingIterator : IEnumerable<int>, IEnumerator<int>
     {
         private const int Count = 8;
         private readonly int initialThreadId;
@@ -22,7 +24,7 @@ internal static class Iterators
 
         public int Seed { get; set; }
 
-        public ITypedIterator<int> GetEnumerator()
+        public IEnumerator<int> GetEnumerator()
         {
             TransformingIterator iterator = this;
             if (state != -2 || initialThreadId != Environment.CurrentManagedThreadId)
@@ -33,7 +35,7 @@ internal static class Iterators
             return iterator;
         }
 
-        IIterator IStateSource.GetState() => GetEnumerator();
+        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
 
         public bool MoveNext()
         {
@@ -56,12 +58,12 @@ internal static class Iterators
             return true;
         }
 
-        public int GetCurrentValue() => current;
+        public int Current => current;
 
-        object IIterator.GetCurrentValue() => current;
+        object IEnumerator.Current => current;
 
         public void Reset() => throw new NotSupportedException();
 
-        public void Close() => state = -1;
+        public void Dispose() => state = -1;
     }
 }

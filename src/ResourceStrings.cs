@@ -302,12 +302,12 @@ internal static class ResourceStrings
 				int step = 117;
 				Iterators.TransformingIterator iterator = new Iterators.TransformingIterator(-2);
 				iterator.Seed = mixed;
-				ITypedIterator<int> values = ((ITypedSource<int>)iterator).GetEnumerator();
+				IEnumerator<int> values = iterator.GetEnumerator();
 				try
 				{
 					while (values.MoveNext())
 					{
-						int value = values.GetCurrentValue();
+						int value = values.Current;
 						mixed ^= value - step;
 						step -= mixed + 3 >> 8;
 					}
@@ -316,7 +316,7 @@ internal static class ResourceStrings
 				{
 					if (values != null)
 					{
-						values.Close();
+						values.Dispose();
 					}
 				}
 				int scrambled = mixed * 5293 % 27741677;
