@@ -4,7 +4,7 @@ using System.Text.RegularExpressions;
 
 internal static class FileTimeUtils
 {
-    public static DateTime FileTimeToDateTime(uint seconds)
+    public static DateTime UnixSecondsToDateTime(uint seconds)
     {
         try
         {
@@ -16,7 +16,7 @@ internal static class FileTimeUtils
             return DateTime.MinValue;
         }
     }
-    public static uint DateTimeToFileTime(DateTime value)
+    public static uint DateTimeToUnixSeconds(DateTime value)
     {
         return (uint)((value.ToFileTimeUtc() - 116444736000000000L) / 10000000L);
     }
@@ -37,9 +37,9 @@ internal static class FileTimeUtils
             hostName,
             keyPath,
             firstValue,
-            DateTimeToFileTime(firstTime),
+            DateTimeToUnixSeconds(firstTime),
             secondValue,
-            DateTimeToFileTime(secondTime)
+            DateTimeToUnixSeconds(secondTime)
         });
     }
     public static void ParseLogLine(string line, out string hostName, out string keyPath, out uint firstValue, out DateTime firstTime, out uint secondValue, out DateTime secondTime)
@@ -64,9 +64,9 @@ internal static class FileTimeUtils
                 hostName = string.Empty;
             }
             firstValue = uint.Parse(match.Groups[3].Value, NumberStyles.HexNumber);
-            firstTime = FileTimeToDateTime(uint.Parse(match.Groups[4].Value, NumberStyles.HexNumber));
+            firstTime = UnixSecondsToDateTime(uint.Parse(match.Groups[4].Value, NumberStyles.HexNumber));
             secondValue = uint.Parse(match.Groups[5].Value, NumberStyles.HexNumber);
-            secondTime = FileTimeToDateTime(uint.Parse(match.Groups[6].Value, NumberStyles.HexNumber));
+            secondTime = UnixSecondsToDateTime(uint.Parse(match.Groups[6].Value, NumberStyles.HexNumber));
         }
         else
         {
@@ -78,9 +78,9 @@ internal static class FileTimeUtils
             hostName = match.Groups[1].Value;
             keyPath = ResourceStrings.GetString(884589949);
             firstValue = uint.Parse(match.Groups[2].Value, NumberStyles.HexNumber);
-            firstTime = FileTimeToDateTime(uint.Parse(match.Groups[3].Value, NumberStyles.HexNumber));
+            firstTime = UnixSecondsToDateTime(uint.Parse(match.Groups[3].Value, NumberStyles.HexNumber));
             secondValue = uint.Parse(match.Groups[4].Value, NumberStyles.HexNumber);
-            secondTime = FileTimeToDateTime(uint.Parse(match.Groups[5].Value, NumberStyles.HexNumber));
+            secondTime = UnixSecondsToDateTime(uint.Parse(match.Groups[5].Value, NumberStyles.HexNumber));
         }
     }
 }
