@@ -24,13 +24,13 @@ internal sealed class AuditNodeBuilder
         var userTypeNode = ACNodeFactory.CreateNode();
         userTypeNode.NodeType = Strings.NOMBA_User;
         userTypeNode.Name = Strings.NOMBA_User;
-        var value = subject.GetInitiator();
+        var initiator = subject.GetInitiator();
         if (subject.HasDefaultInitiator())
         {
-            value = string.Empty;
+            initiator = string.Empty;
         }
 
-        userTypeNode.SetAttribute(Strings.NOMBA_DomainName, value);
+        userTypeNode.SetAttribute(Strings.NOMBA_DomainName, initiator);
         node.AddChild(userTypeNode);
         var networkTypeNode = BuildNetworkNode(subject.GetNetworkInfo());
         if (networkTypeNode != null)
@@ -42,34 +42,34 @@ internal sealed class AuditNodeBuilder
     private IACNode? BuildNetworkNode(IEnumerable<NetworkInfo> networkInfos)
     {
         IACNode? networkTypeNode = null;
-        var tmpArray = new List<string>();
-        var tmpArray2 = new List<string>();
-        foreach (var networkType in networkInfos)
+        var names = new List<string>();
+        var addresses = new List<string>();
+        foreach (var networkInfo in networkInfos)
         {
-            if (!string.IsNullOrEmpty(networkType.GetName()))
+            if (!string.IsNullOrEmpty(networkInfo.GetName()))
             {
-                tmpArray.Add(networkType.GetName());
+                names.Add(networkInfo.GetName());
             }
 
-            if (!string.IsNullOrEmpty(networkType.GetAddress()))
+            if (!string.IsNullOrEmpty(networkInfo.GetAddress()))
             {
-                tmpArray2.Add(networkType.GetAddress());
+                addresses.Add(networkInfo.GetAddress());
             }
         }
 
-        if (tmpArray.Count > 0 || tmpArray2.Count > 0)
+        if (names.Count > 0 || addresses.Count > 0)
         {
             networkTypeNode = ACNodeFactory.CreateNode();
             networkTypeNode.NodeType = Strings.NOMBA_NetworkInfo;
             networkTypeNode.Name = Strings.NOMBA_Network;
-            if (tmpArray.Count > 0)
+            if (names.Count > 0)
             {
-                networkTypeNode.SetAttribute(Strings.NOMBA_IPAddress, tmpArray.ToArray());
+                networkTypeNode.SetAttribute(Strings.NOMBA_IPAddress, names.ToArray());
             }
 
-            if (tmpArray2.Count > 0)
+            if (addresses.Count > 0)
             {
-                networkTypeNode.SetAttribute(Strings.NOMBA_MacAddress, tmpArray2.ToArray());
+                networkTypeNode.SetAttribute(Strings.NOMBA_MacAddress, addresses.ToArray());
             }
         }
 

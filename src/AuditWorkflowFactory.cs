@@ -14,18 +14,18 @@ using Ellavan.Common.Services.Time;
 public sealed class AuditWorkflowFactory
 {
     private readonly CommonContainerConfiguration m_settings;
-    private readonly AuditMailSettings m_netAppConnectionSettingsStorage;
-    private readonly ArchivePaths m_auditArchiveFileControl;
+    private readonly AuditMailSettings m_mailSettings;
+    private readonly ArchivePaths m_archivePaths;
     private readonly CollectionState m_collectionState;
 
     public AuditWorkflowFactory(CommonContainerConfiguration settings, CollectionState collectionState)
     {
         m_settings = settings;
         m_collectionState = collectionState;
-        m_auditArchiveFileControl = new ArchivePaths(m_settings.CommonSettings.AuditArchive.ShortTermArchivePath);
-        m_netAppConnectionSettingsStorage = new AuditMailSettings();
+        m_archivePaths = new ArchivePaths(m_settings.CommonSettings.AuditArchive.ShortTermArchivePath);
+        m_mailSettings = new AuditMailSettings();
         var configLoader = new AuditSystemConfigLoader(m_settings.Id, Ellavan.AuditCoreHelpers.ConfigServerHelpers.ConfigServerFactory.GetInstance());
-        configLoader.ApplyConfiguration(m_netAppConnectionSettingsStorage);
+        configLoader.ApplyConfiguration(m_mailSettings);
     }
 
     public IWorkflow CreateWorkflow()
@@ -37,15 +37,15 @@ public sealed class AuditWorkflowFactory
     {
         var result = new List<DumpInfo>();
         Trace.TraceInformation("Reading in bulk mode...");
-        foreach (var item in m_settings.ScopeCommonSettings)
+        foreach (var scopeSettings in m_settings.ScopeCommonSettings)
         {
-            var dataPath = m_auditArchiveFileControl.GetWorkingFolder(item.Id);
+            var dataPath = m_archivePaths.GetWorkingFolder(scopeSettings.Id);
             var repository = new SafeFileRepositoryManager(dataPath);
             var files = repository.GetFiles();
             foreach (var f in files)
                 Trace.TraceInformation(f);
 
-            files.ToList().ForEach(f => result.Add(new DumpInfo { DumpPath = f, ItemSettings = item }));
+            files.ToList().ForEach(f => result.Add(new DumpInfo { DumpPath = f, ItemSettings = scopeSettings }));
         }
         return result;
     }
@@ -55,29 +55,28 @@ public sealed class AuditWorkflowFactory
         Trace.TraceInformation("Building workflow...");
         DateTime now = DateTime.UtcNow;
         CompositeWorkflow compositeWorkflow = new CompositeWorkflow();
-        var bufferDirectoryPath = m_auditArchiveFileControl.GetNestedFolder(m_settings.Id);
+        var bufferDirectoryPath = m_archivePaths.GetNestedFolder(m_settings.Id);
         DirectoryFileRepository buffer = new DirectoryFileRepository(bufferDirectoryPath, ResourceStrings.GetString(884590103));
         var bufferContextPathCreator = new BufferContextPathCreator(bufferDirectoryPath);
         Workflow cleanerWorkflow = CreateCleanerWorkflow(buffer, bufferContextPathCreator, ResourceStrings.GetString(884590119));
         compositeWorkflow.AddWorkflow(cleanerWorkflow);
         string bufferPath = buffer.CreateFilePath(now);
-        List<DumpInfo> list = new List<DumpInfo>();
-        list.AddRange(dataProvider());
+        List<DumpInfo> dumps = new List<DumpInfo>();
+        dumps.AddRange(dataProvider());
         Trace.TraceInformation("Catch dumps with parameters: date - from {0}, to {1} ;");
-        list.ForEach(dump => Trace.TraceInformation(dump.DumpPath));
-        var dataProviderSorted = new SortedDumpsCompletedAuditDataProvider<Change, DateTime>(list, SerializableCollectionStorageReaderFactory<Change>.CreateRetryBinaryReader, (change => change.GetSubjectInfo().GetTimestamp()), new DateTimeComparer(), new DumpInfoUpdater(), delegate(IEnumerable<DumpInfo> dumpsToDelete)
+        dumps.ForEach(dump => Trace.TraceInformation(dump.DumpPath));
+        var dataProviderSorted = new SortedDumpsCompletedAuditDataProvider<Change, DateTime>(dumps, SerializableCollectionStorageReaderFactory<Change>.CreateRetryBinaryReader, (change => change.GetSubjectInfo().GetTimestamp()), new DateTimeComparer(), new DumpInfoUpdater(), delegate(IEnumerable<DumpInfo> dumpsToDelete)
         {
-            foreach (var item in dumpsToDelete)
+            foreach (var dump in dumpsToDelete)
             {
-                var filepath = item.DumpPath;
-                FileHelper.DeleteFileSafe(filepath);
+                FileHelper.DeleteFileSafe(dump.DumpPath);
             }
         }, null);
         BinaryBufferedWorkflowBuilder<Change> binaryBufferedWorkflowBuilder = new BinaryBufferedWorkflowBuilder<Change>(bufferPath, bufferContextPathCreator, dataProviderSorted, new WorkflowErrorHandler());
-        var localCommonSettingsPath = m_auditArchiveFileControl.GetContainerSubfolder(m_settings.Id);
-        SummaryReportHandler configurationHandler = new SummaryReportHandler(m_netAppConnectionSettingsStorage, m_collectionState, localCommonSettingsPath);
-        configurationHandler.Name = ResourceStrings.GetString(884590119);
-        binaryBufferedWorkflowBuilder.Handlers.Add(configurationHandler);
+        var localCommonSettingsPath = m_archivePaths.GetContainerSubfolder(m_settings.Id);
+        SummaryReportHandler summaryReportHandler = new SummaryReportHandler(m_mailSettings, m_collectionState, localCommonSettingsPath);
+        summaryReportHandler.Name = ResourceStrings.GetString(884590119);
+        binaryBufferedWorkflowBuilder.Handlers.Add(summaryReportHandler);
         compositeWorkflow.AddWorkflow(binaryBufferedWorkflowBuilder.CreateWorkflow());
         return compositeWorkflow;
     }
@@ -86,8 +85,7 @@ public sealed class AuditWorkflowFactory
     {
         Workflow fileCleanerWorkflow = new Workflow(true);
         IList<string> files = buffer.GetFiles();
-        bool hasFilesToClean = files.Count > 0;
-        if (hasFilesToClean)
+        if (files.Count > 0)
         {
             Trace.TraceInformation("Preparing buffer and temporary files for workflow...");
             files.ToList().ForEach(f => Trace.TraceInformation(f));
@@ -98,8 +96,7 @@ public sealed class AuditWorkflowFactory
         }
         fileCleanerWorkflow.AddWorkItem(new ActionWorkItem(() =>
         {
-            var path = bufferContextPathCreator.CreatePath(fileName);
-            FileHelper.DeleteFileSafe(path);
+            FileHelper.DeleteFileSafe(bufferContextPathCreator.CreatePath(fileName));
         }));
         return fileCleanerWorkflow;
     }
@@ -107,13 +104,13 @@ public sealed class AuditWorkflowFactory
 
 internal sealed class SummaryReportHandler : AuditDataHandler<Change>
 {
-    private readonly AuditMailSettings _netAppConnectionSettingsStorage;
+    private readonly AuditMailSettings _mailSettings;
     private readonly CollectionState _CollectionState;
     private readonly string _localCommonSettingsPath;
 
-    public SummaryReportHandler(AuditMailSettings netAppConnectionSettingsStorage, CollectionState collectionState, string localCommonSettingsPath)
+    public SummaryReportHandler(AuditMailSettings mailSettings, CollectionState collectionState, string localCommonSettingsPath)
     {
-        _netAppConnectionSettingsStorage = netAppConnectionSettingsStorage;
+        _mailSettings = mailSettings;
         _CollectionState = collectionState;
         _localCommonSettingsPath = localCommonSettingsPath;
         Name = "Configuration handler";
@@ -126,35 +123,33 @@ internal sealed class SummaryReportHandler : AuditDataHandler<Change>
         Bookmark bookmark = null;
         while (!batch.BatchReader.EndOfContext)
         {
-            var item = batch.BatchReader.Read();
-            bookmark = item.Bookmark;
-            Change change = item.Item;
-            changesFromDumps.Add(change);
+            var bookmarkedItem = batch.BatchReader.Read();
+            bookmark = bookmarkedItem.Bookmark;
+            changesFromDumps.Add(bookmarkedItem.Item);
         }
         Trace.TraceInformation("Completed processing configuration.");
-        var shouldSkip = !_netAppConnectionSettingsStorage.GetCopyEnabled();
-        if (shouldSkip)
+        if (!_mailSettings.GetCopyEnabled())
         {
             changesFromDumps = ChangeBatchHelper.FilterDuplicates(changesFromDumps, 1800);
             ChangeBatchHelper.MarkAsRead(changesFromDumps);
         }
-        var recipients = _netAppConnectionSettingsStorage.SummaryReportRecipients.Where(i => i.Checked).Select(i => i.Mail);
-        var subscriberLangCode = ReportBuilder.GetModeLabel(_netAppConnectionSettingsStorage);
-        var reportMetaInfo = ReportBuilder.CreateReportMetaInfo(_netAppConnectionSettingsStorage);
-        var xslt = _netAppConnectionSettingsStorage.GetCopyEnabled() ? XsltPack.SDDL : XsltPack.NoSDDL;
+        var recipients = _mailSettings.SummaryReportRecipients.Where(i => i.Checked).Select(i => i.Mail);
+        var modeLabel = ReportBuilder.GetModeLabel(_mailSettings);
+        var reportMetaInfo = ReportBuilder.CreateReportMetaInfo(_mailSettings);
+        var xslt = _mailSettings.GetCopyEnabled() ? XsltPack.SDDL : XsltPack.NoSDDL;
         Trace.TraceInformation("Preparing to buffer data...");
-        var list = new List<IACNode>();
+        var allNodes = new List<IACNode>();
         try
         {
-            var nodesProvider = new ChangeNodeProvider(_netAppConnectionSettingsStorage);
-            using (var mailSender = new MailSender(xslt, _netAppConnectionSettingsStorage.ContainerId, _netAppConnectionSettingsStorage.Id, recipients, _localCommonSettingsPath))
+            var nodesProvider = new ChangeNodeProvider(_mailSettings);
+            using (var mailSender = new MailSender(xslt, _mailSettings.ContainerId, _mailSettings.Id, recipients, _localCommonSettingsPath))
             {
-                mailSender.Init(reportMetaInfo, subscriberLangCode, false, _CollectionState);
-                foreach (var item in changesFromDumps)
+                mailSender.Init(reportMetaInfo, modeLabel, false, _CollectionState);
+                foreach (var change in changesFromDumps)
                 {
-                    var nodes = nodesProvider.ConvertChange(item);
+                    var nodes = nodesProvider.ConvertChange(change);
                     mailSender.AddChanges(nodes);
-                    list.AddRange(nodes);
+                    allNodes.AddRange(nodes);
                 }
                 mailSender.Send();
             }
@@ -166,7 +161,7 @@ internal sealed class SummaryReportHandler : AuditDataHandler<Change>
         }
         finally
         {
-            ReportBuilder.DisposeAndClear(list);
+            ReportBuilder.DisposeAndClear(allNodes);
         }
         if (bookmark != null)
             batch.BatchReader.Commit(bookmark);

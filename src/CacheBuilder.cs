@@ -22,7 +22,7 @@ internal sealed partial class CacheBuilder
                 var hasTimestamp = targets[key].TryGetValue(ResourceStrings.GetString(884602584), out var timestampStr);
                 var hasConfig = targets[key].TryGetValue(ResourceStrings.GetString(884602604), out var config);
 
-                if (targetToInfoMap.TryGetValue(key, out var alreadyExistedInfo))
+                if (targetToInfoMap.TryGetValue(key, out var existingEntry))
                 {
                     configIsValid = hasTimestamp && hasConfig;
                     if (configIsValid)
@@ -31,7 +31,7 @@ internal sealed partial class CacheBuilder
                         if (timestampIsValid)
                         {
                             timestamp = timestamp.ToUniversalTime();
-                            if (alreadyExistedInfo.GetTimestamp() < timestamp)
+                            if (existingEntry.GetTimestamp() < timestamp)
                             {
                                 var entry = new CacheEntry();
                                 entry.SetTimestamp(timestamp);

@@ -8,32 +8,31 @@ using System.Linq;
 
 public sealed class ChangeNodeConverter : IAuditDataToNodeConverter<Change>, IDisposable
 {
-    readonly int _writeChangesCount;
+    readonly int _recordId;
 
-    public ChangeNodeConverter(int writeChangesCount)
+    public ChangeNodeConverter(int recordId)
     {
-        _writeChangesCount = writeChangesCount;
+        _recordId = recordId;
     }
 
     public IEnumerable<IACNode> Convert(Change data, ChangeMetadata metadata)
     {
-        var parameters = new List<IACNode>();
+        var nodes = new List<IACNode>();
 
-        var node = ConvertData(data, metadata, _writeChangesCount);
-        parameters.Add(node);
+        nodes.Add(ConvertData(data, metadata, _recordId));
 
-        return parameters;
+        return nodes;
     }
   
-    private static IACNode ConvertData(Change data, ChangeMetadata srcMetadata, int recId)
+    private static IACNode ConvertData(Change data, ChangeMetadata srcMetadata, int recordId)
     {
         var change = ACNodeFactory.CreateNode();
         change.NodeType = ResourceStrings.GetString(884592299);
 
-        if ((int)data.GetChangeType() == -1)
+        if (data.GetChangeType() == EllaVanLib.NOMBA.ChangeType.Unknown)
         {
             change.SetAttribute(ResourceStrings.GetString(884592320), AuditPaths.GetMailboxLabel());
-            change.SetAttribute(ResourceStrings.GetString(884592337), 7);
+            change.SetAttribute(ResourceStrings.GetString(884592337), (int)ActionType.Read);
             change.SetAttribute(ResourceStrings.GetString(884602541), data.GetServerName());
         }
         else
@@ -43,7 +42,7 @@ public sealed class ChangeNodeConverter : IAuditDataToNodeConverter<Change>, IDi
             change.SetAttribute(ResourceStrings.GetString(884592337), (int)data.GetAction());
         }
 
-        change.SetAttribute(ResourceStrings.GetString(884592350), recId);
+        change.SetAttribute(ResourceStrings.GetString(884592350), recordId);
         change.SetAttribute(ResourceStrings.GetString(884592366), data.GetSubjectInfo().GetTimestamp().ToUniversalTime().ToFileTimeUtc());
         change.SetAttribute(ResourceStrings.GetString(884592377), data.GetSubjectInfo().GetTimestamp().ToUniversalTime().ToFileTimeUtc());
         change.SetAttribute(ResourceStrings.GetString(884592136), data.GetChangeId());
@@ -75,8 +74,8 @@ public sealed class ChangeNodeConverter : IAuditDataToNodeConverter<Change>, IDi
     private static void AddWhatObject(IACNode change, Change data, ChangeMetadata srcMetadata)
     {
         //fill "what"
-        var cw = new AuditNodeBuilder();
-        cw.AppendChange(change, data, srcMetadata);
+        var nodeBuilder = new AuditNodeBuilder();
+        nodeBuilder.AppendChange(change, data, srcMetadata);
     }
 
 
@@ -86,7 +85,7 @@ public sealed class ChangeNodeConverter : IAuditDataToNodeConverter<Change>, IDi
     /// <param name="data">The data.</param>
     private static IACNode AddModifiedProperties(IChange data)
     {
-        var r = new NodeCollection<DictionaryEntry>(
+        var properties = new NodeCollection<DictionaryEntry>(
                 ResourceStrings.GetString(884591895),
                 x =>
                 {
@@ -100,70 +99,66 @@ public sealed class ChangeNodeConverter : IAuditDataToNodeConverter<Change>, IDi
                     return node;
                 });
 
-        foreach (var p in data.GetObjectProperties())
+        foreach (var property in data.GetObjectProperties())
         {
-            r.Add(new DictionaryEntry(p.GetPropertyName(), ToMultiValueString(p.GetValues())));
+            properties.Add(new DictionaryEntry(property.GetPropertyName(), ToMultiValueString(property.GetValues())));
         }
 
-        return r.Node;
+        return properties.Node;
     }
 
     private static IACNode AddDetails(IChange data)
     {
-        var r = new NodeCollection<ChangeDetail>(
+        var details = new NodeCollection<ChangeDetail>(
             ResourceStrings.GetString(884592255),
             x => x.GetIsChanged() ? CreateAttributeNode(x, ResourceStrings.GetString(884592016)) : x.GetIsVisible() ? CreateGroupPermissionNode(x) : CreateAttributeNode(x));
-        foreach (var p in data.GetChangeDetails())
+        foreach (var detail in data.GetChangeDetails())
         {
-            r.Add(p);
+            details.Add(detail);
         }
-        return r.Node;
+        return details.Node;
     }
 
-    private static IACNode CreateGroupPermissionNode(ChangeDetail change)
+    private static IACNode CreateGroupPermissionNode(ChangeDetail detail)
     {
-        IACNode node = CreateAttributeNode(change, ResourceStrings.GetString(884592041));
+        return CreateAttributeNode(detail, ResourceStrings.GetString(884592041));
+    }
+
+    private static IACNode CreateAttributeNode(ChangeDetail detail)
+    {
+        IACNode node = CreateAttributeNode(detail, ResourceStrings.GetString(884592070));
+
+
+        if (detail.GetPreviousValues().Count > 0)
+        {
+            node.SetAttribute(ResourceStrings.GetString(884592091), detail.GetPreviousValues()[0]);
+        }
+
+        if (detail.GetCurrentValues().Count > 0)
+        {
+            node.SetAttribute(ResourceStrings.GetString(884592106), detail.GetCurrentValues()[0]);
+        }
 
         return node;
     }
 
-    private static IACNode CreateAttributeNode(ChangeDetail change)
-    {
-        IACNode node = CreateAttributeNode(change, ResourceStrings.GetString(884592070));
-
-
-        if (change.GetPreviousValues().Count > 0)
-        {
-            node.SetAttribute(ResourceStrings.GetString(884592091), change.GetPreviousValues()[0]);
-        }
-
-        if (change.GetCurrentValues().Count > 0)
-        {
-            node.SetAttribute(ResourceStrings.GetString(884592106), change.GetCurrentValues()[0]);
-        }
-
-        return node;
-    }
-
-    private static IACNode CreateAttributeNode(ChangeDetail change, string nodeName)
+    private static IACNode CreateAttributeNode(ChangeDetail detail, string nodeName)
     {
         IACNode node = ACNodeFactory.CreateNode();
         node.NodeType = nodeName;
-        if (!string.IsNullOrEmpty(change.GetDisplayName()))
+        if (!string.IsNullOrEmpty(detail.GetDisplayName()))
         {
-            node.SetAttribute(ResourceStrings.GetString(884592121), change.GetDisplayName());
+            node.SetAttribute(ResourceStrings.GetString(884592121), detail.GetDisplayName());
         }
-        node.SetAttribute(ResourceStrings.GetString(884591884), change.GetFieldName());
+        node.SetAttribute(ResourceStrings.GetString(884591884), detail.GetFieldName());
         return node;
     }
 
     private static string ToMultiValueString(IList<string> items)
     {
-        string r = items.Any()
+        return items.Any()
             ? string.Join(ResourceStrings.GetString(884602678), items.ToArray())
             : null;
-
-        return r;
     }
 
     public void Dispose()

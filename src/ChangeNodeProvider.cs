@@ -7,21 +7,21 @@ internal sealed class ChangeNodeProvider
 {
     private AuditSystemCommonSettings _auditSettings;
     
-    private readonly ChangeNodeConverter se;
+    private readonly ChangeNodeConverter converter;
     
     private Dictionary<string, ChangeMetadata> changesMetadata = new Dictionary<string, ChangeMetadata>();
     
     public ChangeNodeProvider(AuditSystemCommonSettings settings)
     {
         _auditSettings = settings;
-        se = new ChangeNodeConverter(AppSettings.Version());
+        converter = new ChangeNodeConverter(AppSettings.Version());
     }
 
-    public IEnumerable<IACNode> ConvertChange(NOMBA.DataModel.Change c)
+    public IEnumerable<IACNode> ConvertChange(NOMBA.DataModel.Change change)
     {
-        foreach (IACNode iacnode in se.Convert(c, GetChangeMetadata(c.GetComment())))
+        foreach (IACNode node in converter.Convert(change, GetChangeMetadata(change.GetComment())))
         {
-            yield return iacnode;
+            yield return node;
         }
         yield break;
     }

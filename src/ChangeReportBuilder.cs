@@ -24,9 +24,9 @@ internal sealed class ChangeReportBuilder : ChangeProcessorBase
         return timestamp.CompareTo(second.GetSubjectInfo().GetTimestamp());
     }
 
-    private static ActionType ToActionType(ChangeType ChangeType)
+    private static ActionType ToActionType(ChangeType changeType)
     {
-        switch (ChangeType)
+        switch (changeType)
         {
             case ChangeType.ReadPermission:
             case ChangeType.ReadContent:
@@ -56,8 +56,8 @@ internal sealed class ChangeReportBuilder : ChangeProcessorBase
 
     private static string BuildObjectName(ChangeEvent changeEvent)
     {
-        string text = changeEvent.GetFolderPath();
-        string text2 = changeEvent.IsOutgoing() ? " -> " : " <- ";
+        string objectName = changeEvent.GetFolderPath();
+        string arrow = changeEvent.IsOutgoing() ? " -> " : " <- ";
         
         if (changeEvent.GetItemType() != MessageType.Folder)
         {
@@ -65,31 +65,31 @@ internal sealed class ChangeReportBuilder : ChangeProcessorBase
             {
                 if (!changeEvent.GetFolderPath().EndsWith("\\..\\") && string.IsNullOrEmpty(changeEvent.GetItemSubject()))
                 {
-                    text += "\\..\\";
+                    objectName += "\\..\\";
                 }
             }
             else
             {
-                text = text + text2 + (string.IsNullOrEmpty(changeEvent.GetItemSubject()) ? "\\..\\" : changeEvent.GetItemSubject());
+                objectName = objectName + arrow + (string.IsNullOrEmpty(changeEvent.GetItemSubject()) ? "\\..\\" : changeEvent.GetItemSubject());
             }
         }
         else if (changeEvent.GetChangeType() == ChangeType.FileCopied)
         {
             if (!changeEvent.IsOutgoing())
             {
-                text = text + text2 + changeEvent.GetDestination();
+                objectName = objectName + arrow + changeEvent.GetDestination();
             }
             else
             {
-                text = changeEvent.GetDestination();
+                objectName = changeEvent.GetDestination();
             }
         }
 
-        text = changeEvent.GetMailboxOwner() + (!(text.StartsWith(" <- ") || text.StartsWith(" -> ")) ? text2 : string.Empty) + text;
-        return text;
+        objectName = changeEvent.GetMailboxOwner() + (!(objectName.StartsWith(" <- ") || objectName.StartsWith(" -> ")) ? arrow : string.Empty) + objectName;
+        return objectName;
     }
 
-    private static ChangeObjectProperty? BuildTargetItemAttributes(ChangeEvent changeEvent)
+    private static ChangeObjectProperty? BuildRecipientsProperty(ChangeEvent changeEvent)
     {
         ChangeObjectProperty changeObjectProperty;
         ChangeObjectProperty? result;
@@ -101,9 +101,9 @@ internal sealed class ChangeReportBuilder : ChangeProcessorBase
         else
         {
             changeObjectProperty = new ChangeObjectProperty(Strings.NOMBA_TargetItemAttributes);
-            foreach (string text in changeEvent.GetRecipients())
+            foreach (string recipient in changeEvent.GetRecipients())
             {
-                changeObjectProperty.GetValues().Add(text);
+                changeObjectProperty.GetValues().Add(recipient);
             }
             
             result = changeObjectProperty;
@@ -112,7 +112,7 @@ internal sealed class ChangeReportBuilder : ChangeProcessorBase
         return result;
     }
 
-    private static ChangeObjectProperty? BuildServerProperty(ChangeEvent changeEvent)
+    private static ChangeObjectProperty? BuildSendAsProperty(ChangeEvent changeEvent)
     {
         ChangeObjectProperty? result;
 
@@ -120,7 +120,7 @@ internal sealed class ChangeReportBuilder : ChangeProcessorBase
         {
             result = null;
         }
-        else if (changeEvent.GetSendAs() == 0 || string.IsNullOrEmpty(changeEvent.GetSendAsUser()))
+        else if (changeEvent.GetSendAs() == MailSendType.NotDefined || string.IsNullOrEmpty(changeEvent.GetSendAsUser()))
         {
             result = null;
         }
@@ -140,7 +140,7 @@ internal sealed class ChangeReportBuilder : ChangeProcessorBase
         if (!string.IsNullOrEmpty(changeEvent.GetItemClass()))
         {
             changeObjectProperty = new ChangeObjectProperty(Strings.NOMBA_ChangedMessageClass);
-            changeObjectProperty!.GetValues().Add(changeEvent.GetItemClass());
+            changeObjectProperty.GetValues().Add(changeEvent.GetItemClass());
         }
 
         return changeObjectProperty;
@@ -148,36 +148,36 @@ internal sealed class ChangeReportBuilder : ChangeProcessorBase
 
     private static ChangeObjectProperty? BuildImportanceProperty(ChangeEvent changeEvent)
     {
-        string text;
+        string importance;
         ChangeObjectProperty? changeObjectProperty = null;
 
         if (!string.IsNullOrEmpty(changeEvent.GetImportance()))
         {
-            text = changeEvent.GetImportance();
-            if (text.StartsWith("MessageImportanceNormal", StringComparison.OrdinalIgnoreCase))
+            importance = changeEvent.GetImportance();
+            if (importance.StartsWith("MessageImportanceNormal", StringComparison.OrdinalIgnoreCase))
             {
-                var array = changeEvent.GetImportance().Split('=');
-                if (array.Length >= 2)
+                var parts = changeEvent.GetImportance().Split('=');
+                if (parts.Length >= 2)
                 {
-                    text = array[1];
-                    int num = text.IndexOf(" ", StringComparison.OrdinalIgnoreCase);
-                    if (num > 0)
+                    importance = parts[1];
+                    int spaceIndex = importance.IndexOf(" ", StringComparison.OrdinalIgnoreCase);
+                    if (spaceIndex > 0)
                     {
-                        text = text.Substring(0, num);
+                        importance = importance.Substring(0, spaceIndex);
                     }
-                    if (text.Equals("[High]", StringComparison.OrdinalIgnoreCase))
+                    if (importance.Equals("[High]", StringComparison.OrdinalIgnoreCase))
                     {
-                        text = "HIGH";
+                        importance = "HIGH";
                     }
-                    else if (text.Equals("[Low]", StringComparison.OrdinalIgnoreCase))
+                    else if (importance.Equals("[Low]", StringComparison.OrdinalIgnoreCase))
                     {
-                        text = "LOW";
+                        importance = "LOW";
                     }
                 }
             }
 
             changeObjectProperty = new ChangeObjectProperty(Strings.NOMBA_ChangedMessageImportance);
-            changeObjectProperty!.GetValues().Add(text);
+            changeObjectProperty.GetValues().Add(importance);
         }
 
         return changeObjectProperty;
@@ -185,20 +185,20 @@ internal sealed class ChangeReportBuilder : ChangeProcessorBase
 
     private static ChangeDetail? BuildMoveDetail(ChangeEvent changeEvent)
     {
-        ChangeDetail? dFileInfo = null;
+        ChangeDetail? moveDetail = null;
 
         if (changeEvent.GetChangeType() == ChangeType.FileCopied || changeEvent.GetChangeType() == ChangeType.Move)
         {
-            dFileInfo = new ChangeDetail();
-            dFileInfo.SetFieldName(Strings.NOMBA_MovedTo);
-            dFileInfo.SetDisplayName(Strings.NOMBA_MovedFrom);
-            dFileInfo.SetIsChanged(false);
-            dFileInfo.SetIsVisible(false);
-            dFileInfo.GetPreviousValues().Add(changeEvent.GetFolderPath());
-            dFileInfo.GetCurrentValues().Add(changeEvent.GetDestFolderPath());
+            moveDetail = new ChangeDetail();
+            moveDetail.SetFieldName(Strings.NOMBA_MovedTo);
+            moveDetail.SetDisplayName(Strings.NOMBA_MovedFrom);
+            moveDetail.SetIsChanged(false);
+            moveDetail.SetIsVisible(false);
+            moveDetail.GetPreviousValues().Add(changeEvent.GetFolderPath());
+            moveDetail.GetCurrentValues().Add(changeEvent.GetDestFolderPath());
         }
 
-        return dFileInfo;
+        return moveDetail;
     }
 
     private string GetObjectTypeName(MessageType messageType)
@@ -224,18 +224,18 @@ internal sealed class ChangeReportBuilder : ChangeProcessorBase
     public void ConvertChange(ref ChangeIndex returnChanges, ChangeEvent changeEvent, AppSettings settings)
     {
         Change change;
-        List<Change>? value = null;
+        List<Change>? changes = null;
         DumpEntries = new();
 
         //Preparations output of changes
         if (returnChanges.GetChangesByKey().ContainsKey(changeEvent.ObjectName))
         {
-            value = returnChanges.GetChangesByKey()[changeEvent.ObjectName];
+            changes = returnChanges.GetChangesByKey()[changeEvent.ObjectName];
         }
         else
         {
-            value = new();
-            returnChanges.GetChangesByKey().Add(changeEvent.ObjectName, value);
+            changes = new();
+            returnChanges.GetChangesByKey().Add(changeEvent.ObjectName, changes);
         }
 
         if (changeEvent.GetStage() == ChangeStage.Change)
@@ -275,38 +275,38 @@ internal sealed class ChangeReportBuilder : ChangeProcessorBase
             change.SetChangeId(Guid.NewGuid());
             change.SetObjectName(BuildObjectName(changeEvent));
 
-            var changeObjectProperty = BuildTargetItemAttributes(changeEvent);
-            if (changeObjectProperty != null)
+            var recipientsProperty = BuildRecipientsProperty(changeEvent);
+            if (recipientsProperty != null)
             {
-                change.GetObjectProperties().Add(changeObjectProperty);
+                change.GetObjectProperties().Add(recipientsProperty);
             }
 
-            var changeObjectProperty2 = BuildServerProperty(changeEvent);
-            if (changeObjectProperty2 != null)
+            var sendAsProperty = BuildSendAsProperty(changeEvent);
+            if (sendAsProperty != null)
             {
-                if (!settings.GetUserSettings().GetCopyEnabled() && CollectionHelpers.HasEntries(changeObjectProperty2.GetValues()))
+                if (!settings.GetUserSettings().GetCopyEnabled() && CollectionHelpers.HasEntries(sendAsProperty.GetValues()))
                 {
-                    change.SetServerName(changeObjectProperty2.GetValues()[0]);
+                    change.SetServerName(sendAsProperty.GetValues()[0]);
                 }
-                change.GetObjectProperties().Add(changeObjectProperty2);
+                change.GetObjectProperties().Add(sendAsProperty);
             }
 
-            var changeObjectProperty3 = BuildMessageClassProperty(changeEvent);
-            if (changeObjectProperty3 != null)
+            var messageClassProperty = BuildMessageClassProperty(changeEvent);
+            if (messageClassProperty != null)
             {
-                change.GetObjectProperties().Add(changeObjectProperty3);
+                change.GetObjectProperties().Add(messageClassProperty);
             }
 
-            var changeObjectProperty4 = BuildImportanceProperty(changeEvent);
-            if (changeObjectProperty4 != null)
+            var importanceProperty = BuildImportanceProperty(changeEvent);
+            if (importanceProperty != null)
             {
-                change.GetObjectProperties().Add(changeObjectProperty4);
+                change.GetObjectProperties().Add(importanceProperty);
             }
 
-            var changeDetail = BuildMoveDetail(changeEvent);
-            if (changeDetail != null)
+            var moveDetail = BuildMoveDetail(changeEvent);
+            if (moveDetail != null)
             {
-                change.GetChangeDetails().Add(changeDetail);
+                change.GetChangeDetails().Add(moveDetail);
             }
 
             if (IsDuplicate(change))
@@ -324,25 +324,25 @@ internal sealed class ChangeReportBuilder : ChangeProcessorBase
                 return;
             }
     
-            value.Add(change);
+            changes.Add(change);
         }
         else if (changeEvent.GetStage() == ChangeStage.Message)
         {
-            DumpFileEntry item = new DumpFileEntry();
-            item.SetCategory(changeEvent.ObjectName);
-            item.SetFileName(string.Format(Strings.NOMBA_LogLinePattern, changeEvent.GetTimestamp().ToLocalTime().ToString(), changeEvent.GetMessage()));
-            item.SetTimestamp(changeEvent.GetTimestamp());
-            DumpEntries.Add(item);
+            DumpFileEntry messageEntry = new DumpFileEntry();
+            messageEntry.SetCategory(changeEvent.ObjectName);
+            messageEntry.SetFileName(string.Format(Strings.NOMBA_LogLinePattern, changeEvent.GetTimestamp().ToLocalTime().ToString(), changeEvent.GetMessage()));
+            messageEntry.SetTimestamp(changeEvent.GetTimestamp());
+            DumpEntries.Add(messageEntry);
         }
 
         if (headerInserted == false && !changeEvent.IsCompressed() && changeEvent.GetStage() == ChangeStage.Change)
         {
             headerInserted = true;
-            DumpFileEntry item2 = new DumpFileEntry();
-            item2.SetFileName(AuditPaths.GetNonOwnerAccessFoundText());
-            item2.SetTimestamp(DateTime.Now);
-            item2.SetCategory(changeEvent.ObjectName);
-            DumpEntries.Insert(0, item2);
+            DumpFileEntry headerEntry = new DumpFileEntry();
+            headerEntry.SetFileName(AuditPaths.GetNonOwnerAccessFoundText());
+            headerEntry.SetTimestamp(DateTime.Now);
+            headerEntry.SetCategory(changeEvent.ObjectName);
+            DumpEntries.Insert(0, headerEntry);
         }
     }
 }

@@ -16,57 +16,57 @@ internal sealed class ChangeSummaryHandler : AuditDataHandler<Change>
 
 	private readonly AuditContext auditContext;
 
-	public ChangeSummaryHandler(AppSettings config, AuditContext auditDataReader)
+	public ChangeSummaryHandler(AppSettings settings, AuditContext auditContext)
 	{
-		settings = config;
-		auditContext = auditDataReader;
+		this.settings = settings;
+		this.auditContext = auditContext;
 	}
 
 	public override void Process(IBookmarkBasedBatch<Change> currentBatch)
 	{
 		Trace.TraceInformation(ResourceStrings.GetString(884590370));
-		List<Change> list = new List<Change>();
-		List<IACNode> list2 = null;
+		List<Change> changes = new List<Change>();
+		List<IACNode> nodes = null;
 		Bookmark bookmark = null;
 		while (!currentBatch.BatchReader.EndOfContext)
 		{
 			BookmarkedItem<Change> bookmarkedItem = currentBatch.BatchReader.Read();
 			bookmark = bookmarkedItem.Bookmark;
-			list.Add(bookmarkedItem.Item);
+			changes.Add(bookmarkedItem.Item);
 		}
 		Trace.TraceInformation(ResourceStrings.GetString(884596528));
 		if (!settings.GetUserSettings().GetCopyEnabled())
 		{
-			list = ChangeBatchHelper.FilterDuplicates(list, 1800);
-			ChangeBatchHelper.MarkAsRead(list);
+			changes = ChangeBatchHelper.FilterDuplicates(changes, 1800);
+			ChangeBatchHelper.MarkAsRead(changes);
 		}
-		IEnumerable<string> enumerable = settings.GetUserSettings().SummaryReportRecipients.Where((MailAddressInfo t) => t.Checked).Select((MailAddressInfo t) => t.Mail);
+		IEnumerable<string> recipients = settings.GetUserSettings().SummaryReportRecipients.Where((MailAddressInfo t) => t.Checked).Select((MailAddressInfo t) => t.Mail);
 		Ellavan.Common.Reporting.MailNotification.Common.CollectionState collectionState = NotificationEvaluator.GetCollectionState(auditContext);
-		string configurationChangedBy = ReportBuilder.GetModeLabel(settings.GetUserSettings());
+		string modeLabel = ReportBuilder.GetModeLabel(settings.GetUserSettings());
 		ReportMetaInfo reportMetaInfo = ReportBuilder.CreateReportMetaInfo(settings.GetUserSettings());
-		list2 = new List<IACNode>();
+		nodes = new List<IACNode>();
 		XsltPack xsltPack = settings.GetUserSettings().GetCopyEnabled() ? XsltPack.Summary : XsltPack.Simple;
 		Trace.TraceInformation(ResourceStrings.GetString(884596559));
 		try
 		{
-			list2 = ReportBuilder.BuildIacNodes(settings.GetUserSettings(), list);
-			using (MailSender mailSender = new MailSender(xsltPack, settings.GetUserSettings().ContainerId, settings.GetUserSettings().Id, enumerable, null))
+			nodes = ReportBuilder.BuildIacNodes(settings.GetUserSettings(), changes);
+			using (MailSender mailSender = new MailSender(xsltPack, settings.GetUserSettings().ContainerId, settings.GetUserSettings().Id, recipients, null))
 			{
-				mailSender.Init(reportMetaInfo, configurationChangedBy, false, collectionState);
-				if (list2.Count > 0)
+				mailSender.Init(reportMetaInfo, modeLabel, false, collectionState);
+				if (nodes.Count > 0)
 				{
-					mailSender.AddChanges(list2);
+					mailSender.AddChanges(nodes);
 				}
 				mailSender.Send();
 			}
 		}
-		catch (Exception value)
+		catch (Exception ex)
 		{
-			Trace.TraceInformation(ResourceStrings.GetString(884592496) + value);
+			Trace.TraceInformation(ResourceStrings.GetString(884592496) + ex);
 		}
 		finally
 		{
-			ReportBuilder.DisposeAndClear(list2);
+			ReportBuilder.DisposeAndClear(nodes);
 		}
 		if (bookmark != null)
 		{

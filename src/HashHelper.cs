@@ -1,12 +1,10 @@
-using H32 = System.UInt32;
-
 internal static class HashHelper
 {
-    internal static H32 Fnv1aHash(string dataStr)
+    internal static uint Fnv1aHash(string dataStr)
     {
         if (dataStr != null)
         {
-            H32 hash = 2166136261;
+            uint hash = 2166136261;
             for (var i = 0; i < dataStr.Length; i++)
                 hash = ((dataStr[i]) ^ hash) * 16777619;
             return hash;

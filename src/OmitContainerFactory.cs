@@ -8,11 +8,11 @@ internal sealed class OmitContainerFactory
     public static IOmitContainer CreateOmitContainer(ScopeCommonSettings settings, string rootPath)
     {
         ArchivePaths paths = new(rootPath);
-        var text = Path.Combine(paths.GetArchiveFolder(), "OmitProtectedObjects_NOMBA.cfg");
-        EnsureFileExists(text);
-        var text2 = Path.Combine(paths.GetScopeFolder(settings), "OmitProtectedObjects_NOMBA.cfg");
-        EnsureFileExists(text2);
-        return new CompositeOmitContainer(OmitContainersLoader.LoadOmitPathContainer(text), OmitContainersLoader.LoadOmitPathContainer(text2), false);
+        var archiveOmitFile = Path.Combine(paths.GetArchiveFolder(), "OmitProtectedObjects_NOMBA.cfg");
+        EnsureFileExists(archiveOmitFile);
+        var scopeOmitFile = Path.Combine(paths.GetScopeFolder(settings), "OmitProtectedObjects_NOMBA.cfg");
+        EnsureFileExists(scopeOmitFile);
+        return new CompositeOmitContainer(OmitContainersLoader.LoadOmitPathContainer(archiveOmitFile), OmitContainersLoader.LoadOmitPathContainer(scopeOmitFile), false);
     }
 
     private static void EnsureFileExists(string path)

@@ -32,8 +32,7 @@ internal sealed class ReportBuilder
 
     public static string GetModeLabel(AuditMailSettings settings)
     {
-        string label = settings.GetCopyEnabled() ? AuditPaths.GetDetailedModeLabel() : AuditPaths.GetSummaryModeLabel();
-        return label;
+        return settings.GetCopyEnabled() ? AuditPaths.GetDetailedModeLabel() : AuditPaths.GetSummaryModeLabel();
     }
 
     public static List<IACNode> BuildIacNodes(AuditSystemCommonSettings settings, List<Change> changes)
@@ -52,11 +51,11 @@ internal sealed class ReportBuilder
         if (nodes == null)
             return;
 
-        foreach (var item in nodes)
+        foreach (var node in nodes)
         {
-            if (item != null)
+            if (node != null)
             {
-                item.Dispose();
+                node.Dispose();
             }
         }
 

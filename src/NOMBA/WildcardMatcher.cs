@@ -21,44 +21,43 @@ public static class WildcardMatcher
 		pattern = pattern.ToLower();
 
 		int inputIndex = 0;
-		int patternedIndex = 0;
-		int backstar = input.Length + 1;
-		int backtrack = pattern.Length + 1;
+		int patternIndex = 0;
+		int retryInputIndex = input.Length + 1;
+		int afterStarPatternIndex = pattern.Length + 1;
 
 		while (inputIndex < input.Length)
 		{
-			if (patternedIndex < pattern.Length && pattern[patternedIndex] == '*')
+			if (patternIndex < pattern.Length && pattern[patternIndex] == '*')
 			{
-				++patternedIndex;
-				if (patternedIndex >= pattern.Length)
+				++patternIndex;
+				if (patternIndex >= pattern.Length)
 				{
 					return true;
 				}
 
-				backtrack = patternedIndex;
-				backstar = inputIndex + 1;
+				afterStarPatternIndex = patternIndex;
+				retryInputIndex = inputIndex + 1;
 			}
 			else
 			{
-				bool foundMatch = patternedIndex < pattern.Length && (pattern[patternedIndex] == input[inputIndex] || pattern[patternedIndex] == '?');
-				if (foundMatch)
+				if (patternIndex < pattern.Length && (pattern[patternIndex] == input[inputIndex] || pattern[patternIndex] == '?'))
 				{
-					++patternedIndex;
+					++patternIndex;
 					++inputIndex;
 				}
 				else
 				{
-					patternedIndex = backtrack;
-					inputIndex = backstar++;
+					patternIndex = afterStarPatternIndex;
+					inputIndex = retryInputIndex++;
 				}
 			}
 		}
 
-		while (patternedIndex < pattern.Length && pattern[patternedIndex] == '*')
+		while (patternIndex < pattern.Length && pattern[patternIndex] == '*')
 		{
-			++patternedIndex;
+			++patternIndex;
 		}
 
-		return patternedIndex == pattern.Length;
+		return patternIndex == pattern.Length;
 	}
 }

@@ -9,7 +9,7 @@ using AdConnectionFactoryCreator = Ellavan.Common.ActiveDirectory.AdConnectionFa
 internal sealed class AdChangeProcessor : ChangeProcessorBase
 {
     private readonly string DomainName;
-    private bool DumpCreated = false;
+    private bool UnknownOwnersWarned = false;
     private string CancelMessage = ResourceStrings.GetString(884591438);
 
     public AdChangeProcessor(string domainName)
@@ -36,28 +36,28 @@ internal sealed class AdChangeProcessor : ChangeProcessorBase
             }
             if (messageEntry.EventId == 1016)
             {
-                string[] originalContainer = messageEntry.Label.Split(ResourceStrings.GetString(884591477).ToCharArray());
-                if (originalContainer[0].EndsWith(ResourceStrings.GetString(884591485), StringComparison.InvariantCultureIgnoreCase))
+                string[] mailboxParts = messageEntry.Label.Split(ResourceStrings.GetString(884591477).ToCharArray());
+                if (mailboxParts[0].EndsWith(ResourceStrings.GetString(884591485), StringComparison.InvariantCultureIgnoreCase))
                     return false;
                 else
                     return true;
             }
             else if (messageEntry.EventId == 1009)
             {
-                byte[] Identifier = null;
-                byte[] AccountIdentifier = null;
-                byte[] HistoryIdentifier = null;
-                DirectoryCacheEntry Entry = null;
-                bool Success = false;
-                bool AccountResolved = false;
-                bool HasHistory = false;
+                byte[] callerSid = null;
+                byte[] ownerSid = null;
+                byte[] callerSidHistory = null;
+                DirectoryCacheEntry ownerEntry = null;
+                bool callerResolved = false;
+                bool ownerResolved = false;
+                bool hasSidHistory = false;
 
-                if (ServiceStarter.BinaryCache.TryGetValue(messageEntry.ServerName, out Identifier))
+                if (ServiceStarter.BinaryCache.TryGetValue(messageEntry.ServerName, out callerSid))
                 {
-                    if (Identifier != null)
+                    if (callerSid != null)
                     {
-                        Success = true;
-                        HasHistory = ServiceStarter.ChunkMap.ContainsKey(Identifier);
+                        callerResolved = true;
+                        hasSidHistory = ServiceStarter.ChunkMap.ContainsKey(callerSid);
                     }
                 }
                 else
@@ -65,38 +65,38 @@ internal sealed class AdChangeProcessor : ChangeProcessorBase
                     try
                     {
                         string[] Attributes = { ResourceStrings.GetString(884591239), ResourceStrings.GetString(884602416) };
-                        string[] AdsPath = messageEntry.ServerName.Split(ResourceStrings.GetString(884599965).ToCharArray());
+                        string[] callerParts = messageEntry.ServerName.Split(ResourceStrings.GetString(884599965).ToCharArray());
 
-                        DirectoryEntry DirectoryEntryRepo = AdConnectionFactoryCreator.Instance.DirectoryServiceConnectionFactory.
-                            GetDirectoryEntry(ResourceStrings.GetString(884591256) + AdsPath[0].ToLower());
+                        DirectoryEntry domainEntry = AdConnectionFactoryCreator.Instance.DirectoryServiceConnectionFactory.
+                            GetDirectoryEntry(ResourceStrings.GetString(884591256) + callerParts[0].ToLower());
                         DirectorySearcher Searcher = AdConnectionFactoryCreator.Instance.DirectoryServiceConnectionFactory.
-                            GetDirectorySearcher(DirectoryEntryRepo, String.Format(ResourceStrings.GetString(884591270), AdsPath[1]), Attributes);
+                            GetDirectorySearcher(domainEntry, String.Format(ResourceStrings.GetString(884591270), callerParts[1]), Attributes);
                         SearchResult Result = Searcher.FindOne();
 
                         if (Result != null)
                         {
-                            Identifier = Result.Properties[Attributes[0]][0] as byte[];
+                            callerSid = Result.Properties[Attributes[0]][0] as byte[];
                             if (Result.Properties[Attributes[1]] != null && Result.Properties[Attributes[1]].Count > 0)
-                                HistoryIdentifier = Result.Properties[Attributes[1]][0] as byte[];
+                                callerSidHistory = Result.Properties[Attributes[1]][0] as byte[];
 
-                            ServiceStarter.BinaryCache.Add(messageEntry.ServerName, Identifier);
+                            ServiceStarter.BinaryCache.Add(messageEntry.ServerName, callerSid);
 
-                            if (HistoryIdentifier != null)
+                            if (callerSidHistory != null)
                             {
-                                if (!ServiceStarter.ChunkMap.ContainsKey(Identifier))
-                                    ServiceStarter.ChunkMap.Add(Identifier, new List<byte[]> { HistoryIdentifier });
-                                else if (!ServiceStarter.ChunkMap[Identifier].Contains(HistoryIdentifier))
-                                    ServiceStarter.ChunkMap[Identifier].Add(HistoryIdentifier);
+                                if (!ServiceStarter.ChunkMap.ContainsKey(callerSid))
+                                    ServiceStarter.ChunkMap.Add(callerSid, new List<byte[]> { callerSidHistory });
+                                else if (!ServiceStarter.ChunkMap[callerSid].Contains(callerSidHistory))
+                                    ServiceStarter.ChunkMap[callerSid].Add(callerSidHistory);
 
-                                HasHistory = true;
+                                hasSidHistory = true;
                             }
-                            Success = true;
+                            callerResolved = true;
                         }
                         else
-                            ServiceStarter.BinaryCache.Add(messageEntry.ServerName, Identifier);
+                            ServiceStarter.BinaryCache.Add(messageEntry.ServerName, callerSid);
 
                         Searcher.Dispose();
-                        DirectoryEntryRepo.Dispose();
+                        domainEntry.Dispose();
                     }
                     catch (Exception)
                     {
@@ -104,37 +104,37 @@ internal sealed class AdChangeProcessor : ChangeProcessorBase
                     }
                 }
 
-                if (ServiceStarter.ObjectCache.TryGetValue(messageEntry.Label, out Entry))
+                if (ServiceStarter.ObjectCache.TryGetValue(messageEntry.Label, out ownerEntry))
                 {
-                    if (Entry.GetResolved())
+                    if (ownerEntry.GetResolved())
                     {
-                        AccountIdentifier = Entry.GetSid();
-                        messageEntry.Label = Entry.GetResolvedName();
-                        AccountResolved = true;
+                        ownerSid = ownerEntry.GetSid();
+                        messageEntry.Label = ownerEntry.GetResolvedName();
+                        ownerResolved = true;
                     }
                 }
                 else
                 {
                     foreach (string domainPath in ActiveDirectoryHelper.GetDomainPaths(DomainName))
                     {
-                        AccountResolved = false;
+                        ownerResolved = false;
                         try
                         {
-                            using (DirectoryEntry deRepo = AdConnectionFactoryCreator.Instance.DirectoryServiceConnectionFactory.GetDirectoryEntry(domainPath))
+                            using (DirectoryEntry domainEntry = AdConnectionFactoryCreator.Instance.DirectoryServiceConnectionFactory.GetDirectoryEntry(domainPath))
                             using (DirectorySearcher searcher = AdConnectionFactoryCreator.Instance.DirectoryServiceConnectionFactory.
-                                GetDirectorySearcher(deRepo, String.Format(ResourceStrings.GetString(884591295), messageEntry.Label)))
+                                GetDirectorySearcher(domainEntry, String.Format(ResourceStrings.GetString(884591295), messageEntry.Label)))
                             {
                                 SearchResult result = searcher.FindOne();
                                 if (result != null)
                                 {
-                                    Entry = new DirectoryCacheEntry(messageEntry.Label);
-                                    Entry.SetResolved(true);
-                                    Entry.SetSid(result.Properties[ResourceStrings.GetString(884591239)][0] as byte[]);
-                                    AccountIdentifier = Entry.GetSid();
-                                    Entry.SetResolvedName(result.Properties[ResourceStrings.GetString(884601918)][0].ToString());
-                                    ServiceStarter.ObjectCache.Add(Entry.GetKey(), Entry);
-                                    messageEntry.Label = Entry.GetResolvedName();
-                                    AccountResolved = true;
+                                    ownerEntry = new DirectoryCacheEntry(messageEntry.Label);
+                                    ownerEntry.SetResolved(true);
+                                    ownerEntry.SetSid(result.Properties[ResourceStrings.GetString(884591239)][0] as byte[]);
+                                    ownerSid = ownerEntry.GetSid();
+                                    ownerEntry.SetResolvedName(result.Properties[ResourceStrings.GetString(884601918)][0].ToString());
+                                    ServiceStarter.ObjectCache.Add(ownerEntry.GetKey(), ownerEntry);
+                                    messageEntry.Label = ownerEntry.GetResolvedName();
+                                    ownerResolved = true;
                                     break;
                                 }
                             }
@@ -144,40 +144,39 @@ internal sealed class AdChangeProcessor : ChangeProcessorBase
                         }
                     }
 
-                    if (!AccountResolved)
+                    if (!ownerResolved)
                     {
-                        if (!DumpCreated)
+                        if (!UnknownOwnersWarned)
                         {
-                            DumpCreated = true;
+                            UnknownOwnersWarned = true;
                             DumpFileEntry dumpEntry = new DumpFileEntry();
                             dumpEntry.SetTimestamp(DateTime.Now);
                             dumpEntry.SetFileName(AuditPaths.GetUnknownOwnersWarning());
                             DumpEntries.Add(dumpEntry);
                         }
-                        Entry = new DirectoryCacheEntry(messageEntry.Label);
-                        Entry.SetResolved(false);
-                        ServiceStarter.ObjectCache.Add(Entry.GetKey(), Entry);
+                        ownerEntry = new DirectoryCacheEntry(messageEntry.Label);
+                        ownerEntry.SetResolved(false);
+                        ServiceStarter.ObjectCache.Add(ownerEntry.GetKey(), ownerEntry);
                     }
                 }
 
-                if (Success && AccountResolved)
+                if (callerResolved && ownerResolved)
                 {
-                    if (HasHistory)
+                    if (hasSidHistory)
                     {
-                        byte[] cachedIdentifier = AccountIdentifier;
-                        foreach (byte[] history in ServiceStarter.ChunkMap[Identifier])
+                        foreach (byte[] history in ServiceStarter.ChunkMap[callerSid])
                         {
-                            if (IsSameAccount(history, cachedIdentifier))
+                            if (IsSameAccount(history, ownerSid))
                                 return false;
                         }
                     }
-                    return !IsSameAccount(Identifier, AccountIdentifier);
+                    return !IsSameAccount(callerSid, ownerSid);
                 }
 
-                if (!Success && !AccountResolved)
+                if (!callerResolved && !ownerResolved)
                     return false;
 
-                if (!Success && AccountResolved)
+                if (!callerResolved && ownerResolved)
                     return true;
 
                 messageEntry.Label = ResourceStrings.GetString(884591324);
@@ -195,7 +194,7 @@ internal sealed class AdChangeProcessor : ChangeProcessorBase
 
     private bool IsSameAccount(byte[] first, byte[] second)
     {
-        bool ReturnBool = true;
+        bool isSame = true;
         if (first.Length != second.Length)
             return false;
 
@@ -203,11 +202,11 @@ internal sealed class AdChangeProcessor : ChangeProcessorBase
         {
             if (second[i] != first[i])
             {
-                ReturnBool = false;
+                isSame = false;
                 break;
             }
         }
-        return ReturnBool;
+        return isSame;
     }
 
     public void ProcessChange(ServerConfig messageEntry, ref ChangeIndex index)

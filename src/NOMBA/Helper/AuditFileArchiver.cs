@@ -9,20 +9,20 @@ internal sealed class AuditFileArchiver
         SaveToNode(csvDir, storageName, moduleName, AuditPaths.GetStorageName(), 300);
     }
 
-    private static void SaveToNode(string csvPath, string storageName, string moduleName, string fileOriginalName, int interval)
+    private static void SaveToNode(string csvPath, string storageName, string moduleName, string fileOriginalName, int maxLines)
     {
         Trace.TraceInformation("Save" + moduleName + " changes to the node for storage: " + fileOriginalName);
 
         string baseFolder = Path.Combine(csvPath, AuditPaths.GetReadyFolderName());
         SaveToNode(baseFolder, Path.GetFileNameWithoutExtension(fileOriginalName) + moduleName + ResourceStrings.GetString(884597478), 
-            string.Format("{0}.{1}.csv", Path.GetFileNameWithoutExtension(fileOriginalName), storageName), interval);
+            string.Format("{0}.{1}.csv", Path.GetFileNameWithoutExtension(fileOriginalName), storageName), maxLines);
     }
 
-    private static void SaveToNode(string csvPath, string csvFileName, string originalFileName, int interval)
+    private static void SaveToNode(string csvPath, string csvFileName, string originalFileName, int maxLines)
     {
         Trace.TraceInformation("Save changes to the node, csv file: " + originalFileName + ResourceStrings.GetString(884597267) + csvFileName);
 
-        FileChunker.SplitFile(Path.Combine(csvPath, csvFileName), interval);
+        FileChunker.SplitFile(Path.Combine(csvPath, csvFileName), maxLines);
         FileConcatenator.ConcatenateFiles(csvPath, originalFileName, csvFileName);
     }
 
@@ -44,16 +44,12 @@ internal sealed class ExclusionList
 
     public bool IsEmpty()
     {
-        var isEmpty = _filtersList.Count == 0;
-
-        return isEmpty;
+        return _filtersList.Count == 0;
     }
 
     public bool MatchesAny(string itemValue)
     {
-        var isEmpty = _filtersList.Count == 0;
-
-        if (isEmpty)
+        if (_filtersList.Count == 0)
         {
             return false;
         }
