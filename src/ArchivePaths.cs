@@ -18,15 +18,15 @@ internal sealed class ArchivePaths
 
     public string GetStagingFolder() => Path.Combine(GetArchivePath(), ".Ellavan MailboxAuditLog");
 
-    public string GetArchiveFolder() => Path.Combine(GetArchivePath(), ".Settings");
-    public string GetScopeFolder(ScopeCommonSettings settings) => Path.Combine(GetArchiveFolder(), settings.Name);
+    public string GetSettingsFolder() => Path.Combine(GetArchivePath(), ".Settings");
+    public string GetScopeFolder(ScopeCommonSettings settings) => Path.Combine(GetSettingsFolder(), settings.Name);
     public string GetContainerFolder(Guid itemAuditSystemId) => Path.Combine(GetArchivePath(), itemAuditSystemId.ToString("D"));
 
-    public string GetWorkingFolder(Guid itemAuditSystemId) => Path.Combine(GetContainerFolder(itemAuditSystemId), "SubscribedLogs");
+    public string GetSubscribedLogsFolder(Guid itemAuditSystemId) => Path.Combine(GetContainerFolder(itemAuditSystemId), "SubscribedLogs");
 
-    public string GetPrefixedFolder(Guid itemAuditSystemId) => Path.Combine(GetArchivePath(), ".Archive" + itemAuditSystemId.ToString("D"));
+    public string GetContainerArchiveFolder(Guid itemAuditSystemId) => Path.Combine(GetArchivePath(), ".Archive" + itemAuditSystemId.ToString("D"));
 
-    public string GetNestedFolder(Guid itemAuditSystemId) => Path.Combine(GetPrefixedFolder(itemAuditSystemId), ".Logs");
+    public string GetContainerLogsFolder(Guid itemAuditSystemId) => Path.Combine(GetContainerArchiveFolder(itemAuditSystemId), ".Logs");
 
-    public string GetContainerSubfolder(Guid itemAuditSystemId) => Path.Combine(GetNestedFolder(itemAuditSystemId), "ShortTermArchive");
+    public string GetShortTermArchiveFolder(Guid itemAuditSystemId) => Path.Combine(GetContainerLogsFolder(itemAuditSystemId), "ShortTermArchive");
 }

@@ -13,19 +13,19 @@ public static class AuditEventExtensions
         {
             CacheEntry lastRecord;
 
-            if (dbLastRecords.TryGetValue(record.GetServer(), out lastRecord))
+            if (dbLastRecords.TryGetValue(record.GetMailbox(), out lastRecord))
             {
-                bool isDuplicateRecord = lastRecord.GetTimestamp() > record.GetTimestamp() || record.GetWorkstation().Equals(lastRecord.GetValue());
+                bool isDuplicateRecord = lastRecord.GetTimestamp() > record.GetTimestamp() || record.GetIdentity().Equals(lastRecord.GetValue());
                 if (isDuplicateRecord)
                 {
-                    Trace.TraceInformation(ResourceStrings.GetString(884592552) + record.GetWorkstation() + ResourceStrings.GetString(884592579));
+                    Trace.TraceInformation(ResourceStrings.GetString(884592552) + record.GetIdentity() + ResourceStrings.GetString(884592579));
                     continue;
                 }
 
                 if (lastRecord.GetTimestamp() == record.GetTimestamp())
                 {
                     Guid guid;
-                    bool isValidMailboxGuid = Guid.TryParse(record.GetServer(), out guid);
+                    bool isValidMailboxGuid = Guid.TryParse(record.GetMailbox(), out guid);
                     if (isValidMailboxGuid)
                     {
                         AuditEventExtendedInfo cachedExtendedInfo;
@@ -35,11 +35,11 @@ public static class AuditEventExtensions
                             cachedExtendedInfo = identityParser.Parse(lastRecord.GetValue(), guid);
                             lastEventInfoCache.Add(guid, cachedExtendedInfo);
                         }
-                        AuditEventExtendedInfo recordExtendedInfo = identityParser.Parse(record.GetWorkstation(), guid);
+                        AuditEventExtendedInfo recordExtendedInfo = identityParser.Parse(record.GetIdentity(), guid);
 
                         if (cachedExtendedInfo.Counter > recordExtendedInfo.Counter)
                         {
-                            Trace.TraceInformation(ResourceStrings.GetString(884592552) + record.GetWorkstation() + ResourceStrings.GetString(884592579));
+                            Trace.TraceInformation(ResourceStrings.GetString(884592552) + record.GetIdentity() + ResourceStrings.GetString(884592579));
                             continue;
                         }
                     }

@@ -21,21 +21,21 @@ internal sealed class AuditSystemConfigLoader
         updater.UpdateAuditSystemCommonSettings(settings);
         settings.SetCopyEnabled(settings.Agents);
         IACNode auditedSystemNode = EllavanAuditorNodesProvider.GetAuditedSystemNode(m_configServer, m_configurationId, m_settingsId);
-        IACNode systemNode = auditedSystemNode.CheckChildByName(LookupKeys.SettingKeyTwo);
+        IACNode systemNode = auditedSystemNode.CheckChildByName(LookupKeys.SystemNodeName);
         if (systemNode == null)
         {
             return;
         }
-        settings.Enabled &= systemNode.GetAttributeBool(LookupKeys.SettingKeyThree, false);
-        settings.AutoAudit = systemNode.GetAttributeBool(LookupKeys.SettingKeyOne, true);
-        IACNode notificationNode = systemNode.CheckChildByName(LookupKeys.SettingKeyFour);
+        settings.Enabled &= systemNode.GetAttributeBool(LookupKeys.EnabledAttribute, false);
+        settings.AutoAudit = systemNode.GetAttributeBool(LookupKeys.AutoAuditAttribute, true);
+        IACNode notificationNode = systemNode.CheckChildByName(LookupKeys.NotificationsNodeName);
         if (notificationNode == null)
         {
             return;
         }
-        settings.SetNotificationsEnabled(notificationNode.GetAttributeBool(LookupKeys.SettingKeyFive, false));
-        settings.SetDigestEnabled(notificationNode.GetAttributeBool(LookupKeys.SettingKeySix, false));
-        IACNode recipientsNode = notificationNode.CheckChildByName(LookupKeys.SettingKeyEight);
+        settings.SetNotificationsEnabled(notificationNode.GetAttributeBool(LookupKeys.NotificationsEnabledAttribute, false));
+        settings.SetDigestEnabled(notificationNode.GetAttributeBool(LookupKeys.DigestAttribute, false));
+        IACNode recipientsNode = notificationNode.CheckChildByName(LookupKeys.RecipientsNodeName);
         if (recipientsNode == null)
         {
             return;

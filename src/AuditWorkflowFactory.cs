@@ -39,7 +39,7 @@ public sealed class AuditWorkflowFactory
         Trace.TraceInformation("Reading in bulk mode...");
         foreach (var scopeSettings in m_settings.ScopeCommonSettings)
         {
-            var dataPath = m_archivePaths.GetWorkingFolder(scopeSettings.Id);
+            var dataPath = m_archivePaths.GetSubscribedLogsFolder(scopeSettings.Id);
             var repository = new SafeFileRepositoryManager(dataPath);
             var files = repository.GetFiles();
             foreach (var f in files)
@@ -55,7 +55,7 @@ public sealed class AuditWorkflowFactory
         Trace.TraceInformation("Building workflow...");
         DateTime now = DateTime.UtcNow;
         CompositeWorkflow compositeWorkflow = new CompositeWorkflow();
-        var bufferDirectoryPath = m_archivePaths.GetNestedFolder(m_settings.Id);
+        var bufferDirectoryPath = m_archivePaths.GetContainerLogsFolder(m_settings.Id);
         DirectoryFileRepository buffer = new DirectoryFileRepository(bufferDirectoryPath, ResourceStrings.GetString(884590103));
         var bufferContextPathCreator = new BufferContextPathCreator(bufferDirectoryPath);
         Workflow cleanerWorkflow = CreateCleanerWorkflow(buffer, bufferContextPathCreator, ResourceStrings.GetString(884590119));
@@ -73,7 +73,7 @@ public sealed class AuditWorkflowFactory
             }
         }, null);
         BinaryBufferedWorkflowBuilder<Change> binaryBufferedWorkflowBuilder = new BinaryBufferedWorkflowBuilder<Change>(bufferPath, bufferContextPathCreator, dataProviderSorted, new WorkflowErrorHandler());
-        var localCommonSettingsPath = m_archivePaths.GetContainerSubfolder(m_settings.Id);
+        var localCommonSettingsPath = m_archivePaths.GetShortTermArchiveFolder(m_settings.Id);
         SummaryReportHandler summaryReportHandler = new SummaryReportHandler(m_mailSettings, m_collectionState, localCommonSettingsPath);
         summaryReportHandler.Name = ResourceStrings.GetString(884590119);
         binaryBufferedWorkflowBuilder.Handlers.Add(summaryReportHandler);

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using EllaVanLib.Collection;
 
 internal sealed partial class CacheBuilder
 {

@@ -228,14 +228,14 @@ internal sealed class ChangeReportBuilder : ChangeProcessorBase
         DumpEntries = new();
 
         //Preparations output of changes
-        if (returnChanges.GetChangesByKey().ContainsKey(changeEvent.ObjectName))
+        if (returnChanges.GetChangesByKey().ContainsKey(changeEvent.Source))
         {
-            changes = returnChanges.GetChangesByKey()[changeEvent.ObjectName];
+            changes = returnChanges.GetChangesByKey()[changeEvent.Source];
         }
         else
         {
             changes = new();
-            returnChanges.GetChangesByKey().Add(changeEvent.ObjectName, changes);
+            returnChanges.GetChangesByKey().Add(changeEvent.Source, changes);
         }
 
         if (changeEvent.GetStage() == ChangeStage.Change)
@@ -258,7 +258,7 @@ internal sealed class ChangeReportBuilder : ChangeProcessorBase
                     break;
             }
 
-            if (settings.GetChangeTypes().Contains(changeEvent.GetChangeType()))
+            if (settings.GetExcludedChangeTypes().Contains(changeEvent.GetChangeType()))
             {
                 return;
             }
@@ -269,7 +269,7 @@ internal sealed class ChangeReportBuilder : ChangeProcessorBase
             change.SetObjectType(GetObjectTypeName(changeEvent.GetItemType()));
             change.SetServerName(string.IsNullOrEmpty(changeEvent.GetSendAsUser()) ? changeEvent.GetMailboxOwner() : changeEvent.GetSendAsUser());
             change.GetSubjectInfo().SetInitiator(changeEvent.GetLogonUser());
-            change.GetSubjectInfo().SetOriginatingServer((changeEvent.GetErrorDetail()?.ToLower()) ?? changeEvent.ObjectName.ToLower());
+            change.GetSubjectInfo().SetOriginatingServer((changeEvent.GetResolvedServerName()?.ToLower()) ?? changeEvent.Source.ToLower());
             change.GetSubjectInfo().SetTimestamp(changeEvent.GetTimestamp());
             change.SetLogGeneration(LogGeneration.Hooked);
             change.SetChangeId(Guid.NewGuid());
@@ -329,7 +329,7 @@ internal sealed class ChangeReportBuilder : ChangeProcessorBase
         else if (changeEvent.GetStage() == ChangeStage.Message)
         {
             DumpFileEntry messageEntry = new DumpFileEntry();
-            messageEntry.SetCategory(changeEvent.ObjectName);
+            messageEntry.SetCategory(changeEvent.Source);
             messageEntry.SetFileName(string.Format(Strings.NOMBA_LogLinePattern, changeEvent.GetTimestamp().ToLocalTime().ToString(), changeEvent.GetMessage()));
             messageEntry.SetTimestamp(changeEvent.GetTimestamp());
             DumpEntries.Add(messageEntry);
@@ -341,7 +341,7 @@ internal sealed class ChangeReportBuilder : ChangeProcessorBase
             DumpFileEntry headerEntry = new DumpFileEntry();
             headerEntry.SetFileName(AuditPaths.GetNonOwnerAccessFoundText());
             headerEntry.SetTimestamp(DateTime.Now);
-            headerEntry.SetCategory(changeEvent.ObjectName);
+            headerEntry.SetCategory(changeEvent.Source);
             DumpEntries.Insert(0, headerEntry);
         }
     }

@@ -45,9 +45,9 @@ internal sealed class LazyRecordEnumerator : IDisposable
 
         enumerator.MoveNext();
         var current = enumerator.Current;
-        if (current != null && resolver.Value.TryResolve(current.GetClientAddress(), out var serverName))
+        if (current != null && resolver.Value.TryResolve(current.GetOriginatingServer(), out var serverName))
         {
-            current.SetErrorDetail(serverName);
+            current.SetResolvedServerName(serverName);
         }
 
         return current;

@@ -83,12 +83,12 @@ internal sealed class MailboxAuditDataProvider : IAuditDataProvider<NOMBA.DataMo
     {
         public bool Equals(AuditRecord x, AuditRecord y)
         {
-            return object.ReferenceEquals(x, y) || (!(x == null) && !(y == null) && x.GetWorkstation() != null && y.GetWorkstation() != null && x.GetWorkstation() == y.GetWorkstation());
+            return object.ReferenceEquals(x, y) || (!(x == null) && !(y == null) && x.GetIdentity() != null && y.GetIdentity() != null && x.GetIdentity() == y.GetIdentity());
         }
 
         public int GetHashCode(AuditRecord x)
         {
-            return x.GetWorkstation() == null ? 0 : x.GetWorkstation().GetHashCode();
+            return x.GetIdentity() == null ? 0 : x.GetIdentity().GetHashCode();
         }
     }
 }

@@ -8,7 +8,7 @@ internal sealed class OmitContainerFactory
     public static IOmitContainer CreateOmitContainer(ScopeCommonSettings settings, string rootPath)
     {
         ArchivePaths paths = new(rootPath);
-        var archiveOmitFile = Path.Combine(paths.GetArchiveFolder(), "OmitProtectedObjects_NOMBA.cfg");
+        var archiveOmitFile = Path.Combine(paths.GetSettingsFolder(), "OmitProtectedObjects_NOMBA.cfg");
         EnsureFileExists(archiveOmitFile);
         var scopeOmitFile = Path.Combine(paths.GetScopeFolder(settings), "OmitProtectedObjects_NOMBA.cfg");
         EnsureFileExists(scopeOmitFile);

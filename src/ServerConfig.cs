@@ -18,8 +18,8 @@ internal sealed class ServerConfig : AuditRecord
 
     protected override void InitializeRecord()
     {
-        SetWorkstation(AccountName);
-        string[] items = AccountName.Split(ResourceStrings.GetString(884600921).ToCharArray());
+        SetIdentity(Line);
+        string[] items = Line.Split(ResourceStrings.GetString(884600921).ToCharArray());
         foreach (string item in items)
         {
             if (item.Length > 0)
@@ -51,7 +51,7 @@ internal sealed class ServerConfig : AuditRecord
                     if (pair[0].CompareTo(ResourceStrings.GetString(884591416)) == 0)
                     {
                         Label = pair[1];
-                        SetServer(Label);
+                        SetMailbox(Label);
                     }
                 }
             }

@@ -37,11 +37,11 @@ internal static class ServiceStarter
 
     public static Dictionary<string, byte[]> BytesCache = new Dictionary<string, byte[]>();
 
-    public static Dictionary<string, DirectoryCacheEntry> ObjectCache = new Dictionary<string, DirectoryCacheEntry>();
+    public static Dictionary<string, DirectoryCacheEntry> MailboxOwnerCache = new Dictionary<string, DirectoryCacheEntry>();
 
-    public static Dictionary<string, byte[]> BinaryCache = new Dictionary<string, byte[]>();
+    public static Dictionary<string, byte[]> CallerSidCache = new Dictionary<string, byte[]>();
 
-    public static Dictionary<byte[], List<byte[]>> ChunkMap = new Dictionary<byte[], List<byte[]>>();
+    public static Dictionary<byte[], List<byte[]>> SidHistoryMap = new Dictionary<byte[], List<byte[]>>();
 
     public static Dictionary<string, string> LookupTable = new Dictionary<string, string>();
 

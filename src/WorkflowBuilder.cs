@@ -52,7 +52,7 @@ internal sealed class WorkflowBuilder
             streamingWorkflowBuilder.Handlers.Add(ReportHandlerFor(streamingFilePath));
         }
 
-        var subscriptionLogFolderPath = auditArchivePath.GetWorkingFolder(_settings.GetScopeSettings().Id);
+        var subscriptionLogFolderPath = auditArchivePath.GetSubscribedLogsFolder(_settings.GetScopeSettings().Id);
         if (!Directory.Exists(subscriptionLogFolderPath))
         {
             Directory.CreateDirectory(subscriptionLogFolderPath);
@@ -109,7 +109,7 @@ internal sealed class WorkflowBuilder
     {
         var handlerName = "Report Handler for " + Path.GetFileNameWithoutExtension(fileName);
         var auditArchivePath = new ArchivePaths(_settings.GetCommonSettings().AuditArchive.ShortTermArchivePath);
-        var shortTermArchivePath = auditArchivePath.GetContainerSubfolder(_settings.GetUserSettings().ContainerId);
+        var shortTermArchivePath = auditArchivePath.GetShortTermArchiveFolder(_settings.GetUserSettings().ContainerId);
         AuditDataHandler<Change> handler = new ChangeSummaryHandler(_settings, _context) { Name = handlerName };
         return handler;
     }

@@ -2,10 +2,10 @@ using System;
 
 public class AuditRecord
 {
-    public string AccountName;
+    public string Line;
     public long EventId;
     public int Priority;
-    public string ObjectName;
+    public string Source;
 
     private string _identity;
     private string _originatingServer;
@@ -15,9 +15,9 @@ public class AuditRecord
 
     public AuditRecord(string line, string source)
     {
-        AccountName = line;
+        Line = line;
         EventId = -1L;
-        ObjectName = source;
+        Source = source;
         InitializeRecord();
     }
 
@@ -25,32 +25,32 @@ public class AuditRecord
     {
     }
 
-    public string GetWorkstation()
+    public string GetIdentity()
     {
         return _identity;
     }
 
-    protected void SetWorkstation(string identity)
+    protected void SetIdentity(string identity)
     {
         _identity = identity;
     }
 
-    public string GetClientAddress()
+    public string GetOriginatingServer()
     {
         return _originatingServer;
     }
 
-    protected void SetClientAddress(string originatingServer)
+    protected void SetOriginatingServer(string originatingServer)
     {
         _originatingServer = originatingServer;
     }
 
-    public string GetServer()
+    public string GetMailbox()
     {
         return _mailbox;
     }
 
-    protected void SetServer(string mailbox)
+    protected void SetMailbox(string mailbox)
     {
         _mailbox = mailbox;
     }
@@ -65,12 +65,12 @@ public class AuditRecord
         _timestamp = timestamp;
     }
 
-    public string GetErrorDetail()
+    public string GetResolvedServerName()
     {
         return _resolvedServerName;
     }
 
-    public void SetErrorDetail(string resolvedServerName)
+    public void SetResolvedServerName(string resolvedServerName)
     {
         _resolvedServerName = resolvedServerName;
     }

@@ -144,15 +144,15 @@ public class ChangeRulesTests
     public void Event1009FromTheCachesIsNoChangeWhenTheOwnerIsInTheCallersSidHistory()
     {
         byte[] caller = { 1, 5, 0, 9 }, owner = { 1, 5, 0, 1 }, other = { 1, 5, 0, 2 };
-        ServiceStarter.BinaryCache["NOMBA\\migrated"] = caller;
-        ServiceStarter.ChunkMap[caller] = new List<byte[]> { owner };
+        ServiceStarter.CallerSidCache["NOMBA\\migrated"] = caller;
+        ServiceStarter.SidHistoryMap[caller] = new List<byte[]> { owner };
         foreach (var (label, sid) in new[] { ("/o=NOMBA/cn=ceo", owner), ("/o=NOMBA/cn=hr", other) })
         {
             var entry = new DirectoryCacheEntry(label);
             entry.SetResolved(true);
             entry.SetSid(sid);
             entry.SetResolvedName(label.Substring(12) + "@nomba.test");
-            ServiceStarter.ObjectCache[label] = entry;
+            ServiceStarter.MailboxOwnerCache[label] = entry;
         }
 
         Assert.Empty(Changes("#EI~1009#TW~2026-11-26T02:00:00Z#IS01~NOMBA\\migrated#IS02~/o=NOMBA/cn=ceo"));

@@ -38,8 +38,8 @@ public class ContainerRunTests
             new XElement("Account", new XAttribute("UserName", "NOMBA\\auditor"), new XAttribute("Password", "secret")))));
         var archive = new ArchivePaths(host.Archive);
         DateTime time = new DateTime(2026, 11, 24, 9, 0, 0, DateTimeKind.Utc);
-        string first = Store(archive.GetWorkingFolder(StandInHost.ScopeId), Change("NOMBA\\assistant", "ceo@nomba.test", time), Change("NOMBA\\intern", "hr@nomba.test", time.AddHours(1)));
-        string second = Store(archive.GetWorkingFolder(SecondScopeId), Change("NOMBA\\assistant", "ceo@nomba.test", time.AddMinutes(10)), Change("NOMBA\\auditor", "hr@nomba.test", time.AddHours(2)));
+        string first = Store(archive.GetSubscribedLogsFolder(StandInHost.ScopeId), Change("NOMBA\\assistant", "ceo@nomba.test", time), Change("NOMBA\\intern", "hr@nomba.test", time.AddHours(1)));
+        string second = Store(archive.GetSubscribedLogsFolder(SecondScopeId), Change("NOMBA\\assistant", "ceo@nomba.test", time.AddMinutes(10)), Change("NOMBA\\auditor", "hr@nomba.test", time.AddHours(2)));
         var runner = new ContainerWorkflowRunner(StandInHost.ContainerId, TimeSpan.FromMinutes(5));
         object Join(string name, object argument) => typeof(ContainerWorkflowRunner).GetMethod(name, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(runner, new[] { argument });
         Assembly.SetEntryAssembly(typeof(ContainerWorkflowRunner).Assembly);

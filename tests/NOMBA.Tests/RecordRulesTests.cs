@@ -21,8 +21,8 @@ public class RecordRulesTests
         Assert.Equal(new DateTime(2026, 11, 23, 7, 58, 0, DateTimeKind.Utc), record.GetTimestamp());
         Assert.Equal("NOMBA\\assistant", record.ServerName);
         Assert.Equal(label, record.Label);
-        Assert.Equal("ceo@nomba.test", record.GetServer());
-        Assert.Equal(line, record.GetWorkstation());
+        Assert.Equal("ceo@nomba.test", record.GetMailbox());
+        Assert.Equal(line, record.GetIdentity());
     }
 
     [Theory]
@@ -51,9 +51,9 @@ public class RecordRulesTests
 
         Assert.Equal(new DateTime(2026, 11, 23, 8, 12, 41), record.GetTimestamp());
         Assert.Equal(DateTimeKind.Utc, record.GetTimestamp().Kind);
-        Assert.Equal(Guid1 + "/2", record.GetWorkstation());
-        Assert.Equal(Guid1, record.GetServer());
-        Assert.Equal("EXCH1 (15.1.2507.6)", record.GetClientAddress());
+        Assert.Equal(Guid1 + "/2", record.GetIdentity());
+        Assert.Equal(Guid1, record.GetMailbox());
+        Assert.Equal("EXCH1 (15.1.2507.6)", record.GetOriginatingServer());
     }
 
     [Theory]

@@ -27,8 +27,8 @@ public class ScopeRunTests
         var streaming = new BinaryBufferedWorkflowBuilder<Change>(streamingFile, Join<IAuditDataProvider<Change>>("ProviderFor", sink), new ScopeWorkflowErrorHandler(context, settings.GetScopeSettings().Name));
         streaming.Handlers.Add(Join<AuditDataHandler<Change>>("UploadHandlerFor", streamingFile));
         streaming.Handlers.Add(Join<AuditDataHandler<Change>>("ReportHandlerFor", streamingFile));
-        Directory.CreateDirectory(archive.GetWorkingFolder(StandInHost.ScopeId));
-        streaming.Handlers.Add(Join<AuditDataHandler<Change>>("StorageHandlerFor", new SafeFileRepositoryManager(archive.GetWorkingFolder(StandInHost.ScopeId)).CreateFilePath(DateTime.UtcNow)));
+        Directory.CreateDirectory(archive.GetSubscribedLogsFolder(StandInHost.ScopeId));
+        streaming.Handlers.Add(Join<AuditDataHandler<Change>>("StorageHandlerFor", new SafeFileRepositoryManager(archive.GetSubscribedLogsFolder(StandInHost.ScopeId)).CreateFilePath(DateTime.UtcNow)));
         workflow.AddWorkflow(streaming.CreateWorkflow());
         workflow.AddWorkflow(new Workflow(new ActionWorkItem(() =>
         {
@@ -63,7 +63,7 @@ public class ScopeRunTests
         Assert.DoesNotContain("svc-backup", uploaded);
         Assert.DoesNotContain("DiscoverySearchMailbox", uploaded);
         Assert.DoesNotContain("NOMBA\\ceo", uploaded);
-        string stored = Assert.Single(host.Files(new ArchivePaths(host.Archive).GetWorkingFolder(StandInHost.ScopeId)));
+        string stored = Assert.Single(host.Files(new ArchivePaths(host.Archive).GetSubscribedLogsFolder(StandInHost.ScopeId)));
         Assert.True(new FileInfo(stored).Length > 0);
         Assert.Contains("board@nomba.test", host.ReadAll(host.Mail));
 
@@ -80,7 +80,7 @@ public class ScopeRunTests
         new ContainerScopeJob(StandInHost.ContainerId, StandInHost.ScopeId, Path.Combine(host.Root, "status.txt")).Run();
 
         Assert.Empty(host.Files(host.AuditCore));
-        Assert.Empty(host.Files(new ArchivePaths(host.Archive).GetWorkingFolder(StandInHost.ScopeId)));
+        Assert.Empty(host.Files(new ArchivePaths(host.Archive).GetSubscribedLogsFolder(StandInHost.ScopeId)));
         Assert.Contains("Summary Alert", Assert.Single(host.Files(host.Mail, "*.eml").Select(File.ReadAllText)));
     }
 }

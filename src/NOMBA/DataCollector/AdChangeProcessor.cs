@@ -52,12 +52,12 @@ internal sealed class AdChangeProcessor : ChangeProcessorBase
                 bool ownerResolved = false;
                 bool hasSidHistory = false;
 
-                if (ServiceStarter.BinaryCache.TryGetValue(messageEntry.ServerName, out callerSid))
+                if (ServiceStarter.CallerSidCache.TryGetValue(messageEntry.ServerName, out callerSid))
                 {
                     if (callerSid != null)
                     {
                         callerResolved = true;
-                        hasSidHistory = ServiceStarter.ChunkMap.ContainsKey(callerSid);
+                        hasSidHistory = ServiceStarter.SidHistoryMap.ContainsKey(callerSid);
                     }
                 }
                 else
@@ -79,32 +79,32 @@ internal sealed class AdChangeProcessor : ChangeProcessorBase
                             if (Result.Properties[Attributes[1]] != null && Result.Properties[Attributes[1]].Count > 0)
                                 callerSidHistory = Result.Properties[Attributes[1]][0] as byte[];
 
-                            ServiceStarter.BinaryCache.Add(messageEntry.ServerName, callerSid);
+                            ServiceStarter.CallerSidCache.Add(messageEntry.ServerName, callerSid);
 
                             if (callerSidHistory != null)
                             {
-                                if (!ServiceStarter.ChunkMap.ContainsKey(callerSid))
-                                    ServiceStarter.ChunkMap.Add(callerSid, new List<byte[]> { callerSidHistory });
-                                else if (!ServiceStarter.ChunkMap[callerSid].Contains(callerSidHistory))
-                                    ServiceStarter.ChunkMap[callerSid].Add(callerSidHistory);
+                                if (!ServiceStarter.SidHistoryMap.ContainsKey(callerSid))
+                                    ServiceStarter.SidHistoryMap.Add(callerSid, new List<byte[]> { callerSidHistory });
+                                else if (!ServiceStarter.SidHistoryMap[callerSid].Contains(callerSidHistory))
+                                    ServiceStarter.SidHistoryMap[callerSid].Add(callerSidHistory);
 
                                 hasSidHistory = true;
                             }
                             callerResolved = true;
                         }
                         else
-                            ServiceStarter.BinaryCache.Add(messageEntry.ServerName, callerSid);
+                            ServiceStarter.CallerSidCache.Add(messageEntry.ServerName, callerSid);
 
                         Searcher.Dispose();
                         domainEntry.Dispose();
                     }
                     catch (Exception)
                     {
-                        ServiceStarter.BinaryCache.Add(messageEntry.ServerName, null);
+                        ServiceStarter.CallerSidCache.Add(messageEntry.ServerName, null);
                     }
                 }
 
-                if (ServiceStarter.ObjectCache.TryGetValue(messageEntry.Label, out ownerEntry))
+                if (ServiceStarter.MailboxOwnerCache.TryGetValue(messageEntry.Label, out ownerEntry))
                 {
                     if (ownerEntry.GetResolved())
                     {
@@ -132,7 +132,7 @@ internal sealed class AdChangeProcessor : ChangeProcessorBase
                                     ownerEntry.SetSid(result.Properties[ResourceStrings.GetString(884591239)][0] as byte[]);
                                     ownerSid = ownerEntry.GetSid();
                                     ownerEntry.SetResolvedName(result.Properties[ResourceStrings.GetString(884601918)][0].ToString());
-                                    ServiceStarter.ObjectCache.Add(ownerEntry.GetKey(), ownerEntry);
+                                    ServiceStarter.MailboxOwnerCache.Add(ownerEntry.GetKey(), ownerEntry);
                                     messageEntry.Label = ownerEntry.GetResolvedName();
                                     ownerResolved = true;
                                     break;
@@ -156,7 +156,7 @@ internal sealed class AdChangeProcessor : ChangeProcessorBase
                         }
                         ownerEntry = new DirectoryCacheEntry(messageEntry.Label);
                         ownerEntry.SetResolved(false);
-                        ServiceStarter.ObjectCache.Add(ownerEntry.GetKey(), ownerEntry);
+                        ServiceStarter.MailboxOwnerCache.Add(ownerEntry.GetKey(), ownerEntry);
                     }
                 }
 
@@ -164,7 +164,7 @@ internal sealed class AdChangeProcessor : ChangeProcessorBase
                 {
                     if (hasSidHistory)
                     {
-                        foreach (byte[] history in ServiceStarter.ChunkMap[callerSid])
+                        foreach (byte[] history in ServiceStarter.SidHistoryMap[callerSid])
                         {
                             if (IsSameAccount(history, ownerSid))
                                 return false;
@@ -222,19 +222,19 @@ internal sealed class AdChangeProcessor : ChangeProcessorBase
         if (messageEntry.EventId == 1016 || messageEntry.EventId == 1009 || messageEntry.EventId == 1029)
         {
             List<Change> changes = null;
-            if (index.GetChangesByKey().ContainsKey(messageEntry.ObjectName))
+            if (index.GetChangesByKey().ContainsKey(messageEntry.Source))
             {
-                changes = index.GetChangesByKey()[messageEntry.ObjectName];
+                changes = index.GetChangesByKey()[messageEntry.Source];
             }
             else
             {
                 changes = new List<Change>();
-                index.GetChangesByKey()[messageEntry.ObjectName] = changes;
+                index.GetChangesByKey()[messageEntry.Source] = changes;
             }
 
             Change change = new Change();
             change.GetSubjectInfo().SetInitiator(messageEntry.ServerName);
-            change.GetSubjectInfo().SetOriginatingServer(messageEntry.ObjectName.ToLower());
+            change.GetSubjectInfo().SetOriginatingServer(messageEntry.Source.ToLower());
             change.SetServerName(messageEntry.Label);
             change.GetSubjectInfo().SetTimestamp(messageEntry.GetTimestamp());
             change.SetChangeType(EllaVanLib.NOMBA.ChangeType.Unknown);

@@ -29,7 +29,7 @@ internal sealed class AppSettings
     public bool IsEnabled() => userSettings.Enabled;
 
     // Change types left out of the reports (NOMBA.settings: ExcludedChangeTypes=ReadContent,Move).
-    public ICollection<ChangeType> GetChangeTypes()
+    public ICollection<ChangeType> GetExcludedChangeTypes()
     {
         if (changeTypes == null)
         {

@@ -172,14 +172,14 @@ internal sealed class AuditContext
             while (records.MoveNext())
             {
                 AuditRecord record = records.Current;
-                if (record == null || string.IsNullOrEmpty(record.GetServer()) || record.GetWorkstation() == null)
+                if (record == null || string.IsNullOrEmpty(record.GetMailbox()) || record.GetIdentity() == null)
                 {
                     continue;
                 }
                 DateTime time = record.GetTimestamp().ToUniversalTime();
-                if (!state.TryGetValue(record.GetServer(), out var last) || DateTime.Parse(last[ResultSink.TimestampKey], CultureInfo.InvariantCulture, DateTimeStyles.AdjustToUniversal | DateTimeStyles.AssumeUniversal) <= time)
+                if (!state.TryGetValue(record.GetMailbox(), out var last) || DateTime.Parse(last[ResultSink.TimestampKey], CultureInfo.InvariantCulture, DateTimeStyles.AdjustToUniversal | DateTimeStyles.AssumeUniversal) <= time)
                 {
-                    state[record.GetServer()] = new Dictionary<string, string> { { ResultSink.TimestampKey, time.ToString("o", CultureInfo.InvariantCulture) }, { ResultSink.RecordKey, record.GetWorkstation() } };
+                    state[record.GetMailbox()] = new Dictionary<string, string> { { ResultSink.TimestampKey, time.ToString("o", CultureInfo.InvariantCulture) }, { ResultSink.RecordKey, record.GetIdentity() } };
                 }
             }
         }

@@ -43,7 +43,7 @@ internal sealed class ChangeEvent : AuditRecord
     protected override void InitializeRecord()
     {
         fields = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
-        foreach (string field in AccountName.Split('\t'))
+        foreach (string field in Line.Split('\t'))
         {
             int index = field.IndexOf('=');
             if (index > 0)
@@ -55,9 +55,9 @@ internal sealed class ChangeEvent : AuditRecord
         {
             SetTimestamp(time);
         }
-        SetServer(Get("MailboxGuid"));
-        SetWorkstation(fields.TryGetValue("Identity", out string identity) ? identity : null);
-        SetClientAddress(Get("OriginatingServer"));
+        SetMailbox(Get("MailboxGuid"));
+        SetIdentity(fields.TryGetValue("Identity", out string identity) ? identity : null);
+        SetOriginatingServer(Get("OriginatingServer"));
     }
 
     private string Get(string name) => fields.TryGetValue(name, out string value) ? value : string.Empty;

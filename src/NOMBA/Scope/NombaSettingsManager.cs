@@ -14,7 +14,7 @@ namespace NOMBA.Powershell.Settings
 
         public NombaSettingsManager(string shortTermArchivePath)
         {
-            folder = new ArchivePaths(shortTermArchivePath).GetArchiveFolder();
+            folder = new ArchivePaths(shortTermArchivePath).GetSettingsFolder();
         }
 
         public static NombaSettingsManager Current { get; private set; }
