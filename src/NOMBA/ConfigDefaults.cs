@@ -2,56 +2,67 @@ public static class ConfigDefaults
 {
     public static int GetRetryLimit()
     {
-        return RegistryValues.ReadIntValue(ResourceStrings.GetString(884603303), 5);
+        int value = RegistryValues.ReadIntValue(ResourceStrings.GetString(884603303), 5);
+        return value;
     }
 
     public static int GetConcurrencyLimit()
     {
-        return RegistryValues.ReadIntValue(ResourceStrings.GetString(884603327), 10);
+        int value = RegistryValues.ReadIntValue(ResourceStrings.GetString(884603327), 10);
+        return value;
     }
 
     public static int GetThreadCount()
     {
-        return RegistryValues.ReadIntValue(ResourceStrings.GetString(884603350), 4);
+        int value = RegistryValues.ReadIntValue(ResourceStrings.GetString(884603350), 4);
+        return value;
     }
 
     public static int GetMaxAgeSeconds()
     {
-        return RegistryValues.ReadIntValue(ResourceStrings.GetString(884603377), 10800);
+        int value = RegistryValues.ReadIntValue(ResourceStrings.GetString(884603377), 10800);
+        return value;
     }
 
     public static int GetHourIntervalSeconds()
     {
-        return RegistryValues.ReadIntValue(ResourceStrings.GetString(884603144), 3600);
+        int value = RegistryValues.ReadIntValue(ResourceStrings.GetString(884603144), 3600);
+        return value;
     }
 
     public static int GetPageSize()
     {
-        return RegistryValues.ReadIntValue(ResourceStrings.GetString(884603170), 400);
+        int value = RegistryValues.ReadIntValue(ResourceStrings.GetString(884603170), 400);
+        return value;
     }
 
     public static int GetDelaySeconds()
     {
-        return RegistryValues.ReadIntValue(ResourceStrings.GetString(884603196), 0);
+        int value = RegistryValues.ReadIntValue(ResourceStrings.GetString(884603196), 0);
+        return value;
     }
 
     public static int GetMinuteIntervalSeconds()
     {
-        return RegistryValues.ReadIntValue(ResourceStrings.GetString(884603222), 60);
+        int value = RegistryValues.ReadIntValue(ResourceStrings.GetString(884603222), 60);
+        return value;
     }
 
     public static int GetHalfMinuteSeconds()
     {
-        return RegistryValues.ReadIntValue(ResourceStrings.GetString(884603248), 30);
+        int value = RegistryValues.ReadIntValue(ResourceStrings.GetString(884603248), 30);
+        return value;
     }
 
     public static int GetAttemptLimit()
     {
-        return RegistryValues.ReadIntValue(ResourceStrings.GetString(884603023), 3);
+        int value = RegistryValues.ReadIntValue(ResourceStrings.GetString(884603023), 3);
+        return value;
     }
 
     public static bool IsFeatureEnabled()
     {
-        return RegistryValues.ReadIntValue(ResourceStrings.GetString(884603050), 1) == 1;
+        bool enabled = RegistryValues.ReadIntValue(ResourceStrings.GetString(884603050), 1) == 1;
+        return enabled;
     }
 }

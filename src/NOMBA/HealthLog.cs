@@ -7,7 +7,7 @@ internal static class HealthLog
 
 	private static string m_JournalName = string.Empty;
 
-	private static Status m_status = Status.Information;
+	private static Ellavan.Auditing.Services.EllavanLogging.Status m_status = Ellavan.Auditing.Services.EllavanLogging.Status.Information;
 
 	public static void SetContextName(string journalName)
 	{
@@ -16,11 +16,11 @@ internal static class HealthLog
 
 	public static void ReportError(string error, string location)
 	{
-		SystemHealthLogEvents messageId = SystemHealthLogEvents.GeneralError;
+		SystemHealthLogEvents messageId = Ellavan.Auditing.Services.EllaVanEventLog.SystemHealthLogEvents.GeneralError;
 		if (location == null)
 		{
 			location = ResourceStrings.GetString(884591214);
-			messageId = SystemHealthLogEvents.GeneralErrorJIRA;
+			messageId = Ellavan.Auditing.Services.EllaVanEventLog.SystemHealthLogEvents.GeneralErrorJIRA;
 		}
 
 		WriteEvent(messageId, new string[]
@@ -30,16 +30,16 @@ internal static class HealthLog
 			error
 		});
 
-		RaiseStatus(Status.Error);
+		RaiseStatus(Ellavan.Auditing.Services.EllavanLogging.Status.Error);
 	}
 
 	public static void ReportWarning(string warningMessage, string location)
 	{
-		SystemHealthLogEvents messageId = SystemHealthLogEvents.GeneralWarning;
+		Ellavan.Auditing.Services.EllaVanEventLog.SystemHealthLogEvents messageId = Ellavan.Auditing.Services.EllaVanEventLog.SystemHealthLogEvents.GeneralWarning;
 		if (location == null)
 		{
 			location = ResourceStrings.GetString(884591214);
-			messageId = SystemHealthLogEvents.GeneralWarningJIRA;
+			messageId = Ellavan.Auditing.Services.EllaVanEventLog.SystemHealthLogEvents.GeneralWarningJIRA;
 		}
 
 		WriteEvent(messageId, new string[]
@@ -49,7 +49,7 @@ internal static class HealthLog
 			warningMessage
 		});
 
-		RaiseStatus(Status.Warning);
+		RaiseStatus(Ellavan.Auditing.Services.EllavanLogging.Status.Warning);
 	}
 
 	public static void Flush()
@@ -58,18 +58,18 @@ internal static class HealthLog
 
 	public static void WriteSummary()
 	{
-		SystemHealthEventLogger.WriteEvent(sourceName, GetMessageStatus(), new string[]
+		Ellavan.Auditing.Services.EllaVanEventLog.SystemHealthEventLogger.WriteEvent(sourceName, GetMessageStatus(), new string[]
 		{
 			m_JournalName
 		});
 	}
 
-	private static void WriteEvent(SystemHealthLogEvents messageId, string[] parameters)
+	private static void WriteEvent(Ellavan.Auditing.Services.EllaVanEventLog.SystemHealthLogEvents messageId, string[] parameters)
 	{
-		SystemHealthEventLogger.WriteEvent(sourceName, messageId, parameters);
+		Ellavan.Auditing.Services.EllaVanEventLog.SystemHealthEventLogger.WriteEvent(sourceName, messageId, parameters);
 	}
 
-	public static void RaiseStatus(Status newStatus)
+	public static void RaiseStatus(Ellavan.Auditing.Services.EllavanLogging.Status newStatus)
 	{
 		if (newStatus > m_status)
 		{
@@ -77,23 +77,23 @@ internal static class HealthLog
 		}
 	}
 
-	private static SystemHealthLogEvents GetMessageStatus()
+	private static Ellavan.Auditing.Services.EllaVanEventLog.SystemHealthLogEvents GetMessageStatus()
 	{
-		SystemHealthLogEvents result;
+		Ellavan.Auditing.Services.EllaVanEventLog.SystemHealthLogEvents result;
 
 		switch (m_status)
 		{
-			case Status.Warning:
-				result = SystemHealthLogEvents.GeneralFinishWithWarnings;
+			case Ellavan.Auditing.Services.EllavanLogging.Status.Warning:
+				result = Ellavan.Auditing.Services.EllaVanEventLog.SystemHealthLogEvents.GeneralFinishWithWarnings;
 				break;
-			case Status.CriticalError:
-				result = SystemHealthLogEvents.GeneralCriticalError;
+			case Ellavan.Auditing.Services.EllavanLogging.Status.CriticalError:
+				result = Ellavan.Auditing.Services.EllaVanEventLog.SystemHealthLogEvents.GeneralCriticalError;
 				break;
-			case Status.Error:
-				result = SystemHealthLogEvents.GeneralCriticalError;
+			case Ellavan.Auditing.Services.EllavanLogging.Status.Error:
+				result = Ellavan.Auditing.Services.EllaVanEventLog.SystemHealthLogEvents.GeneralCriticalError;
 				break;
 			default:
-				result = SystemHealthLogEvents.GeneralFinish;
+				result = Ellavan.Auditing.Services.EllaVanEventLog.SystemHealthLogEvents.GeneralFinish;
 				break;
 		}
 
