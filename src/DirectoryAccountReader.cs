@@ -35,16 +35,16 @@ public sealed class DirectoryAccountReader : InstanceFactory<DirectoryAccountRea
     private List<MailboxInfo> GetAccounts(string localDomainName, bool includeAll, string username, SecureString password)
     {
         ArgumentValidator.ThrowIfNull(localDomainName, ResourceStrings.GetString(884594349));
-        List<MailboxInfo> dcInfos = GetDomainControllersInforFromLdap(localDomainName, includeAll, username, password, AuthType.Negotiate);
+        List<MailboxInfo> servers = GetExchangeServersFromLdap(localDomainName, includeAll, username, password, AuthType.Negotiate);
         if (includeAll)
         {
-            return dcInfos;
+            return servers;
         }
 
-        return dcInfos.Where(p => p.GetSuffix().Equals(localDomainName, StringComparison.OrdinalIgnoreCase)).ToList();
+        return servers.Where(p => p.GetSuffix().Equals(localDomainName, StringComparison.OrdinalIgnoreCase)).ToList();
     }
 
-    private static List<MailboxInfo> GetDomainControllersInforFromLdap(string localDomainName, bool includeAll, string username, SecureString password, AuthType authType)
+    private static List<MailboxInfo> GetExchangeServersFromLdap(string localDomainName, bool includeAll, string username, SecureString password, AuthType authType)
     {
         if (string.IsNullOrEmpty(localDomainName)) throw new ArgumentException("LocalDomainName is required parameter to take Domain Controllers", "localDomainName");
 
@@ -57,11 +57,11 @@ public sealed class DirectoryAccountReader : InstanceFactory<DirectoryAccountRea
             connection.Bind();
             string[] attributes = new[] { "dNSHostName", "serverReferenceBL", "distinguishedName", "objectSid", ResourceStrings.GetString(884594065) };
             RootDse rootDse = new RootDse(connection);
-            string base_DN = rootDse.ConfigurationNamingContext;
-            Trace.TraceInformation("Trying to get ADconnectionManager.GetDomainControllersInforFromLdap " + base_DN);
+            string baseDn = rootDse.ConfigurationNamingContext;
+            Trace.TraceInformation("Trying to get ADconnectionManager.GetDomainControllersInforFromLdap " + baseDn);
             string filter = ResourceStrings.GetString(884594160) + rootDse.RootDomainNamingContext + ResourceStrings.GetString(884593983);
             Trace.TraceInformation(ResourceStrings.GetString(884594026) + filter);
-            SearchRequest request = new SearchRequest(base_DN, filter, System.DirectoryServices.Protocols.SearchScope.Subtree, attributes);
+            SearchRequest request = new SearchRequest(baseDn, filter, System.DirectoryServices.Protocols.SearchScope.Subtree, attributes);
             SearchResponse response = null;
             try
             {
@@ -78,7 +78,7 @@ public sealed class DirectoryAccountReader : InstanceFactory<DirectoryAccountRea
                     Trace.TraceInformation(ResourceStrings.GetString(884593822) + response.Entries.Count.ToString());
                     foreach (SearchResultEntry resultEntry in response.Entries)
                     {
-                        result.Add(GetDomainControllerInforFromDirectoryEntry(resultEntry));
+                        result.Add(GetExchangeServerFromEntry(resultEntry));
                     }
                     TraceAccounts(result);
                 }
@@ -92,19 +92,19 @@ public sealed class DirectoryAccountReader : InstanceFactory<DirectoryAccountRea
         return result;
     }
 
-    private static String GetStringAttribute(System.DirectoryServices.Protocols.DirectoryAttribute entry)
+    private static String GetStringAttribute(System.DirectoryServices.Protocols.DirectoryAttribute attribute)
     {
-        String attrDirectoryName = null;
+        String text = null;
         try
         {
-            Object[] directoryNameCollection = entry?.GetValues(typeof(String));
-            if (directoryNameCollection != null)
+            Object[] values = attribute?.GetValues(typeof(String));
+            if (values != null)
             {
-                attrDirectoryName = string.Empty;
+                text = string.Empty;
 
-                foreach (object directoryName in directoryNameCollection)
+                foreach (object value in values)
                 {
-                    attrDirectoryName += (attrDirectoryName.Length > 0 ? ";" : string.Empty) + directoryName.ToString();
+                    text += (text.Length > 0 ? ";" : string.Empty) + value.ToString();
                 }
             }
 
@@ -113,19 +113,19 @@ public sealed class DirectoryAccountReader : InstanceFactory<DirectoryAccountRea
         {
             Trace.TraceInformation("GetStringAttribute: Attribute SearchResultEntry = " + ex.ToString());
         }
-        return attrDirectoryName;
+        return text;
     }
 
-    private static MailboxInfo GetDomainControllerInforFromDirectoryEntry(SearchResultEntry resultEntry)
+    private static MailboxInfo GetExchangeServerFromEntry(SearchResultEntry resultEntry)
     {
         string dnsHostName = String.Empty;
-        string serverReferenceBL = String.Empty;
-        string directoryName = String.Empty;
+        string version = String.Empty;
+        string serverName = String.Empty;
         string domainSuffix = String.Empty;
         string address = String.Empty;
-        string rawServerReferenceBL = string.Empty;
-        string extraValue = string.Empty;
-        string sobjectSid = string.Empty;
+        string rawVersion = string.Empty;
+        string roles = string.Empty;
+        string networkAddresses = string.Empty;
 
         foreach (DirectoryAttribute attribute in resultEntry.Attributes.Values)
         {
@@ -140,27 +140,27 @@ public sealed class DirectoryAccountReader : InstanceFactory<DirectoryAccountRea
                             dnsHostName = GetStringAttribute(attribute);
                             break;
                         case "serverReferenceBL":
-                            rawServerReferenceBL = serverReferenceBL = GetStringAttribute(attribute);
-                            serverReferenceBL = serverReferenceBL.Replace("CN=NTDS Settings", string.Empty).Trim();
-                            int index = serverReferenceBL.IndexOf('(');
+                            rawVersion = version = GetStringAttribute(attribute);
+                            version = version.Replace("CN=NTDS Settings", string.Empty).Trim();
+                            int index = version.IndexOf('(');
                             if (index > -1)
-                                serverReferenceBL = serverReferenceBL.Remove(index).Trim();
+                                version = version.Remove(index).Trim();
                             break;
                         case "distinguishedName":
-                            directoryName = GetStringAttribute(attribute);
-                            const string dcName = "CN=";
-                            int startIndex = directoryName.IndexOf(dcName) + dcName.Length;
-                            int endIndex = directoryName.IndexOf("CN=Servers,CN=", startIndex);
+                            serverName = GetStringAttribute(attribute);
+                            const string cnPrefix = "CN=";
+                            int startIndex = serverName.IndexOf(cnPrefix) + cnPrefix.Length;
+                            int endIndex = serverName.IndexOf("CN=Servers,CN=", startIndex);
                             if (endIndex > startIndex)
-                                directoryName = directoryName.Substring(startIndex, endIndex - startIndex).Trim();
+                                serverName = serverName.Substring(startIndex, endIndex - startIndex).Trim();
                             break;
                         case "objectSid":
-                            sobjectSid = GetStringAttribute(attribute);
+                            networkAddresses = GetStringAttribute(attribute);
                             break;
                         default:
                             if (attributeName == ResourceStrings.GetString(884594065))
                             {
-                                extraValue = GetStringAttribute(attribute);
+                                roles = GetStringAttribute(attribute);
                             }
                             break;
                     }
@@ -172,18 +172,18 @@ public sealed class DirectoryAccountReader : InstanceFactory<DirectoryAccountRea
             }
         }
 
-        address = ExtractAddress(sobjectSid);
-        domainSuffix = ExtractDomainSuffix(sobjectSid, dnsHostName);
-        MailboxInfo dcInfo = new MailboxInfo(dnsHostName, serverReferenceBL, directoryName, domainSuffix, extraValue);
-        dcInfo.SetRemarks(address);
-        dcInfo.SetDisplayLabel(rawServerReferenceBL);
-        return dcInfo;
+        address = ExtractAddress(networkAddresses);
+        domainSuffix = ExtractDomainSuffix(networkAddresses, dnsHostName);
+        MailboxInfo server = new MailboxInfo(dnsHostName, version, serverName, domainSuffix, roles);
+        server.SetRemarks(address);
+        server.SetDisplayLabel(rawVersion);
+        return server;
     }
 
-    private static string ExtractAddress(string value)
+    private static string ExtractAddress(string networkAddresses)
     {
         string address = string.Empty;
-        foreach (string part in value.Split(';'))
+        foreach (string part in networkAddresses.Split(';'))
         {
             string lowerPart = part.ToLower();
             if (lowerPart.Contains(ResourceStrings.GetString(884595611)))
@@ -195,29 +195,28 @@ public sealed class DirectoryAccountReader : InstanceFactory<DirectoryAccountRea
         return address;
     }
 
-    private static string ExtractDomainSuffix(string value, string hostName)
+    private static string ExtractDomainSuffix(string networkAddresses, string hostName)
     {
         string details = string.Empty;
-        string hostValue = string.Empty;
-        foreach (string part in value.Split(';'))
+        string fqdn = string.Empty;
+        foreach (string part in networkAddresses.Split(';'))
         {
-            hostValue = part.ToString().ToLower();
-            if (hostValue.Contains(ResourceStrings.GetString(884595626)))
+            fqdn = part.ToLower();
+            if (fqdn.Contains(ResourceStrings.GetString(884595626)))
             {
-                hostValue = hostValue.Replace(ResourceStrings.GetString(884595626), string.Empty).Trim();
+                fqdn = fqdn.Replace(ResourceStrings.GetString(884595626), string.Empty).Trim();
                 break;
             }
         }
 
         string suffix = string.Empty;
-        if (hostValue.Length > hostName.Length)
+        if (fqdn.Length > hostName.Length)
         {
-            suffix = hostValue.Remove(0, hostName.Length + 1);
+            suffix = fqdn.Remove(0, hostName.Length + 1);
         }
         else
         {
-            string message = ResourceStrings.GetString(884595646) + hostName + ResourceStrings.GetString(884595669) + hostValue;
-            Trace.TraceWarning(message + Environment.NewLine + ResourceStrings.GetString(884595475) + details);
+            Trace.TraceWarning(ResourceStrings.GetString(884595646) + hostName + ResourceStrings.GetString(884595669) + fqdn + Environment.NewLine + ResourceStrings.GetString(884595475) + details);
         }
         return suffix.ToLower();
     }

@@ -18,10 +18,10 @@ internal sealed class DomainScope
 
 	private List<string> validDomains = new List<string>();
 
-	public DomainScope(List<string> recipients, bool isActiveDirectoryPath, string baseAdObject)
+	public DomainScope(List<string> domains, bool useDomainFilter, string baseAdObject)
 	{
-		domains = recipients;
-		useDomainFilter = isActiveDirectoryPath;
+		this.domains = domains;
+		this.useDomainFilter = useDomainFilter;
 		sidNames = new Hashtable();
 		unknownSids = new List<string>();
 		this.baseAdObject = baseAdObject;
@@ -53,38 +53,38 @@ internal sealed class DomainScope
 		return useDomainFilter && !HasUsableDomains();
 	}
 
-	private static string BuildLdapPath(string mailAddress)
+	private static string BuildLdapPath(string ouPath)
 	{
-		string text = string.Empty;
-		string[] array = mailAddress.Split('/');
-		if (array.Length < 2)
+		string distinguishedName = string.Empty;
+		string[] parts = ouPath.Split('/');
+		if (parts.Length < 2)
 		{
 			throw new ArgumentException(ResourceStrings.GetString(884602885));
 		}
-		string[] array2 = new string[2];
-		EllaVanLib.AD_Utils.GetDomainParameters(array[0], ref array2[0], ref array2[1]);
-		text = array2[1];
-		for (int num = 1; num < array.Length; num++)
+		string[] domainParameters = new string[2];
+		EllaVanLib.AD_Utils.GetDomainParameters(parts[0], ref domainParameters[0], ref domainParameters[1]);
+		distinguishedName = domainParameters[1];
+		for (int i = 1; i < parts.Length; i++)
 		{
-			string text2 = array[num].Replace(ResourceStrings.GetString(884602922), ResourceStrings.GetString(884602930)).Replace(ResourceStrings.GetString(884602939), ResourceStrings.GetString(884602947));
-			text = string.Format(ResourceStrings.GetString(884602956), text2, text);
+			string ouName = parts[i].Replace(ResourceStrings.GetString(884602922), ResourceStrings.GetString(884602930)).Replace(ResourceStrings.GetString(884602939), ResourceStrings.GetString(884602947));
+			distinguishedName = string.Format(ResourceStrings.GetString(884602956), ouName, distinguishedName);
 		}
-		return string.Format(ResourceStrings.GetString(884601864), text);
+		return string.Format(ResourceStrings.GetString(884601864), distinguishedName);
 	}
 
 	private void ValidateDomains()
 	{
-		foreach (string text in domains)
+		foreach (string domain in domains)
 		{
 			try
 			{
-				DirectoryEntry directoryEntry = Ellavan.Common.ActiveDirectory.AdConnectionFactory.AdConnectionFactoryCreator.Instance.DirectoryServiceConnectionFactory.GetDirectoryEntry(BuildLdapPath(text));
+				DirectoryEntry directoryEntry = Ellavan.Common.ActiveDirectory.AdConnectionFactory.AdConnectionFactoryCreator.Instance.DirectoryServiceConnectionFactory.GetDirectoryEntry(BuildLdapPath(domain));
 				_ = directoryEntry.Guid;
-				validDomains.Add(text);
+				validDomains.Add(domain);
 			}
 			catch (Exception ex)
 			{
-				System.Diagnostics.Trace.TraceWarning(ResourceStrings.GetString(884602974), text, ex.Message);
+				System.Diagnostics.Trace.TraceWarning(ResourceStrings.GetString(884602974), domain, ex.Message);
 			}
 		}
 	}
@@ -103,19 +103,19 @@ internal sealed class DomainScope
 		{
 			return MatchesDomain((string)sidNames[adObjectSID]);
 		}
-		bool flag = false;
-		foreach (string domainName in ActiveDirectoryHelper.GetDomainPaths(baseAdObject))
+		bool found = false;
+		foreach (string domainPath in ActiveDirectoryHelper.GetDomainPaths(baseAdObject))
 		{
 			try
 			{
-				DirectoryEntry directoryEntry = Ellavan.Common.ActiveDirectory.AdConnectionFactory.AdConnectionFactoryCreator.Instance.DirectoryServiceConnectionFactory.GetDirectoryEntry(domainName);
+				DirectoryEntry directoryEntry = Ellavan.Common.ActiveDirectory.AdConnectionFactory.AdConnectionFactoryCreator.Instance.DirectoryServiceConnectionFactory.GetDirectoryEntry(domainPath);
 				DirectorySearcher directorySearcher = Ellavan.Common.ActiveDirectory.AdConnectionFactory.AdConnectionFactoryCreator.Instance.DirectoryServiceConnectionFactory.GetDirectorySearcher(directoryEntry, ResourceStrings.GetString(884603006) + adObjectSID + ResourceStrings.GetString(884604868));
 				directorySearcher.PropertiesToLoad.Add(ResourceStrings.GetString(884604877));
 				SearchResult searchResult = directorySearcher.FindOne();
 				if (searchResult != null)
 				{
 					sidNames.Add(adObjectSID, searchResult.Properties[ResourceStrings.GetString(884604877)][0]);
-					flag = true;
+					found = true;
 					break;
 				}
 				directoryEntry.Dispose();
@@ -124,7 +124,7 @@ internal sealed class DomainScope
 			{
 			}
 		}
-		if (!flag)
+		if (!found)
 		{
 			unknownSids.Add(adObjectSID);
 			throw new UnknownAccountException(adObjectSID);
@@ -134,20 +134,18 @@ internal sealed class DomainScope
 
 	private bool MatchesDomain(string userName)
 	{
-		foreach (string recipient in domains)
+		foreach (string domain in domains)
 		{
-			string text = recipient;
-			string text3;
-			if (text.EndsWith(ResourceStrings.GetString(884601219)))
+			string prefix;
+			if (domain.EndsWith(ResourceStrings.GetString(884601219)))
 			{
-				text3 = text;
+				prefix = domain;
 			}
 			else
 			{
-				text3 = text + ResourceStrings.GetString(884601219);
+				prefix = domain + ResourceStrings.GetString(884601219);
 			}
-			bool flag = userName.StartsWith(text3, StringComparison.InvariantCultureIgnoreCase);
-			if (flag)
+			if (userName.StartsWith(prefix, StringComparison.InvariantCultureIgnoreCase))
 			{
 				return true;
 			}
@@ -159,21 +157,21 @@ internal sealed class TranslationTable : ITryResolver
 {
 	private readonly Dictionary<string, string> nameMap = new Dictionary<string, string>(64);
 
-	public TranslationTable(IEnumerable<NameMapEntry> metaInfo)
+	public TranslationTable(IEnumerable<NameMapEntry> entries)
 	{
-		Load(metaInfo);
+		Load(entries);
 	}
 
-	private void Load(IEnumerable<NameMapEntry> metaInfo)
+	private void Load(IEnumerable<NameMapEntry> entries)
 	{
-		foreach (NameMapEntry item in metaInfo)
+		foreach (NameMapEntry entry in entries)
 		{
-			if (!nameMap.ContainsKey(item.GetKey()))
+			if (!nameMap.ContainsKey(entry.GetKey()))
 			{
-				nameMap.Add(item.GetKey(), item.GetValue());
+				nameMap.Add(entry.GetKey(), entry.GetValue());
 				continue;
 			}
-			System.Diagnostics.Trace.TraceInformation(ResourceStrings.GetString(884594658) + item.GetKey() + ResourceStrings.GetString(884594682));
+			System.Diagnostics.Trace.TraceInformation(ResourceStrings.GetString(884594658) + entry.GetKey() + ResourceStrings.GetString(884594682));
 		}
 	}
 
@@ -184,11 +182,11 @@ internal sealed class TranslationTable : ITryResolver
 		{
 			return false;
 		}
-		int num = oldName.IndexOf(' ');
+		int spaceIndex = oldName.IndexOf(' ');
 		string key = oldName;
-		if (num > 0)
+		if (spaceIndex > 0)
 		{
-			key = oldName.Substring(0, num);
+			key = oldName.Substring(0, spaceIndex);
 		}
 		return nameMap.TryGetValue(key, out newName);
 	}

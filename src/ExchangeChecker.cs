@@ -5,15 +5,15 @@ using NOMBA.Logging;
 
 internal static class ExchangeChecker
 {
-    public static void CheckAccounts(NameMapEntry exchangeClient, IList<ServiceRecord> serviceRecords,
-        AppSettings emailMgmt, ref bool logMessageToConOnly)
+    public static void CheckAccounts(NameMapEntry server, IList<ServiceRecord> serviceRecords,
+        AppSettings settings, ref bool connectionFailed)
     {
         try
         {
-            foreach (var pair in PowershellRunner.RunScript(exchangeClient, emailMgmt.GetScopeSettings().AccountInfo, ref logMessageToConOnly))
+            foreach (var pair in PowershellRunner.RunScript(server, settings.GetScopeSettings().AccountInfo, ref connectionFailed))
             {
                 if (pair.Value.Equals(AuditPaths.GetAuditDisabledValue(), StringComparison.OrdinalIgnoreCase)
-                    && exchangeClient.GetSource() == ExchangeVersion.Exchange2019)
+                    && server.GetSource() == ExchangeVersion.Exchange2019)
                 {
                     continue;
                 }
@@ -23,11 +23,10 @@ internal static class ExchangeChecker
                     continue;
                 }
 
-                var message = AuditPaths.GetAuditNotEnabledFormat();
-                message = string.Format(message, pair.Key, exchangeClient.GetValue());
+                var message = string.Format(AuditPaths.GetAuditNotEnabledFormat(), pair.Key, server.GetValue());
                 serviceRecords.Add(new ServiceRecord()
                 {
-                    Location = exchangeClient.GetValue(),
+                    Location = server.GetValue(),
                     Message = message,
                     Status = Status.CriticalError
                 });
@@ -35,22 +34,22 @@ internal static class ExchangeChecker
         }
         catch (Exception ex)
         {
-            Trace.TraceError(ResourceStrings.GetString(884599291), exchangeClient.GetValue(), ex.ToString());
-            if (!logMessageToConOnly)
+            Trace.TraceError(ResourceStrings.GetString(884599291), server.GetValue(), ex.ToString());
+            if (!connectionFailed)
             {
                 serviceRecords.Add(new ServiceRecord()
                 {
-                    Location = exchangeClient.GetValue(),
+                    Location = server.GetValue(),
                     Message = ex.Message,
                     Status = Status.CriticalError
                 });
             }
             else
             {
-                var message = string.Format(AuditPaths.GetPowershellConnectionErrorFormat(), exchangeClient.GetValue(), ex.Message);
+                var message = string.Format(AuditPaths.GetPowershellConnectionErrorFormat(), server.GetValue(), ex.Message);
                 serviceRecords.Add(new ServiceRecord()
                 {
-                    Location = exchangeClient.GetValue(),
+                    Location = server.GetValue(),
                     Message = message,
                     Status = Status.Error
                 });

@@ -3,7 +3,7 @@ using System.DirectoryServices.ActiveDirectory;
 
 public sealed class ForestContext
 {
-	protected string domainName;
+	protected string forestName;
 
 	protected Forest forest;
 
@@ -15,7 +15,7 @@ public sealed class ForestContext
 
 	public ForestContext(string name)
 	{
-		domainName = name;
+		forestName = name;
 	}
 
 	public ForestContext(Forest forest)
@@ -26,12 +26,12 @@ public sealed class ForestContext
 
 	public string GetDomainName()
 	{
-		return domainName;
+		return forestName;
 	}
 
 	public void SetDomainName(string value)
 	{
-		domainName = value;
+		forestName = value;
 	}
 
 	public Forest GetForest()

@@ -11,7 +11,7 @@ public sealed class ForestLocator : InstanceFactory<ForestLocator>
     /// <summary>
     /// Holds copy of Dictionary
     /// </summary>
-    private Dictionary<string, ForestContext> ConnectionCache = new Dictionary<string, ForestContext>();
+    private Dictionary<string, ForestContext> forestCache = new Dictionary<string, ForestContext>();
 
     private string _LastError = String.Empty;
     #endregion
@@ -23,34 +23,28 @@ public sealed class ForestLocator : InstanceFactory<ForestLocator>
     #region Methods
     public string GetLastError()
     {
-        var RetVal = _LastError;
-
-        return RetVal;
+        return _LastError;
     }
 
     public Forest FindForest(string ForestName, string userName, System.Security.SecureString securePassword)
     {
-        var Connection = FindCachedForest(ForestName.ToLower(), userName, securePassword);
-      
-        var RetVal = Connection?.GetForest();
-        
-        return RetVal;
+        return FindCachedForest(ForestName.ToLower(), userName, securePassword)?.GetForest();
     }
 
     public ForestContext FindCachedForest(string Domain, string userName, System.Security.SecureString securePassword)
     {
-        var forest = LoadForestName(Domain.ToLower(), userName, securePassword).ToLower();
-        ForestContext RetVal;
+        var forestName = LoadForestName(Domain.ToLower(), userName, securePassword).ToLower();
+        ForestContext context;
 
-        if (!string.IsNullOrEmpty(forest))
+        if (!string.IsNullOrEmpty(forestName))
         {
-            lock (ConnectionCache)
+            lock (forestCache)
             {
-                RetVal = ConnectionCache[forest];
+                context = forestCache[forestName];
 
-                if (RetVal.GetDomainEntries().ContainsKey(Domain.ToLower()))
+                if (context.GetDomainEntries().ContainsKey(Domain.ToLower()))
                 {
-                    return RetVal;
+                    return context;
                 }
             }
         }
@@ -59,9 +53,7 @@ public sealed class ForestLocator : InstanceFactory<ForestLocator>
 
     public bool IsRootDomain(string Domain)
     {
-        var RetVal = string.Compare(Domain, EllaVanLib.ADChangeSecure.GetRootDomainCName(Domain), StringComparison.OrdinalIgnoreCase) == 0;
-
-        return RetVal;
+        return string.Compare(Domain, EllaVanLib.ADChangeSecure.GetRootDomainCName(Domain), StringComparison.OrdinalIgnoreCase) == 0;
     }
 
     /// <summary>
@@ -71,19 +63,15 @@ public sealed class ForestLocator : InstanceFactory<ForestLocator>
     /// <returns></returns>
     public bool CanResolveDomain(string Domain, string userName, System.Security.SecureString securePassword)
     {
-        var Forest = ResolveDomainName(Domain, userName, securePassword);
-
-        var RetVal = !string.IsNullOrEmpty(Forest);
-
-        return RetVal;
+        return !string.IsNullOrEmpty(ResolveDomainName(Domain, userName, securePassword));
     }
 
     public string ResolveDomainName(string Domain, string userName, System.Security.SecureString securePassword)
     {
-        var RetVal = string.Empty;
+        var forestName = string.Empty;
         try
         {
-            RetVal = LoadForestName(Domain, userName, securePassword);
+            forestName = LoadForestName(Domain, userName, securePassword);
         }
         catch (Exception ex)
         {
@@ -92,10 +80,10 @@ public sealed class ForestLocator : InstanceFactory<ForestLocator>
             {
                 _LastError = ex.Message;
             }
-            RetVal = string.Empty;
+            forestName = string.Empty;
         }
 
-        return RetVal;
+        return forestName;
     }
 
     /// <summary>
@@ -105,29 +93,29 @@ public sealed class ForestLocator : InstanceFactory<ForestLocator>
     /// <returns></returns>
     public string LoadForestName(string Domain, string userName, System.Security.SecureString securePassword)
     {
-        var RetVal = string.Empty;
+        var forestName = string.Empty;
         Domain = Domain.ToLower();
         
-        RetVal = FindCachedForestName(Domain);
+        forestName = FindCachedForestName(Domain);
         
-        if (string.IsNullOrEmpty(RetVal))
+        if (string.IsNullOrEmpty(forestName))
        {
             var ForestTarget = System.DirectoryServices.ActiveDirectory.Domain.GetDomain(AdConnectionFactoryCreator.Instance.ActiveDirectoryConnectionFactory.GetDirectoryContext(DirectoryContextType.Domain, Domain)).Forest.Name;
             Forest forest = Forest.GetForest(AdConnectionFactoryCreator.Instance.ActiveDirectoryConnectionFactory.GetDirectoryContext(DirectoryContextType.Forest, ForestTarget));
-            DomainCollection DomainCollection = forest.Domains;
+            DomainCollection domains = forest.Domains;
 
-            var Context = new ForestContext(forest);
+            var context = new ForestContext(forest);
 
-            foreach (Domain DomainY in DomainCollection)
-                Context.GetDomainEntries().Add(DomainY.Name.ToLower(), new DomainInfo(DomainY));
+            foreach (Domain forestDomain in domains)
+                context.GetDomainEntries().Add(forestDomain.Name.ToLower(), new DomainInfo(forestDomain));
 
-            lock (this.ConnectionCache)
-                this.ConnectionCache[Context.GetDomainName().ToLower()] = Context;
+            lock (this.forestCache)
+                this.forestCache[context.GetDomainName().ToLower()] = context;
 
-            RetVal = Context.GetDomainName().ToLower();
+            forestName = context.GetDomainName().ToLower();
         }
 
-        return RetVal;
+        return forestName;
     }
 
   
@@ -137,23 +125,18 @@ public sealed class ForestLocator : InstanceFactory<ForestLocator>
     protected string FindCachedForestName(string Domain)
     {
         Domain = Domain.ToLower();
-        string RetVal;
-        lock (ConnectionCache)
+        lock (forestCache)
         {
-            foreach (ForestContext entry in ConnectionCache.Values)
+            foreach (ForestContext entry in forestCache.Values)
             {
                 if (entry.GetDomainEntries().ContainsKey(Domain))
                 {
-                    RetVal = entry.GetDomainName();
-
-                    return RetVal;
+                    return entry.GetDomainName();
                 }
             }
         }
 
-        RetVal = string.Empty;
-
-        return RetVal;
+        return string.Empty;
     }
     #endregion
 }

@@ -6,81 +6,78 @@ using NOMBA.Logging;
 
 internal sealed class HostResolver
 {
-    public static List<NameMapEntry> ResolveAddresses(List<string> ch_list, string serviceName, string serviceLocation, IList<ServiceRecord> context_records)
+    public static List<NameMapEntry> ResolveAddresses(List<string> hostNames, string serviceName, string serviceLocation, IList<ServiceRecord> records)
     {
-        NameMapEntry new_ch;
-        List<NameMapEntry> new_ch_list = new List<NameMapEntry>();
-        string IPaddress;
-        string record_message;
-        bool success;
+        NameMapEntry entry;
+        List<NameMapEntry> entries = new List<NameMapEntry>();
+        string ipAddress;
+        string message;
+        bool resolved;
 
-        foreach (string ch in ch_list)
+        foreach (string hostName in hostNames)
         {
-            new_ch = new NameMapEntry();
-            new_ch.SetValue(ch);
-            new_ch.SetSource(ExchangeVersion.Unknown);
+            entry = new NameMapEntry();
+            entry.SetValue(hostName);
+            entry.SetSource(ExchangeVersion.Unknown);
 
             try
             {
-                success = AD_Utils.ResolveIP(ch, out IPaddress);
-                if (success)
+                resolved = AD_Utils.ResolveIP(hostName, out ipAddress);
+                if (resolved)
                 {
-                    Trace.TraceInformation("Host name {1} converted to IPv{0}.", IPaddress, ch);
-                    new_ch.SetValue(IPaddress);
+                    Trace.TraceInformation("Host name {1} converted to IPv{0}.", ipAddress, hostName);
+                    entry.SetValue(ipAddress);
                 }
 
-                if (success)
+                if (resolved)
                 {
-                    new_ch.SetValue(IPaddress);
-                    new_ch_list.Add(new_ch);
+                    entry.SetValue(ipAddress);
+                    entries.Add(entry);
                 }
                 else
                 {
 
-                    record_message = string.Format("Failed to resolve IP address for given computer name {0}", ch);
+                    message = string.Format("Failed to resolve IP address for given computer name {0}", hostName);
 
-                    context_records.Add(new ServiceRecord { Message = record_message, Location = ch, Status = Status.Error });
-                    Trace.TraceError("Unable to convert host: {0}", record_message);
+                    records.Add(new ServiceRecord { Message = message, Location = hostName, Status = Status.Error });
+                    Trace.TraceError("Unable to convert host: {0}", message);
                 }
             }
             catch (Exception ex)
             {
-                record_message = string.Format("Unable to resolve IP address for given computer name: {0}", ex.Message);
+                message = string.Format("Unable to resolve IP address for given computer name: {0}", ex.Message);
 
-                context_records.Add(new ServiceRecord { Message = record_message, Location = ch, Status = Status.Error });
+                records.Add(new ServiceRecord { Message = message, Location = hostName, Status = Status.Error });
                 Trace.TraceError("Unable to convert host: {0}", ex.ToString());
                 continue;
             }
 
         }
 
-        return new_ch_list;
+        return entries;
     }
 
-    public static List<NameMapEntry> ApplyCredentials(List<NameMapEntry> ch_list, IList<ServiceRecord> records, AppSettings ac)
+    public static List<NameMapEntry> ApplyCredentials(List<NameMapEntry> servers, IList<ServiceRecord> records, AppSettings settings)
     {
-        bool verified;
-
-        for (int i = ch_list.Count - 1; i >= 0; i--)
+        for (int i = servers.Count - 1; i >= 0; i--)
         {
-            NameMapEntry ch = ch_list[i];
+            NameMapEntry server = servers[i];
             try
             {
-                verified = ch.GetSource() >= ExchangeVersion.Exchange2013;
-                if (verified)
-                    PowershellRunner.TestConnection(ch.GetValue(), ac.GetScopeSettings().AccountInfo.UserName, ac.GetScopeSettings().AccountInfo.Password);
+                if (server.GetSource() >= ExchangeVersion.Exchange2013)
+                    PowershellRunner.TestConnection(server.GetValue(), settings.GetScopeSettings().AccountInfo.UserName, settings.GetScopeSettings().AccountInfo.Password);
             }
             catch (Exception ex)
             {
-                string record_message = String.Format("Unable to communicate with the server \"{0}\": {1}", ch.GetValue(), ex.Message);
+                string message = String.Format("Unable to communicate with the server \"{0}\": {1}", server.GetValue(), ex.Message);
 
-                records.Add(new ServiceRecord { Message = record_message, Location = ch.GetValue(), Status = Status.CriticalError });
-                Trace.TraceError("Unable to communicate with the server: {0}_{1}", ex.ToString(), ch.GetValue());
+                records.Add(new ServiceRecord { Message = message, Location = server.GetValue(), Status = Status.CriticalError });
+                Trace.TraceError("Unable to communicate with the server: {0}_{1}", ex.ToString(), server.GetValue());
 
-                ch_list.RemoveAt(i);
+                servers.RemoveAt(i);
                 continue;
             }
         }
-        return ch_list;
+        return servers;
     }
 }

@@ -3,51 +3,51 @@ using Ellavan.NOMBA.Exchange;
 
 public sealed class MailboxInfo
 {
-    private string alias;
+    private string hostName;
     private string serverVersion;
-    private string category;
+    private string serverName;
     private string suffix;
-    private string remarks;
+    private string address;
     private string rolesText;
-    private string displayLabel;
+    private string rawVersion;
 
-    public MailboxInfo(string alias, string serverVersion, string category, string suffix, string rolesText)
+    public MailboxInfo(string hostName, string serverVersion, string serverName, string suffix, string rolesText)
     {
-        this.alias = alias;
+        this.hostName = hostName;
         this.serverVersion = serverVersion;
-        this.category = category;
+        this.serverName = serverName;
         this.suffix = suffix;
         this.rolesText = rolesText;
     }
 
     public string GetDisplayLabel()
     {
-        return displayLabel;
+        return rawVersion;
     }
 
     public void SetDisplayLabel(string value)
     {
-        displayLabel = value;
+        rawVersion = value;
     }
 
     public string GetRemarks()
     {
-        return remarks;
+        return address;
     }
 
     public void SetRemarks(string value)
     {
-        remarks = value;
+        address = value;
     }
 
     public string GetAlias()
     {
-        return alias;
+        return hostName;
     }
 
     public void SetAlias(string value)
     {
-        alias = value;
+        hostName = value;
     }
 
     public string GetServerVersion()
@@ -62,12 +62,12 @@ public sealed class MailboxInfo
 
     public string GetCategory()
     {
-        return category;
+        return serverName;
     }
 
     public void SetCategory(string value)
     {
-        category = value;
+        serverName = value;
     }
 
     public string GetSuffix()
@@ -87,12 +87,12 @@ public sealed class MailboxInfo
 
     public string FormatKey()
     {
-        return string.Format(ResourceStrings.GetString(884600230), alias.ToLower(), suffix.ToLower());
+        return string.Format(ResourceStrings.GetString(884600230), hostName.ToLower(), suffix.ToLower());
     }
 
     public override string ToString()
     {
-        return alias + ResourceStrings.GetString(884595520) + serverVersion + ResourceStrings.GetString(884595537) + category + ResourceStrings.GetString(884595559) + suffix;
+        return hostName + ResourceStrings.GetString(884595520) + serverVersion + ResourceStrings.GetString(884595537) + serverName + ResourceStrings.GetString(884595559) + suffix;
     }
 
     public static string BuildDisplayName(MailboxInfo info)

@@ -12,7 +12,7 @@ public sealed class NameMapEntry
 	private string label;
 
 	[DebuggerBrowsable(DebuggerBrowsableState.Never)]
-	private ExchangeVersion source;
+	private ExchangeVersion exchangeVersion;
 
 	public string GetValue()
 	{
@@ -46,11 +46,11 @@ public sealed class NameMapEntry
 
 	public ExchangeVersion GetSource()
 	{
-		return source;
+		return exchangeVersion;
 	}
 
 	public void SetSource(ExchangeVersion value)
 	{
-		source = value;
+		exchangeVersion = value;
 	}
 }

@@ -10,21 +10,18 @@ internal sealed class PowershellRunner
 {
     #region Methods
 
-    internal static IDictionary<string, string> RunScript(NameMapEntry Parent, AccountInfo WhoAccountInfo, ref bool ErrorReported)
+    internal static IDictionary<string, string> RunScript(NameMapEntry server, AccountInfo accountInfo, ref bool connectionFailed)
     {
-        string command;
-
-        ErrorReported = true;
-        using (var PowershellConnection = GetPowershellConnection(Parent.GetValue(), WhoAccountInfo.UserName, Ellavan.Common.Services.Security.SecureStringServices.SecureStringToString(WhoAccountInfo.Password)))
+        connectionFailed = true;
+        using (var connection = GetPowershellConnection(server.GetValue(), accountInfo.UserName, Ellavan.Common.Services.Security.SecureStringServices.SecureStringToString(accountInfo.Password)))
         {
-            ErrorReported = false;
-            command = ResourceStrings.GetString(884597093);
+            connectionFailed = false;
         
-        string FormattedCommand = string.Format(command, Ellavan.Powershell.PowershellHelpers.CommonHelper.EscapeString(Parent.GetValue()));
+        string command = string.Format(ResourceStrings.GetString(884597093), Ellavan.Powershell.PowershellHelpers.CommonHelper.EscapeString(server.GetValue()));
         
-        Trace.TraceInformation(ResourceStrings.GetString(884596887), Ellavan.Powershell.PowershellHelpers.CommonHelper.EscapeString(Parent.GetValue()));
-            using (var PowershellCommand = PowershellConnection.CreateCommand())
-                return ParseAttributes(PowershellCommand.Execute(FormattedCommand));
+        Trace.TraceInformation(ResourceStrings.GetString(884596887), Ellavan.Powershell.PowershellHelpers.CommonHelper.EscapeString(server.GetValue()));
+            using (var powershellCommand = connection.CreateCommand())
+                return ParseAttributes(powershellCommand.Execute(command));
         }
     }
     internal static void TestConnection(string serverName, string username, System.Security.SecureString password)
@@ -32,61 +29,57 @@ internal sealed class PowershellRunner
         using (GetPowershellConnection(serverName, username, Ellavan.Common.Services.Security.SecureStringServices.SecureStringToString(password))) { }
     }
 
-    #region Fetch AgentDirectory Users
-
-    private static PowershellConnection GetPowershellConnection(string ex2010ServerName, string username, string password)
+    private static PowershellConnection GetPowershellConnection(string serverName, string username, string password)
     {
         var exchange2010ConnectionStringBuilder = new Exchange2010ConnectionStringBuilder(true)
         {
-            ComputerName = ex2010ServerName,
+            ComputerName = serverName,
             UserName = username,
             Password = password
         };
-        Trace.TraceInformation(ResourceStrings.GetString(884596939), ex2010ServerName);
+        Trace.TraceInformation(ResourceStrings.GetString(884596939), serverName);
 
         var maxRetryAttempts = ConfigDefaults.GetAttemptLimit();
             var sleepDurationBetweenRetryAttempts = ConfigDefaults.GetMinuteIntervalSeconds();
             var retryInterval = ConfigDefaults.GetHalfMinuteSeconds();
 
-        var PowershellConnection = new PowershellConnection(exchange2010ConnectionStringBuilder.ConnectionString, username, Ellavan.Common.Services.Security.SecureStringServices.StringToSecureString(password), maxRetryAttempts, sleepDurationBetweenRetryAttempts, retryInterval);
-        PowershellConnection.Open(ResourceStrings.GetString(884596973));
-        Trace.TraceInformation(ResourceStrings.GetString(884597304), ex2010ServerName);
-        return PowershellConnection;
+        var connection = new PowershellConnection(exchange2010ConnectionStringBuilder.ConnectionString, username, Ellavan.Common.Services.Security.SecureStringServices.StringToSecureString(password), maxRetryAttempts, sleepDurationBetweenRetryAttempts, retryInterval);
+        connection.Open(ResourceStrings.GetString(884596973));
+        Trace.TraceInformation(ResourceStrings.GetString(884597304), serverName);
+        return connection;
     }
 
     public static IDictionary<string, string> ParseAttributes(IEnumerable<System.Management.Automation.PSObject> resultCollection)
     {
         Trace.TraceInformation(ResourceStrings.GetString(884597126), resultCollection.Count());
 
-        string UserName, Database;
-        var RetVal = new Dictionary<string, string>();
-        foreach (System.Management.Automation.PSObject Result in resultCollection)
+        string alias, recipientType;
+        var auditStates = new Dictionary<string, string>();
+        foreach (System.Management.Automation.PSObject mailbox in resultCollection)
         {
-            UserName = Ellavan.Powershell.PowershellHelpers.PSObjectHelper.GetAttribute(Result, ResourceStrings.GetString(884596753));
-            Database = Ellavan.Powershell.PowershellHelpers.PSObjectHelper.GetAttribute(Result, ResourceStrings.GetString(884596772));
+            alias = Ellavan.Powershell.PowershellHelpers.PSObjectHelper.GetAttribute(mailbox, ResourceStrings.GetString(884596753));
+            recipientType = Ellavan.Powershell.PowershellHelpers.PSObjectHelper.GetAttribute(mailbox, ResourceStrings.GetString(884596772));
 
-            Trace.TraceInformation(ResourceStrings.GetString(884597184) + UserName + ResourceStrings.GetString(884597194) + Database);
+            Trace.TraceInformation(ResourceStrings.GetString(884597184) + alias + ResourceStrings.GetString(884597194) + recipientType);
 
 
-            if (string.IsNullOrEmpty(Database) || string.Compare(Database, ResourceStrings.GetString(884597170), true) != 0)
+            if (string.IsNullOrEmpty(recipientType) || string.Compare(recipientType, ResourceStrings.GetString(884597170), true) != 0)
             {
-                Trace.TraceInformation(ResourceStrings.GetString(884597184) + UserName + ResourceStrings.GetString(884597222));
+                Trace.TraceInformation(ResourceStrings.GetString(884597184) + alias + ResourceStrings.GetString(884597222));
                 continue;
             }
-            if (!string.IsNullOrEmpty(UserName))
+            if (!string.IsNullOrEmpty(alias))
             {
-                var ServerName = Ellavan.Powershell.PowershellHelpers.PSObjectHelper.GetAttribute(Result, ResourceStrings.GetString(884596785));
-                RetVal.Add(UserName, ServerName);
-                Trace.TraceInformation(ResourceStrings.GetString(884596809), UserName, ServerName);
+                var auditEnabled = Ellavan.Powershell.PowershellHelpers.PSObjectHelper.GetAttribute(mailbox, ResourceStrings.GetString(884596785));
+                auditStates.Add(alias, auditEnabled);
+                Trace.TraceInformation(ResourceStrings.GetString(884596809), alias, auditEnabled);
             }
             else
             {
                 Trace.TraceWarning(ResourceStrings.GetString(884596852));
             }
-
-            #endregion
         }
-        return RetVal;
+        return auditStates;
     }
     #endregion
 }

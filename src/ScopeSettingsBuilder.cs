@@ -6,35 +6,31 @@ internal static class ScopeSettingsBuilder
 {
     public static AppSettings ApplyScopeSettings(Guid Id, Guid ScopeId)
     {
-        var _IConfigServer = ConfigServerFactory.GetInstance();
-        var configurationManager = InternalGetConfigurationManager(_IConfigServer);
-        var configLoader = new AuditSystemConfigLoader(Id, _IConfigServer);
-        configLoader.ApplyConfiguration(configurationManager.GetUserSettings());
+        var configServer = ConfigServerFactory.GetInstance();
+        var settings = CreateSettings(configServer);
+        var configLoader = new AuditSystemConfigLoader(Id, configServer);
+        configLoader.ApplyConfiguration(settings.GetUserSettings());
 
-        var scopeCommonUpdater = new ScopeCommonSettingsUpdater(_IConfigServer, Id, ScopeId);
+        var scopeCommonUpdater = new ScopeCommonSettingsUpdater(configServer, Id, ScopeId);
 
-        scopeCommonUpdater.UpdateSettings(configurationManager.GetScopeSettings());
+        scopeCommonUpdater.UpdateSettings(settings.GetScopeSettings());
 
-        return configurationManager;
+        return settings;
     }
 
-    private static AppSettings InternalGetConfigurationManager(Ellavan.AuditCore.IConfigServer Parent)
+    private static AppSettings CreateSettings(Ellavan.AuditCore.IConfigServer configServer)
     {
-        var configurationManager = new AppSettings();
+        var settings = new AppSettings();
 
-        var nombaCommonTableTypeId = AuditMailSettings.DefaultSettingsId;
+        var commonSettingsUpdater = new CommonSettingsUpdater(configServer, AuditMailSettings.DefaultSettingsId);
+        var updaterAccumulated = new CommonSettingsUpdaterAccumulated(new Guid(ResourceStrings.GetString(884598415)), commonSettingsUpdater);
+        updaterAccumulated.UpdateCommonSettings(settings.GetCommonSettings());
 
-        var connectorCommonSettingsUpdater = new CommonSettingsUpdater(Parent, nombaCommonTableTypeId);
-        var updaterAccumulated = new CommonSettingsUpdaterAccumulated(new Guid(ResourceStrings.GetString(884598415)), connectorCommonSettingsUpdater);
-        updaterAccumulated.UpdateCommonSettings(configurationManager.GetCommonSettings());
-
-        return configurationManager;
+        return settings;
     }
 
     public static string GetShortTermArchivePath()
     {
-        var path = InternalGetConfigurationManager(ConfigServerFactory.GetInstance()).GetCommonSettings().AuditArchive.ShortTermArchivePath;
-
-        return path;
+        return CreateSettings(ConfigServerFactory.GetInstance()).GetCommonSettings().AuditArchive.ShortTermArchivePath;
     }
 }

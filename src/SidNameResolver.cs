@@ -27,13 +27,12 @@ public sealed class SidNameResolver : EllaVanLib.ADChangeSecure
 		bool result = false;
 		try
 		{
-			INameTranslator nameTranslator = GetTranslator(domainName);
-			userName = nameTranslator.ConvertName(sidString);
+			userName = GetTranslator(domainName).ConvertName(sidString);
 			result = !string.IsNullOrEmpty(userName);
 		}
-		catch (Exception arg)
+		catch (Exception ex)
 		{
-			Trace.TraceInformation(ResourceStrings.GetString(884602440) + arg);
+			Trace.TraceInformation(ResourceStrings.GetString(884602440) + ex);
 		}
 		return result;
 	}
@@ -59,28 +58,26 @@ public sealed class SidNameResolver : EllaVanLib.ADChangeSecure
 
 	public string GetNameFromSid(string sid, string domain)
 	{
-		string text = string.Empty;
-		bool flag = !string.IsNullOrEmpty(domain);
-		if (flag)
+		string name = string.Empty;
+		if (!string.IsNullOrEmpty(domain))
 		{
-			if (TryTranslateSid(sid, domain, out text))
+			if (TryTranslateSid(sid, domain, out name))
 			{
-				return text;
+				return name;
 			}
 		}
-		text = GetNameBySID(sid, domain);
-		if (!string.IsNullOrEmpty(text) && !text.Contains(ResourceStrings.GetString(884597806)))
+		name = GetNameBySID(sid, domain);
+		if (!string.IsNullOrEmpty(name) && !name.Contains(ResourceStrings.GetString(884597806)))
 		{
-			bool flag4 = string.IsNullOrEmpty(domain);
-			text = (flag4 ? string.Format(ResourceStrings.GetString(884602473), Environment.UserDomainName, text) : string.Format(ResourceStrings.GetString(884602473), domain, text));
+			name = (string.IsNullOrEmpty(domain) ? string.Format(ResourceStrings.GetString(884602473), Environment.UserDomainName, name) : string.Format(ResourceStrings.GetString(884602473), domain, name));
 		}
-		return text;
+		return name;
 	}
 
 	public string ResolveSid(string sid, string domain)
 	{
-		bool flag = false;
-		return ResolveSid(sid, domain, ref flag);
+		bool resolved = false;
+		return ResolveSid(sid, domain, ref resolved);
 	}
 
 	public string ResolveSid(string sid, string domain, ref bool resolved)
@@ -92,25 +89,25 @@ public sealed class SidNameResolver : EllaVanLib.ADChangeSecure
 		{
 			return ResourceStrings.GetString(884602264);
 		}
-		string text = ToOctetString(guid);
-		Trace.TraceInformation(string.Format(ResourceStrings.GetString(884602487), text));
+		string octetSid = ToOctetString(guid);
+		Trace.TraceInformation(string.Format(ResourceStrings.GetString(884602487), octetSid));
 		if (domainNames == null)
 		{
 			LoadDomainNames(domain);
 		}
-		foreach (string item in domainNames)
+		foreach (string domainName in domainNames)
 		{
-			foreach (string item2 in objectClasses)
+			foreach (string objectClass in objectClasses)
 			{
 				try
 				{
-					Trace.TraceInformation(string.Format(ResourceStrings.GetString(884602285), item, item2));
-					string text2 = FindObjectName(text, item2, item, sid);
-					if (!string.IsNullOrEmpty(text2))
+					Trace.TraceInformation(string.Format(ResourceStrings.GetString(884602285), domainName, objectClass));
+					string name = FindObjectName(octetSid, objectClass, domainName, sid);
+					if (!string.IsNullOrEmpty(name))
 					{
 						resolved = true;
 						Trace.TraceInformation(ResourceStrings.GetString(884602339));
-						return text2;
+						return name;
 					}
 				}
 				catch (Exception ex)
@@ -128,33 +125,32 @@ public sealed class SidNameResolver : EllaVanLib.ADChangeSecure
 		if (domainNames == null)
 		{
 			domainNames = new List<string>();
-			string nETBIOSDOMAINNAME = string.Empty;
-			string domain = string.Empty;
-			EllaVanLib.AD_Utils.GetDomainParameters(domainName, ref domain, ref nETBIOSDOMAINNAME);
-			domainNames.Add(nETBIOSDOMAINNAME);
-			Trace.TraceInformation(string.Format(ResourceStrings.GetString(884602186), nETBIOSDOMAINNAME));
-			using (DirectoryEntry directoryEntry = AdConnectionFactory.AdConnectionFactoryCreator.Instance.DirectoryServiceConnectionFactory.GetDirectoryEntry(string.Format(ResourceStrings.GetString(884602222), nETBIOSDOMAINNAME)))
+			string distinguishedName = string.Empty;
+			string dnsName = string.Empty;
+			EllaVanLib.AD_Utils.GetDomainParameters(domainName, ref dnsName, ref distinguishedName);
+			domainNames.Add(distinguishedName);
+			Trace.TraceInformation(string.Format(ResourceStrings.GetString(884602186), distinguishedName));
+			using (DirectoryEntry directoryEntry = AdConnectionFactory.AdConnectionFactoryCreator.Instance.DirectoryServiceConnectionFactory.GetDirectoryEntry(string.Format(ResourceStrings.GetString(884602222), distinguishedName)))
 			{
 				using (DirectorySearcher directorySearcher = AdConnectionFactory.AdConnectionFactoryCreator.Instance.DirectoryServiceConnectionFactory.GetDirectorySearcher(directoryEntry, ResourceStrings.GetString(884601993)))
 				{
 					using (SearchResultCollection searchResultCollection = directorySearcher.FindAll())
 					{
-						foreach (SearchResult item in searchResultCollection)
+						foreach (SearchResult searchResult in searchResultCollection)
 						{
 							try
 							{
-								string text = item.Properties[ResourceStrings.GetString(884599689)][0].ToString();
-								bool flag = string.IsNullOrEmpty(text);
-								if (flag)
+								string name = searchResult.Properties[ResourceStrings.GetString(884599689)][0].ToString();
+								if (string.IsNullOrEmpty(name))
 								{
 									continue;
 								}
-								domainNames.Add(text);
-								Trace.TraceInformation(string.Format(ResourceStrings.GetString(884602027), text));
+								domainNames.Add(name);
+								Trace.TraceInformation(string.Format(ResourceStrings.GetString(884602027), name));
 							}
 							catch (Exception ex)
 							{
-								Trace.TraceError(string.Format(ResourceStrings.GetString(884602064), ex, item.Path));
+								Trace.TraceError(string.Format(ResourceStrings.GetString(884602064), ex, searchResult.Path));
 							}
 						}
 					}
@@ -165,7 +161,7 @@ public sealed class SidNameResolver : EllaVanLib.ADChangeSecure
 
 	private static string FindObjectName(string objectSID, string objectClass, string domain, string origSid)
 	{
-		string result = null;
+		string message = null;
 		using (DirectoryEntry directoryEntry = AdConnectionFactory.AdConnectionFactoryCreator.Instance.DirectoryServiceConnectionFactory.GetDirectoryEntry(string.Format(ResourceStrings.GetString(884601864), domain)))
 		{
 			using (DirectorySearcher directorySearcher = AdConnectionFactory.AdConnectionFactoryCreator.Instance.DirectoryServiceConnectionFactory.GetDirectorySearcher(directoryEntry, string.Format(ResourceStrings.GetString(884601881), objectClass, objectSID)))
@@ -177,13 +173,13 @@ public sealed class SidNameResolver : EllaVanLib.ADChangeSecure
 				}
 				catch (Exception ex)
 				{
-					result = string.Format(AuditPaths.GetSidResolveErrorFormat(), origSid, domain, ex.Message);
+					message = string.Format(AuditPaths.GetSidResolveErrorFormat(), origSid, domain, ex.Message);
 					if (ex.InnerException is COMException && (ex.InnerException as COMException).ErrorCode == -2147016646)
 					{
-						result = string.Format(AuditPaths.GetSidResolveErrorFormat(), origSid, domain, ex.InnerException.Message);
+						message = string.Format(AuditPaths.GetSidResolveErrorFormat(), origSid, domain, ex.InnerException.Message);
 					}
 					Trace.TraceWarning(ResourceStrings.GetString(884601929), origSid, domain, ex);
-					throw new Exception(result, ex);
+					throw new Exception(message, ex);
 				}
 			}
 		}
@@ -192,8 +188,7 @@ public sealed class SidNameResolver : EllaVanLib.ADChangeSecure
 	private static string ToOctetString(Guid guid)
 	{
 		StringBuilder stringBuilder = new StringBuilder(50);
-		byte[] array = guid.ToByteArray();
-		foreach (byte b in array)
+		foreach (byte b in guid.ToByteArray())
 		{
 			stringBuilder.AppendFormat(ResourceStrings.GetString(884603777), b.ToString(ResourceStrings.GetString(884603788)));
 		}

@@ -28,13 +28,13 @@ public static class XmlFile
 		return result;
 	}
 
-	public static void WriteXmlFile<T>(string filePath, T obj)
+	public static void WriteXmlFile<T>(string filePath, T value)
 	{
 		XmlSerializer xmlSerializer = new XmlSerializer(typeof(T));
 		StreamWriter streamWriter = new StreamWriter(File.Open(filePath, FileMode.Create, FileAccess.Write, FileShare.Read));
 		try
 		{
-			xmlSerializer.Serialize(streamWriter, obj);
+			xmlSerializer.Serialize(streamWriter, value);
 		}
 		finally
 		{

@@ -9,9 +9,9 @@ public sealed class DomainInfo
 
 	protected List<string> ControllerNames;
 
-	public DomainInfo(string netbiosName)
+	public DomainInfo(string domainName)
 	{
-		this.DomainName = netbiosName;
+		this.DomainName = domainName;
 	}
 
 	public DomainInfo(Domain domain) : this(domain.Name)

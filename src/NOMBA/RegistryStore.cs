@@ -18,8 +18,7 @@ internal static class RegistryStore
 
     private static string BuildRegistryPath()
     {
-        string path = string.Empty;
-        path = EllaVanLib.DB_Utils.GetWorkedRegistryKey(ResourceStrings.GetString(884604688), Registry.LocalMachine, true).Name;
+        string path = EllaVanLib.DB_Utils.GetWorkedRegistryKey(ResourceStrings.GetString(884604688), Registry.LocalMachine, true).Name;
         path = Path.Combine(path, ServiceStarter.DefaultSettingsPath);
         return path;
     }
