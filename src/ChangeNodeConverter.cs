@@ -8,31 +8,32 @@ using System.Linq;
 
 public sealed class ChangeNodeConverter : IAuditDataToNodeConverter<Change>, IDisposable
 {
-    readonly int _recordId;
+    readonly int _writeChangesCount;
 
-    public ChangeNodeConverter(int recordId)
+    public ChangeNodeConverter(int writeChangesCount)
     {
-        _recordId = recordId;
+        _writeChangesCount = writeChangesCount;
     }
 
     public IEnumerable<IACNode> Convert(Change data, ChangeMetadata metadata)
     {
-        var nodes = new List<IACNode>();
+        var parameters = new List<IACNode>();
 
-        nodes.Add(ConvertData(data, metadata, _recordId));
+        var node = ConvertData(data, metadata, _writeChangesCount);
+        parameters.Add(node);
 
-        return nodes;
+        return parameters;
     }
   
-    private static IACNode ConvertData(Change data, ChangeMetadata srcMetadata, int recordId)
+    private static IACNode ConvertData(Change data, ChangeMetadata srcMetadata, int recId)
     {
         var change = ACNodeFactory.CreateNode();
         change.NodeType = ResourceStrings.GetString(884592299);
 
-        if (data.GetChangeType() == EllaVanLib.NOMBA.ChangeType.Unknown)
+        if ((int)data.GetChangeType() == -1)
         {
             change.SetAttribute(ResourceStrings.GetString(884592320), AuditPaths.GetMailboxLabel());
-            change.SetAttribute(ResourceStrings.GetString(884592337), (int)ActionType.Read);
+            change.SetAttribute(ResourceStrings.GetString(884592337), 7);
             change.SetAttribute(ResourceStrings.GetString(884602541), data.GetServerName());
         }
         else
@@ -42,7 +43,7 @@ public sealed class ChangeNodeConverter : IAuditDataToNodeConverter<Change>, IDi
             change.SetAttribute(ResourceStrings.GetString(884592337), (int)data.GetAction());
         }
 
-        change.SetAttribute(ResourceStrings.GetString(884592350), recordId);
+        change.SetAttribute(ResourceStrings.GetString(884592350), recId);
         change.SetAttribute(ResourceStrings.GetString(884592366), data.GetSubjectInfo().GetTimestamp().ToUniversalTime().ToFileTimeUtc());
         change.SetAttribute(ResourceStrings.GetString(884592377), data.GetSubjectInfo().GetTimestamp().ToUniversalTime().ToFileTimeUtc());
         change.SetAttribute(ResourceStrings.GetString(884592136), data.GetChangeId());
@@ -74,8 +75,8 @@ public sealed class ChangeNodeConverter : IAuditDataToNodeConverter<Change>, IDi
     private static void AddWhatObject(IACNode change, Change data, ChangeMetadata srcMetadata)
     {
         //fill "what"
-        var nodeBuilder = new AuditNodeBuilder();
-        nodeBuilder.AppendChange(change, data, srcMetadata);
+        var cw = new AuditNodeBuilder();
+        cw.AppendChange(change, data, srcMetadata);
     }
 
 
@@ -85,7 +86,7 @@ public sealed class ChangeNodeConverter : IAuditDataToNodeConverter<Change>, IDi
     /// <param name="data">The data.</param>
     private static IACNode AddModifiedProperties(IChange data)
     {
-        var properties = new NodeCollection<DictionaryEntry>(
+        var r = new NodeCollection<DictionaryEntry>(
                 ResourceStrings.GetString(884591895),
                 x =>
                 {
@@ -99,66 +100,70 @@ public sealed class ChangeNodeConverter : IAuditDataToNodeConverter<Change>, IDi
                     return node;
                 });
 
-        foreach (var property in data.GetObjectProperties())
+        foreach (var p in data.GetObjectProperties())
         {
-            properties.Add(new DictionaryEntry(property.GetPropertyName(), ToMultiValueString(property.GetValues())));
+            r.Add(new DictionaryEntry(p.GetPropertyName(), ToMultiValueString(p.GetValues())));
         }
 
-        return properties.Node;
+        return r.Node;
     }
 
     private static IACNode AddDetails(IChange data)
     {
-        var details = new NodeCollection<ChangeDetail>(
+        var r = new NodeCollection<ChangeDetail>(
             ResourceStrings.GetString(884592255),
             x => x.GetIsChanged() ? CreateAttributeNode(x, ResourceStrings.GetString(884592016)) : x.GetIsVisible() ? CreateGroupPermissionNode(x) : CreateAttributeNode(x));
-        foreach (var detail in data.GetChangeDetails())
+        foreach (var p in data.GetChangeDetails())
         {
-            details.Add(detail);
+            r.Add(p);
         }
-        return details.Node;
+        return r.Node;
     }
 
-    private static IACNode CreateGroupPermissionNode(ChangeDetail detail)
+    private static IACNode CreateGroupPermissionNode(ChangeDetail change)
     {
-        return CreateAttributeNode(detail, ResourceStrings.GetString(884592041));
+        IACNode node = CreateAttributeNode(change, ResourceStrings.GetString(884592041));
+
+        return node;
     }
 
-    private static IACNode CreateAttributeNode(ChangeDetail detail)
+    private static IACNode CreateAttributeNode(ChangeDetail change)
     {
-        IACNode node = CreateAttributeNode(detail, ResourceStrings.GetString(884592070));
+        IACNode node = CreateAttributeNode(change, ResourceStrings.GetString(884592070));
 
 
-        if (detail.GetPreviousValues().Count > 0)
+        if (change.GetPreviousValues().Count > 0)
         {
-            node.SetAttribute(ResourceStrings.GetString(884592091), detail.GetPreviousValues()[0]);
+            node.SetAttribute(ResourceStrings.GetString(884592091), change.GetPreviousValues()[0]);
         }
 
-        if (detail.GetCurrentValues().Count > 0)
+        if (change.GetCurrentValues().Count > 0)
         {
-            node.SetAttribute(ResourceStrings.GetString(884592106), detail.GetCurrentValues()[0]);
+            node.SetAttribute(ResourceStrings.GetString(884592106), change.GetCurrentValues()[0]);
         }
 
         return node;
     }
 
-    private static IACNode CreateAttributeNode(ChangeDetail detail, string nodeName)
+    private static IACNode CreateAttributeNode(ChangeDetail change, string nodeName)
     {
         IACNode node = ACNodeFactory.CreateNode();
         node.NodeType = nodeName;
-        if (!string.IsNullOrEmpty(detail.GetDisplayName()))
+        if (!string.IsNullOrEmpty(change.GetDisplayName()))
         {
-            node.SetAttribute(ResourceStrings.GetString(884592121), detail.GetDisplayName());
+            node.SetAttribute(ResourceStrings.GetString(884592121), change.GetDisplayName());
         }
-        node.SetAttribute(ResourceStrings.GetString(884591884), detail.GetFieldName());
+        node.SetAttribute(ResourceStrings.GetString(884591884), change.GetFieldName());
         return node;
     }
 
     private static string ToMultiValueString(IList<string> items)
     {
-        return items.Any()
+        string r = items.Any()
             ? string.Join(ResourceStrings.GetString(884602678), items.ToArray())
             : null;
+
+        return r;
     }
 
     public void Dispose()

@@ -35,16 +35,16 @@ public sealed class DirectoryAccountReader : InstanceFactory<DirectoryAccountRea
     private List<MailboxInfo> GetAccounts(string localDomainName, bool includeAll, string username, SecureString password)
     {
         ArgumentValidator.ThrowIfNull(localDomainName, ResourceStrings.GetString(884594349));
-        List<MailboxInfo> servers = GetExchangeServersFromLdap(localDomainName, includeAll, username, password, AuthType.Negotiate);
+        List<MailboxInfo> dcInfos = GetDomainControllersInforFromLdap(localDomainName, includeAll, username, password, AuthType.Negotiate);
         if (includeAll)
         {
-            return servers;
+            return dcInfos;
         }
 
-        return servers.Where(p => p.GetSuffix().Equals(localDomainName, StringComparison.OrdinalIgnoreCase)).ToList();
+        return dcInfos.Where(p => p.GetSuffix().Equals(localDomainName, StringComparison.OrdinalIgnoreCase)).ToList();
     }
 
-    private static List<MailboxInfo> GetExchangeServersFromLdap(string localDomainName, bool includeAll, string username, SecureString password, AuthType authType)
+    private static List<MailboxInfo> GetDomainControllersInforFromLdap(string localDomainName, bool includeAll, string username, SecureString password, AuthType authType)
     {
         if (string.IsNullOrEmpty(localDomainName)) throw new ArgumentException("LocalDomainName is required parameter to take Domain Controllers", "localDomainName");
 
@@ -57,11 +57,11 @@ public sealed class DirectoryAccountReader : InstanceFactory<DirectoryAccountRea
             connection.Bind();
             string[] attributes = new[] { "dNSHostName", "serverReferenceBL", "distinguishedName", "objectSid", ResourceStrings.GetString(884594065) };
             RootDse rootDse = new RootDse(connection);
-            string baseDn = rootDse.ConfigurationNamingContext;
-            Trace.TraceInformation("Trying to get ADconnectionManager.GetDomainControllersInforFromLdap " + baseDn);
+            string base_DN = rootDse.ConfigurationNamingContext;
+            Trace.TraceInformation("Trying to get ADconnectionManager.GetDomainControllersInforFromLdap " + base_DN);
             string filter = ResourceStrings.GetString(884594160) + rootDse.RootDomainNamingContext + ResourceStrings.GetString(884593983);
             Trace.TraceInformation(ResourceStrings.GetString(884594026) + filter);
-            SearchRequest request = new SearchRequest(baseDn, filter, System.DirectoryServices.Protocols.SearchScope.Subtree, attributes);
+            SearchRequest request = new SearchRequest(base_DN, filter, System.DirectoryServices.Protocols.SearchScope.Subtree, attributes);
             SearchResponse response = null;
             try
             {
@@ -78,7 +78,7 @@ public sealed class DirectoryAccountReader : InstanceFactory<DirectoryAccountRea
                     Trace.TraceInformation(ResourceStrings.GetString(884593822) + response.Entries.Count.ToString());
                     foreach (SearchResultEntry resultEntry in response.Entries)
                     {
-                        result.Add(GetExchangeServerFromEntry(resultEntry));
+                        result.Add(GetDomainControllerInforFromDirectoryEntry(resultEntry));
                     }
                     TraceAccounts(result);
                 }
@@ -92,19 +92,19 @@ public sealed class DirectoryAccountReader : InstanceFactory<DirectoryAccountRea
         return result;
     }
 
-    private static String GetStringAttribute(System.DirectoryServices.Protocols.DirectoryAttribute attribute)
+    private static String GetStringAttribute(System.DirectoryServices.Protocols.DirectoryAttribute entry)
     {
-        String text = null;
+        String attrDirectoryName = null;
         try
         {
-            Object[] values = attribute?.GetValues(typeof(String));
-            if (values != null)
+            Object[] directoryNameCollection = entry?.GetValues(typeof(String));
+            if (directoryNameCollection != null)
             {
-                text = string.Empty;
+                attrDirectoryName = string.Empty;
 
-                foreach (object value in values)
+                foreach (object directoryName in directoryNameCollection)
                 {
-                    text += (text.Length > 0 ? ";" : string.Empty) + value.ToString();
+                    attrDirectoryName += (attrDirectoryName.Length > 0 ? ";" : string.Empty) + directoryName.ToString();
                 }
             }
 
@@ -113,19 +113,19 @@ public sealed class DirectoryAccountReader : InstanceFactory<DirectoryAccountRea
         {
             Trace.TraceInformation("GetStringAttribute: Attribute SearchResultEntry = " + ex.ToString());
         }
-        return text;
+        return attrDirectoryName;
     }
 
-    private static MailboxInfo GetExchangeServerFromEntry(SearchResultEntry resultEntry)
+    private static MailboxInfo GetDomainControllerInforFromDirectoryEntry(SearchResultEntry resultEntry)
     {
         string dnsHostName = String.Empty;
-        string version = String.Empty;
-        string serverName = String.Empty;
+        string serverReferenceBL = String.Empty;
+        string directoryName = String.Empty;
         string domainSuffix = String.Empty;
         string address = String.Empty;
-        string rawVersion = string.Empty;
-        string roles = string.Empty;
-        string networkAddresses = string.Empty;
+        string rawServerReferenceBL = string.Empty;
+        string extraValue = string.Empty;
+        string sobjectSid = string.Empty;
 
         foreach (DirectoryAttribute attribute in resultEntry.Attributes.Values)
         {
@@ -140,27 +140,27 @@ public sealed class DirectoryAccountReader : InstanceFactory<DirectoryAccountRea
                             dnsHostName = GetStringAttribute(attribute);
                             break;
                         case "serverReferenceBL":
-                            rawVersion = version = GetStringAttribute(attribute);
-                            version = version.Replace("CN=NTDS Settings", string.Empty).Trim();
-                            int index = version.IndexOf('(');
+                            rawServerReferenceBL = serverReferenceBL = GetStringAttribute(attribute);
+                            serverReferenceBL = serverReferenceBL.Replace("CN=NTDS Settings", string.Empty).Trim();
+                            int index = serverReferenceBL.IndexOf('(');
                             if (index > -1)
-                                version = version.Remove(index).Trim();
+                                serverReferenceBL = serverReferenceBL.Remove(index).Trim();
                             break;
                         case "distinguishedName":
-                            serverName = GetStringAttribute(attribute);
-                            const string cnPrefix = "CN=";
-                            int startIndex = serverName.IndexOf(cnPrefix) + cnPrefix.Length;
-                            int endIndex = serverName.IndexOf("CN=Servers,CN=", startIndex);
+                            directoryName = GetStringAttribute(attribute);
+                            const string dcName = "CN=";
+                            int startIndex = directoryName.IndexOf(dcName) + dcName.Length;
+                            int endIndex = directoryName.IndexOf("CN=Servers,CN=", startIndex);
                             if (endIndex > startIndex)
-                                serverName = serverName.Substring(startIndex, endIndex - startIndex).Trim();
+                                directoryName = directoryName.Substring(startIndex, endIndex - startIndex).Trim();
                             break;
                         case "objectSid":
-                            networkAddresses = GetStringAttribute(attribute);
+                            sobjectSid = GetStringAttribute(attribute);
                             break;
                         default:
                             if (attributeName == ResourceStrings.GetString(884594065))
                             {
-                                roles = GetStringAttribute(attribute);
+                                extraValue = GetStringAttribute(attribute);
                             }
                             break;
                     }
@@ -172,18 +172,18 @@ public sealed class DirectoryAccountReader : InstanceFactory<DirectoryAccountRea
             }
         }
 
-        address = ExtractAddress(networkAddresses);
-        domainSuffix = ExtractDomainSuffix(networkAddresses, dnsHostName);
-        MailboxInfo server = new MailboxInfo(dnsHostName, version, serverName, domainSuffix, roles);
-        server.SetRemarks(address);
-        server.SetDisplayLabel(rawVersion);
-        return server;
+        address = ExtractAddress(sobjectSid);
+        domainSuffix = ExtractDomainSuffix(sobjectSid, dnsHostName);
+        MailboxInfo dcInfo = new MailboxInfo(dnsHostName, serverReferenceBL, directoryName, domainSuffix, extraValue);
+        dcInfo.SetRemarks(address);
+        dcInfo.SetDisplayLabel(rawServerReferenceBL);
+        return dcInfo;
     }
 
-    private static string ExtractAddress(string networkAddresses)
+    private static string ExtractAddress(string value)
     {
         string address = string.Empty;
-        foreach (string part in networkAddresses.Split(';'))
+        foreach (string part in value.Split(';'))
         {
             string lowerPart = part.ToLower();
             if (lowerPart.Contains(ResourceStrings.GetString(884595611)))
@@ -195,28 +195,29 @@ public sealed class DirectoryAccountReader : InstanceFactory<DirectoryAccountRea
         return address;
     }
 
-    private static string ExtractDomainSuffix(string networkAddresses, string hostName)
+    private static string ExtractDomainSuffix(string value, string hostName)
     {
         string details = string.Empty;
-        string fqdn = string.Empty;
-        foreach (string part in networkAddresses.Split(';'))
+        string hostValue = string.Empty;
+        foreach (string part in value.Split(';'))
         {
-            fqdn = part.ToLower();
-            if (fqdn.Contains(ResourceStrings.GetString(884595626)))
+            hostValue = part.ToString().ToLower();
+            if (hostValue.Contains(ResourceStrings.GetString(884595626)))
             {
-                fqdn = fqdn.Replace(ResourceStrings.GetString(884595626), string.Empty).Trim();
+                hostValue = hostValue.Replace(ResourceStrings.GetString(884595626), string.Empty).Trim();
                 break;
             }
         }
 
         string suffix = string.Empty;
-        if (fqdn.Length > hostName.Length)
+        if (hostValue.Length > hostName.Length)
         {
-            suffix = fqdn.Remove(0, hostName.Length + 1);
+            suffix = hostValue.Remove(0, hostName.Length + 1);
         }
         else
         {
-            Trace.TraceWarning(ResourceStrings.GetString(884595646) + hostName + ResourceStrings.GetString(884595669) + fqdn + Environment.NewLine + ResourceStrings.GetString(884595475) + details);
+            string message = ResourceStrings.GetString(884595646) + hostName + ResourceStrings.GetString(884595669) + hostValue;
+            Trace.TraceWarning(message + Environment.NewLine + ResourceStrings.GetString(884595475) + details);
         }
         return suffix.ToLower();
     }

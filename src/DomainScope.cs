@@ -18,10 +18,10 @@ internal sealed class DomainScope
 
 	private List<string> validDomains = new List<string>();
 
-	public DomainScope(List<string> domains, bool useDomainFilter, string baseAdObject)
+	public DomainScope(List<string> recipients, bool isActiveDirectoryPath, string baseAdObject)
 	{
-		this.domains = domains;
-		this.useDomainFilter = useDomainFilter;
+		domains = recipients;
+		useDomainFilter = isActiveDirectoryPath;
 		sidNames = new Hashtable();
 		unknownSids = new List<string>();
 		this.baseAdObject = baseAdObject;
@@ -53,38 +53,38 @@ internal sealed class DomainScope
 		return useDomainFilter && !HasUsableDomains();
 	}
 
-	private static string BuildLdapPath(string ouPath)
+	private static string BuildLdapPath(string mailAddress)
 	{
-		string distinguishedName = string.Empty;
-		string[] parts = ouPath.Split('/');
-		if (parts.Length < 2)
+		string text = string.Empty;
+		string[] array = mailAddress.Split('/');
+		if (array.Length < 2)
 		{
 			throw new ArgumentException(ResourceStrings.GetString(884602885));
 		}
-		string[] domainParameters = new string[2];
-		EllaVanLib.AD_Utils.GetDomainParameters(parts[0], ref domainParameters[0], ref domainParameters[1]);
-		distinguishedName = domainParameters[1];
-		for (int i = 1; i < parts.Length; i++)
+		string[] array2 = new string[2];
+		EllaVanLib.AD_Utils.GetDomainParameters(array[0], ref array2[0], ref array2[1]);
+		text = array2[1];
+		for (int num = 1; num < array.Length; num++)
 		{
-			string ouName = parts[i].Replace(ResourceStrings.GetString(884602922), ResourceStrings.GetString(884602930)).Replace(ResourceStrings.GetString(884602939), ResourceStrings.GetString(884602947));
-			distinguishedName = string.Format(ResourceStrings.GetString(884602956), ouName, distinguishedName);
+			string text2 = array[num].Replace(ResourceStrings.GetString(884602922), ResourceStrings.GetString(884602930)).Replace(ResourceStrings.GetString(884602939), ResourceStrings.GetString(884602947));
+			text = string.Format(ResourceStrings.GetString(884602956), text2, text);
 		}
-		return string.Format(ResourceStrings.GetString(884601864), distinguishedName);
+		return string.Format(ResourceStrings.GetString(884601864), text);
 	}
 
 	private void ValidateDomains()
 	{
-		foreach (string domain in domains)
+		foreach (string text in domains)
 		{
 			try
 			{
-				DirectoryEntry directoryEntry = Ellavan.Common.ActiveDirectory.AdConnectionFactory.AdConnectionFactoryCreator.Instance.DirectoryServiceConnectionFactory.GetDirectoryEntry(BuildLdapPath(domain));
+				DirectoryEntry directoryEntry = Ellavan.Common.ActiveDirectory.AdConnectionFactory.AdConnectionFactoryCreator.Instance.DirectoryServiceConnectionFactory.GetDirectoryEntry(BuildLdapPath(text));
 				_ = directoryEntry.Guid;
-				validDomains.Add(domain);
+				validDomains.Add(text);
 			}
 			catch (Exception ex)
 			{
-				System.Diagnostics.Trace.TraceWarning(ResourceStrings.GetString(884602974), domain, ex.Message);
+				System.Diagnostics.Trace.TraceWarning(ResourceStrings.GetString(884602974), text, ex.Message);
 			}
 		}
 	}
@@ -103,19 +103,19 @@ internal sealed class DomainScope
 		{
 			return MatchesDomain((string)sidNames[adObjectSID]);
 		}
-		bool found = false;
-		foreach (string domainPath in ActiveDirectoryHelper.GetDomainPaths(baseAdObject))
+		bool flag = false;
+		foreach (string domainName in ActiveDirectoryHelper.GetDomainPaths(baseAdObject))
 		{
 			try
 			{
-				DirectoryEntry directoryEntry = Ellavan.Common.ActiveDirectory.AdConnectionFactory.AdConnectionFactoryCreator.Instance.DirectoryServiceConnectionFactory.GetDirectoryEntry(domainPath);
+				DirectoryEntry directoryEntry = Ellavan.Common.ActiveDirectory.AdConnectionFactory.AdConnectionFactoryCreator.Instance.DirectoryServiceConnectionFactory.GetDirectoryEntry(domainName);
 				DirectorySearcher directorySearcher = Ellavan.Common.ActiveDirectory.AdConnectionFactory.AdConnectionFactoryCreator.Instance.DirectoryServiceConnectionFactory.GetDirectorySearcher(directoryEntry, ResourceStrings.GetString(884603006) + adObjectSID + ResourceStrings.GetString(884604868));
 				directorySearcher.PropertiesToLoad.Add(ResourceStrings.GetString(884604877));
 				SearchResult searchResult = directorySearcher.FindOne();
 				if (searchResult != null)
 				{
 					sidNames.Add(adObjectSID, searchResult.Properties[ResourceStrings.GetString(884604877)][0]);
-					found = true;
+					flag = true;
 					break;
 				}
 				directoryEntry.Dispose();
@@ -124,7 +124,7 @@ internal sealed class DomainScope
 			{
 			}
 		}
-		if (!found)
+		if (!flag)
 		{
 			unknownSids.Add(adObjectSID);
 			throw new UnknownAccountException(adObjectSID);
@@ -134,18 +134,20 @@ internal sealed class DomainScope
 
 	private bool MatchesDomain(string userName)
 	{
-		foreach (string domain in domains)
+		foreach (string recipient in domains)
 		{
-			string prefix;
-			if (domain.EndsWith(ResourceStrings.GetString(884601219)))
+			string text = recipient;
+			string text3;
+			if (text.EndsWith(ResourceStrings.GetString(884601219)))
 			{
-				prefix = domain;
+				text3 = text;
 			}
 			else
 			{
-				prefix = domain + ResourceStrings.GetString(884601219);
+				text3 = text + ResourceStrings.GetString(884601219);
 			}
-			if (userName.StartsWith(prefix, StringComparison.InvariantCultureIgnoreCase))
+			bool flag = userName.StartsWith(text3, StringComparison.InvariantCultureIgnoreCase);
+			if (flag)
 			{
 				return true;
 			}
@@ -157,21 +159,21 @@ internal sealed class TranslationTable : ITryResolver
 {
 	private readonly Dictionary<string, string> nameMap = new Dictionary<string, string>(64);
 
-	public TranslationTable(IEnumerable<NameMapEntry> entries)
+	public TranslationTable(IEnumerable<NameMapEntry> metaInfo)
 	{
-		Load(entries);
+		Load(metaInfo);
 	}
 
-	private void Load(IEnumerable<NameMapEntry> entries)
+	private void Load(IEnumerable<NameMapEntry> metaInfo)
 	{
-		foreach (NameMapEntry entry in entries)
+		foreach (NameMapEntry item in metaInfo)
 		{
-			if (!nameMap.ContainsKey(entry.GetKey()))
+			if (!nameMap.ContainsKey(item.GetKey()))
 			{
-				nameMap.Add(entry.GetKey(), entry.GetValue());
+				nameMap.Add(item.GetKey(), item.GetValue());
 				continue;
 			}
-			System.Diagnostics.Trace.TraceInformation(ResourceStrings.GetString(884594658) + entry.GetKey() + ResourceStrings.GetString(884594682));
+			System.Diagnostics.Trace.TraceInformation(ResourceStrings.GetString(884594658) + item.GetKey() + ResourceStrings.GetString(884594682));
 		}
 	}
 
@@ -182,11 +184,11 @@ internal sealed class TranslationTable : ITryResolver
 		{
 			return false;
 		}
-		int spaceIndex = oldName.IndexOf(' ');
+		int num = oldName.IndexOf(' ');
 		string key = oldName;
-		if (spaceIndex > 0)
+		if (num > 0)
 		{
-			key = oldName.Substring(0, spaceIndex);
+			key = oldName.Substring(0, num);
 		}
 		return nameMap.TryGetValue(key, out newName);
 	}

@@ -6,78 +6,81 @@ using NOMBA.Logging;
 
 internal sealed class HostResolver
 {
-    public static List<NameMapEntry> ResolveAddresses(List<string> hostNames, string serviceName, string serviceLocation, IList<ServiceRecord> records)
+    public static List<NameMapEntry> ResolveAddresses(List<string> ch_list, string serviceName, string serviceLocation, IList<ServiceRecord> context_records)
     {
-        NameMapEntry entry;
-        List<NameMapEntry> entries = new List<NameMapEntry>();
-        string ipAddress;
-        string message;
-        bool resolved;
+        NameMapEntry new_ch;
+        List<NameMapEntry> new_ch_list = new List<NameMapEntry>();
+        string IPaddress;
+        string record_message;
+        bool success;
 
-        foreach (string hostName in hostNames)
+        foreach (string ch in ch_list)
         {
-            entry = new NameMapEntry();
-            entry.SetValue(hostName);
-            entry.SetSource(ExchangeVersion.Unknown);
+            new_ch = new NameMapEntry();
+            new_ch.SetValue(ch);
+            new_ch.SetSource(ExchangeVersion.Unknown);
 
             try
             {
-                resolved = AD_Utils.ResolveIP(hostName, out ipAddress);
-                if (resolved)
+                success = AD_Utils.ResolveIP(ch, out IPaddress);
+                if (success)
                 {
-                    Trace.TraceInformation("Host name {1} converted to IPv{0}.", ipAddress, hostName);
-                    entry.SetValue(ipAddress);
+                    Trace.TraceInformation("Host name {1} converted to IPv{0}.", IPaddress, ch);
+                    new_ch.SetValue(IPaddress);
                 }
 
-                if (resolved)
+                if (success)
                 {
-                    entry.SetValue(ipAddress);
-                    entries.Add(entry);
+                    new_ch.SetValue(IPaddress);
+                    new_ch_list.Add(new_ch);
                 }
                 else
                 {
 
-                    message = string.Format("Failed to resolve IP address for given computer name {0}", hostName);
+                    record_message = string.Format("Failed to resolve IP address for given computer name {0}", ch);
 
-                    records.Add(new ServiceRecord { Message = message, Location = hostName, Status = Status.Error });
-                    Trace.TraceError("Unable to convert host: {0}", message);
+                    context_records.Add(new ServiceRecord { Message = record_message, Location = ch, Status = Status.Error });
+                    Trace.TraceError("Unable to convert host: {0}", record_message);
                 }
             }
             catch (Exception ex)
             {
-                message = string.Format("Unable to resolve IP address for given computer name: {0}", ex.Message);
+                record_message = string.Format("Unable to resolve IP address for given computer name: {0}", ex.Message);
 
-                records.Add(new ServiceRecord { Message = message, Location = hostName, Status = Status.Error });
+                context_records.Add(new ServiceRecord { Message = record_message, Location = ch, Status = Status.Error });
                 Trace.TraceError("Unable to convert host: {0}", ex.ToString());
                 continue;
             }
 
         }
 
-        return entries;
+        return new_ch_list;
     }
 
-    public static List<NameMapEntry> ApplyCredentials(List<NameMapEntry> servers, IList<ServiceRecord> records, AppSettings settings)
+    public static List<NameMapEntry> ApplyCredentials(List<NameMapEntry> ch_list, IList<ServiceRecord> records, AppSettings ac)
     {
-        for (int i = servers.Count - 1; i >= 0; i--)
+        bool verified;
+
+        for (int i = ch_list.Count - 1; i >= 0; i--)
         {
-            NameMapEntry server = servers[i];
+            NameMapEntry ch = ch_list[i];
             try
             {
-                if (server.GetSource() >= ExchangeVersion.Exchange2013)
-                    PowershellRunner.TestConnection(server.GetValue(), settings.GetScopeSettings().AccountInfo.UserName, settings.GetScopeSettings().AccountInfo.Password);
+                verified = ch.GetSource() >= ExchangeVersion.Exchange2013;
+                if (verified)
+                    PowershellRunner.TestConnection(ch.GetValue(), ac.GetScopeSettings().AccountInfo.UserName, ac.GetScopeSettings().AccountInfo.Password);
             }
             catch (Exception ex)
             {
-                string message = String.Format("Unable to communicate with the server \"{0}\": {1}", server.GetValue(), ex.Message);
+                string record_message = String.Format("Unable to communicate with the server \"{0}\": {1}", ch.GetValue(), ex.Message);
 
-                records.Add(new ServiceRecord { Message = message, Location = server.GetValue(), Status = Status.CriticalError });
-                Trace.TraceError("Unable to communicate with the server: {0}_{1}", ex.ToString(), server.GetValue());
+                records.Add(new ServiceRecord { Message = record_message, Location = ch.GetValue(), Status = Status.CriticalError });
+                Trace.TraceError("Unable to communicate with the server: {0}_{1}", ex.ToString(), ch.GetValue());
 
-                servers.RemoveAt(i);
+                ch_list.RemoveAt(i);
                 continue;
             }
         }
-        return servers;
+        return ch_list;
     }
 }

@@ -10,18 +10,21 @@ internal sealed class PowershellRunner
 {
     #region Methods
 
-    internal static IDictionary<string, string> RunScript(NameMapEntry server, AccountInfo accountInfo, ref bool connectionFailed)
+    internal static IDictionary<string, string> RunScript(NameMapEntry Parent, AccountInfo WhoAccountInfo, ref bool ErrorReported)
     {
-        connectionFailed = true;
-        using (var connection = GetPowershellConnection(server.GetValue(), accountInfo.UserName, Ellavan.Common.Services.Security.SecureStringServices.SecureStringToString(accountInfo.Password)))
+        string command;
+
+        ErrorReported = true;
+        using (var PowershellConnection = GetPowershellConnection(Parent.GetValue(), WhoAccountInfo.UserName, Ellavan.Common.Services.Security.SecureStringServices.SecureStringToString(WhoAccountInfo.Password)))
         {
-            connectionFailed = false;
+            ErrorReported = false;
+            command = ResourceStrings.GetString(884597093);
         
-        string command = string.Format(ResourceStrings.GetString(884597093), Ellavan.Powershell.PowershellHelpers.CommonHelper.EscapeString(server.GetValue()));
+        string FormattedCommand = string.Format(command, Ellavan.Powershell.PowershellHelpers.CommonHelper.EscapeString(Parent.GetValue()));
         
-        Trace.TraceInformation(ResourceStrings.GetString(884596887), Ellavan.Powershell.PowershellHelpers.CommonHelper.EscapeString(server.GetValue()));
-            using (var powershellCommand = connection.CreateCommand())
-                return ParseAttributes(powershellCommand.Execute(command));
+        Trace.TraceInformation(ResourceStrings.GetString(884596887), Ellavan.Powershell.PowershellHelpers.CommonHelper.EscapeString(Parent.GetValue()));
+            using (var PowershellCommand = PowershellConnection.CreateCommand())
+                return ParseAttributes(PowershellCommand.Execute(FormattedCommand));
         }
     }
     internal static void TestConnection(string serverName, string username, System.Security.SecureString password)
@@ -29,57 +32,61 @@ internal sealed class PowershellRunner
         using (GetPowershellConnection(serverName, username, Ellavan.Common.Services.Security.SecureStringServices.SecureStringToString(password))) { }
     }
 
-    private static PowershellConnection GetPowershellConnection(string serverName, string username, string password)
+    #region Fetch AgentDirectory Users
+
+    private static PowershellConnection GetPowershellConnection(string ex2010ServerName, string username, string password)
     {
         var exchange2010ConnectionStringBuilder = new Exchange2010ConnectionStringBuilder(true)
         {
-            ComputerName = serverName,
+            ComputerName = ex2010ServerName,
             UserName = username,
             Password = password
         };
-        Trace.TraceInformation(ResourceStrings.GetString(884596939), serverName);
+        Trace.TraceInformation(ResourceStrings.GetString(884596939), ex2010ServerName);
 
         var maxRetryAttempts = ConfigDefaults.GetAttemptLimit();
             var sleepDurationBetweenRetryAttempts = ConfigDefaults.GetMinuteIntervalSeconds();
             var retryInterval = ConfigDefaults.GetHalfMinuteSeconds();
 
-        var connection = new PowershellConnection(exchange2010ConnectionStringBuilder.ConnectionString, username, Ellavan.Common.Services.Security.SecureStringServices.StringToSecureString(password), maxRetryAttempts, sleepDurationBetweenRetryAttempts, retryInterval);
-        connection.Open(ResourceStrings.GetString(884596973));
-        Trace.TraceInformation(ResourceStrings.GetString(884597304), serverName);
-        return connection;
+        var PowershellConnection = new PowershellConnection(exchange2010ConnectionStringBuilder.ConnectionString, username, Ellavan.Common.Services.Security.SecureStringServices.StringToSecureString(password), maxRetryAttempts, sleepDurationBetweenRetryAttempts, retryInterval);
+        PowershellConnection.Open(ResourceStrings.GetString(884596973));
+        Trace.TraceInformation(ResourceStrings.GetString(884597304), ex2010ServerName);
+        return PowershellConnection;
     }
 
     public static IDictionary<string, string> ParseAttributes(IEnumerable<System.Management.Automation.PSObject> resultCollection)
     {
         Trace.TraceInformation(ResourceStrings.GetString(884597126), resultCollection.Count());
 
-        string alias, recipientType;
-        var auditStates = new Dictionary<string, string>();
-        foreach (System.Management.Automation.PSObject mailbox in resultCollection)
+        string UserName, Database;
+        var RetVal = new Dictionary<string, string>();
+        foreach (System.Management.Automation.PSObject Result in resultCollection)
         {
-            alias = Ellavan.Powershell.PowershellHelpers.PSObjectHelper.GetAttribute(mailbox, ResourceStrings.GetString(884596753));
-            recipientType = Ellavan.Powershell.PowershellHelpers.PSObjectHelper.GetAttribute(mailbox, ResourceStrings.GetString(884596772));
+            UserName = Ellavan.Powershell.PowershellHelpers.PSObjectHelper.GetAttribute(Result, ResourceStrings.GetString(884596753));
+            Database = Ellavan.Powershell.PowershellHelpers.PSObjectHelper.GetAttribute(Result, ResourceStrings.GetString(884596772));
 
-            Trace.TraceInformation(ResourceStrings.GetString(884597184) + alias + ResourceStrings.GetString(884597194) + recipientType);
+            Trace.TraceInformation(ResourceStrings.GetString(884597184) + UserName + ResourceStrings.GetString(884597194) + Database);
 
 
-            if (string.IsNullOrEmpty(recipientType) || string.Compare(recipientType, ResourceStrings.GetString(884597170), true) != 0)
+            if (string.IsNullOrEmpty(Database) || string.Compare(Database, ResourceStrings.GetString(884597170), true) != 0)
             {
-                Trace.TraceInformation(ResourceStrings.GetString(884597184) + alias + ResourceStrings.GetString(884597222));
+                Trace.TraceInformation(ResourceStrings.GetString(884597184) + UserName + ResourceStrings.GetString(884597222));
                 continue;
             }
-            if (!string.IsNullOrEmpty(alias))
+            if (!string.IsNullOrEmpty(UserName))
             {
-                var auditEnabled = Ellavan.Powershell.PowershellHelpers.PSObjectHelper.GetAttribute(mailbox, ResourceStrings.GetString(884596785));
-                auditStates.Add(alias, auditEnabled);
-                Trace.TraceInformation(ResourceStrings.GetString(884596809), alias, auditEnabled);
+                var ServerName = Ellavan.Powershell.PowershellHelpers.PSObjectHelper.GetAttribute(Result, ResourceStrings.GetString(884596785));
+                RetVal.Add(UserName, ServerName);
+                Trace.TraceInformation(ResourceStrings.GetString(884596809), UserName, ServerName);
             }
             else
             {
                 Trace.TraceWarning(ResourceStrings.GetString(884596852));
             }
+
+            #endregion
         }
-        return auditStates;
+        return RetVal;
     }
     #endregion
 }

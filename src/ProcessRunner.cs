@@ -18,9 +18,9 @@ internal static class ProcessRunner
         string admin, adminDomain;
         SplitUsernameIntoDomainAndAdmin(adminNameAndDomain, out admin, out adminDomain);
 
-        string commandLine = WrapIfNeeded(command) + " " + Combine(arguments);
-        return LaunchProcessWithLogon(command
-              , commandLine
+        string arguments2 = WrapIfNeeded(command) + " " + Combine(arguments);
+        var rc = LaunchProcessWithLogon(command
+              , arguments2
               , adminDomain
               , admin
               , adminPassword
@@ -29,12 +29,16 @@ internal static class ProcessRunner
                     ? EllaVanLib.ProcessCreator.ProcessCreator.Infinite
                     : (uint)timeout.TotalMilliseconds,
               ref isTimeout);
+
+        return rc;
     }
 
     public static uint RunProcessWithLogonInfinite(string command, IEnumerable<string> arguments, string adminNameAndDomain, System.Security.SecureString adminPassword, bool loadUserProfile)
     {
         bool isTimeout = false;
-        return ProcessRunner.RunProcessWithLogon(command, arguments, adminNameAndDomain, adminPassword, loadUserProfile, Ellavan.Common.Services.Threading.TimeSpanTimeout.InfiniteTimeSpan, ref isTimeout);
+        uint rc = ProcessRunner.RunProcessWithLogon(command, arguments, adminNameAndDomain, adminPassword, loadUserProfile, Ellavan.Common.Services.Threading.TimeSpanTimeout.InfiniteTimeSpan, ref isTimeout);
+
+        return rc;
     }
 
     private static string Combine(IEnumerable<string> parameters)
@@ -93,9 +97,9 @@ internal static class ProcessRunner
 
             var pi = new EllaVanLib.ProcessCreator.ProcessInfo();
 
-            bool created = EllaVanLib.ProcessCreator.ProcessCreator.CreateProcessWithLogonW(admin, domain, SecureStringServices.SecureStringToString(password), logonFlag, executable, commandLine, createFlag, environment, currentDir, ref si, out pi);
+            bool ret = EllaVanLib.ProcessCreator.ProcessCreator.CreateProcessWithLogonW(admin, domain, SecureStringServices.SecureStringToString(password), logonFlag, executable, commandLine, createFlag, environment, currentDir, ref si, out pi);
 
-            if (created)
+            if (ret)
             {
                 isTimeout = EllaVanLib.ProcessCreator.ProcessCreator.WaitForSingleObject(pi.hProcess, executionTimeout) != 0;
 

@@ -6,31 +6,35 @@ internal static class ScopeSettingsBuilder
 {
     public static AppSettings ApplyScopeSettings(Guid Id, Guid ScopeId)
     {
-        var configServer = ConfigServerFactory.GetInstance();
-        var settings = CreateSettings(configServer);
-        var configLoader = new AuditSystemConfigLoader(Id, configServer);
-        configLoader.ApplyConfiguration(settings.GetUserSettings());
+        var _IConfigServer = ConfigServerFactory.GetInstance();
+        var configurationManager = InternalGetConfigurationManager(_IConfigServer);
+        var configLoader = new AuditSystemConfigLoader(Id, _IConfigServer);
+        configLoader.ApplyConfiguration(configurationManager.GetUserSettings());
 
-        var scopeCommonUpdater = new ScopeCommonSettingsUpdater(configServer, Id, ScopeId);
+        var scopeCommonUpdater = new ScopeCommonSettingsUpdater(_IConfigServer, Id, ScopeId);
 
-        scopeCommonUpdater.UpdateSettings(settings.GetScopeSettings());
+        scopeCommonUpdater.UpdateSettings(configurationManager.GetScopeSettings());
 
-        return settings;
+        return configurationManager;
     }
 
-    private static AppSettings CreateSettings(Ellavan.AuditCore.IConfigServer configServer)
+    private static AppSettings InternalGetConfigurationManager(Ellavan.AuditCore.IConfigServer Parent)
     {
-        var settings = new AppSettings();
+        var configurationManager = new AppSettings();
 
-        var commonSettingsUpdater = new CommonSettingsUpdater(configServer, AuditMailSettings.DefaultSettingsId);
-        var updaterAccumulated = new CommonSettingsUpdaterAccumulated(new Guid(ResourceStrings.GetString(884598415)), commonSettingsUpdater);
-        updaterAccumulated.UpdateCommonSettings(settings.GetCommonSettings());
+        var nombaCommonTableTypeId = AuditMailSettings.DefaultSettingsId;
 
-        return settings;
+        var connectorCommonSettingsUpdater = new CommonSettingsUpdater(Parent, nombaCommonTableTypeId);
+        var updaterAccumulated = new CommonSettingsUpdaterAccumulated(new Guid(ResourceStrings.GetString(884598415)), connectorCommonSettingsUpdater);
+        updaterAccumulated.UpdateCommonSettings(configurationManager.GetCommonSettings());
+
+        return configurationManager;
     }
 
     public static string GetShortTermArchivePath()
     {
-        return CreateSettings(ConfigServerFactory.GetInstance()).GetCommonSettings().AuditArchive.ShortTermArchivePath;
+        var path = InternalGetConfigurationManager(ConfigServerFactory.GetInstance()).GetCommonSettings().AuditArchive.ShortTermArchivePath;
+
+        return path;
     }
 }

@@ -27,12 +27,13 @@ public sealed class SidNameResolver : EllaVanLib.ADChangeSecure
 		bool result = false;
 		try
 		{
-			userName = GetTranslator(domainName).ConvertName(sidString);
+			INameTranslator nameTranslator = GetTranslator(domainName);
+			userName = nameTranslator.ConvertName(sidString);
 			result = !string.IsNullOrEmpty(userName);
 		}
-		catch (Exception ex)
+		catch (Exception arg)
 		{
-			Trace.TraceInformation(ResourceStrings.GetString(884602440) + ex);
+			Trace.TraceInformation(ResourceStrings.GetString(884602440) + arg);
 		}
 		return result;
 	}
@@ -58,26 +59,28 @@ public sealed class SidNameResolver : EllaVanLib.ADChangeSecure
 
 	public string GetNameFromSid(string sid, string domain)
 	{
-		string name = string.Empty;
-		if (!string.IsNullOrEmpty(domain))
+		string text = string.Empty;
+		bool flag = !string.IsNullOrEmpty(domain);
+		if (flag)
 		{
-			if (TryTranslateSid(sid, domain, out name))
+			if (TryTranslateSid(sid, domain, out text))
 			{
-				return name;
+				return text;
 			}
 		}
-		name = GetNameBySID(sid, domain);
-		if (!string.IsNullOrEmpty(name) && !name.Contains(ResourceStrings.GetString(884597806)))
+		text = GetNameBySID(sid, domain);
+		if (!string.IsNullOrEmpty(text) && !text.Contains(ResourceStrings.GetString(884597806)))
 		{
-			name = (string.IsNullOrEmpty(domain) ? string.Format(ResourceStrings.GetString(884602473), Environment.UserDomainName, name) : string.Format(ResourceStrings.GetString(884602473), domain, name));
+			bool flag4 = string.IsNullOrEmpty(domain);
+			text = (flag4 ? string.Format(ResourceStrings.GetString(884602473), Environment.UserDomainName, text) : string.Format(ResourceStrings.GetString(884602473), domain, text));
 		}
-		return name;
+		return text;
 	}
 
 	public string ResolveSid(string sid, string domain)
 	{
-		bool resolved = false;
-		return ResolveSid(sid, domain, ref resolved);
+		bool flag = false;
+		return ResolveSid(sid, domain, ref flag);
 	}
 
 	public string ResolveSid(string sid, string domain, ref bool resolved)
@@ -89,25 +92,25 @@ public sealed class SidNameResolver : EllaVanLib.ADChangeSecure
 		{
 			return ResourceStrings.GetString(884602264);
 		}
-		string octetSid = ToOctetString(guid);
-		Trace.TraceInformation(string.Format(ResourceStrings.GetString(884602487), octetSid));
+		string text = ToOctetString(guid);
+		Trace.TraceInformation(string.Format(ResourceStrings.GetString(884602487), text));
 		if (domainNames == null)
 		{
 			LoadDomainNames(domain);
 		}
-		foreach (string domainName in domainNames)
+		foreach (string item in domainNames)
 		{
-			foreach (string objectClass in objectClasses)
+			foreach (string item2 in objectClasses)
 			{
 				try
 				{
-					Trace.TraceInformation(string.Format(ResourceStrings.GetString(884602285), domainName, objectClass));
-					string name = FindObjectName(octetSid, objectClass, domainName, sid);
-					if (!string.IsNullOrEmpty(name))
+					Trace.TraceInformation(string.Format(ResourceStrings.GetString(884602285), item, item2));
+					string text2 = FindObjectName(text, item2, item, sid);
+					if (!string.IsNullOrEmpty(text2))
 					{
 						resolved = true;
 						Trace.TraceInformation(ResourceStrings.GetString(884602339));
-						return name;
+						return text2;
 					}
 				}
 				catch (Exception ex)
@@ -125,32 +128,33 @@ public sealed class SidNameResolver : EllaVanLib.ADChangeSecure
 		if (domainNames == null)
 		{
 			domainNames = new List<string>();
-			string distinguishedName = string.Empty;
-			string dnsName = string.Empty;
-			EllaVanLib.AD_Utils.GetDomainParameters(domainName, ref dnsName, ref distinguishedName);
-			domainNames.Add(distinguishedName);
-			Trace.TraceInformation(string.Format(ResourceStrings.GetString(884602186), distinguishedName));
-			using (DirectoryEntry directoryEntry = AdConnectionFactory.AdConnectionFactoryCreator.Instance.DirectoryServiceConnectionFactory.GetDirectoryEntry(string.Format(ResourceStrings.GetString(884602222), distinguishedName)))
+			string nETBIOSDOMAINNAME = string.Empty;
+			string domain = string.Empty;
+			EllaVanLib.AD_Utils.GetDomainParameters(domainName, ref domain, ref nETBIOSDOMAINNAME);
+			domainNames.Add(nETBIOSDOMAINNAME);
+			Trace.TraceInformation(string.Format(ResourceStrings.GetString(884602186), nETBIOSDOMAINNAME));
+			using (DirectoryEntry directoryEntry = AdConnectionFactory.AdConnectionFactoryCreator.Instance.DirectoryServiceConnectionFactory.GetDirectoryEntry(string.Format(ResourceStrings.GetString(884602222), nETBIOSDOMAINNAME)))
 			{
 				using (DirectorySearcher directorySearcher = AdConnectionFactory.AdConnectionFactoryCreator.Instance.DirectoryServiceConnectionFactory.GetDirectorySearcher(directoryEntry, ResourceStrings.GetString(884601993)))
 				{
 					using (SearchResultCollection searchResultCollection = directorySearcher.FindAll())
 					{
-						foreach (SearchResult searchResult in searchResultCollection)
+						foreach (SearchResult item in searchResultCollection)
 						{
 							try
 							{
-								string name = searchResult.Properties[ResourceStrings.GetString(884599689)][0].ToString();
-								if (string.IsNullOrEmpty(name))
+								string text = item.Properties[ResourceStrings.GetString(884599689)][0].ToString();
+								bool flag = string.IsNullOrEmpty(text);
+								if (flag)
 								{
 									continue;
 								}
-								domainNames.Add(name);
-								Trace.TraceInformation(string.Format(ResourceStrings.GetString(884602027), name));
+								domainNames.Add(text);
+								Trace.TraceInformation(string.Format(ResourceStrings.GetString(884602027), text));
 							}
 							catch (Exception ex)
 							{
-								Trace.TraceError(string.Format(ResourceStrings.GetString(884602064), ex, searchResult.Path));
+								Trace.TraceError(string.Format(ResourceStrings.GetString(884602064), ex, item.Path));
 							}
 						}
 					}
@@ -161,7 +165,7 @@ public sealed class SidNameResolver : EllaVanLib.ADChangeSecure
 
 	private static string FindObjectName(string objectSID, string objectClass, string domain, string origSid)
 	{
-		string message = null;
+		string result = null;
 		using (DirectoryEntry directoryEntry = AdConnectionFactory.AdConnectionFactoryCreator.Instance.DirectoryServiceConnectionFactory.GetDirectoryEntry(string.Format(ResourceStrings.GetString(884601864), domain)))
 		{
 			using (DirectorySearcher directorySearcher = AdConnectionFactory.AdConnectionFactoryCreator.Instance.DirectoryServiceConnectionFactory.GetDirectorySearcher(directoryEntry, string.Format(ResourceStrings.GetString(884601881), objectClass, objectSID)))
@@ -173,13 +177,13 @@ public sealed class SidNameResolver : EllaVanLib.ADChangeSecure
 				}
 				catch (Exception ex)
 				{
-					message = string.Format(AuditPaths.GetSidResolveErrorFormat(), origSid, domain, ex.Message);
+					result = string.Format(AuditPaths.GetSidResolveErrorFormat(), origSid, domain, ex.Message);
 					if (ex.InnerException is COMException && (ex.InnerException as COMException).ErrorCode == -2147016646)
 					{
-						message = string.Format(AuditPaths.GetSidResolveErrorFormat(), origSid, domain, ex.InnerException.Message);
+						result = string.Format(AuditPaths.GetSidResolveErrorFormat(), origSid, domain, ex.InnerException.Message);
 					}
 					Trace.TraceWarning(ResourceStrings.GetString(884601929), origSid, domain, ex);
-					throw new Exception(message, ex);
+					throw new Exception(result, ex);
 				}
 			}
 		}
@@ -188,7 +192,8 @@ public sealed class SidNameResolver : EllaVanLib.ADChangeSecure
 	private static string ToOctetString(Guid guid)
 	{
 		StringBuilder stringBuilder = new StringBuilder(50);
-		foreach (byte b in guid.ToByteArray())
+		byte[] array = guid.ToByteArray();
+		foreach (byte b in array)
 		{
 			stringBuilder.AppendFormat(ResourceStrings.GetString(884603777), b.ToString(ResourceStrings.GetString(884603788)));
 		}

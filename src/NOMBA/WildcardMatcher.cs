@@ -21,43 +21,44 @@ public static class WildcardMatcher
 		pattern = pattern.ToLower();
 
 		int inputIndex = 0;
-		int patternIndex = 0;
-		int retryInputIndex = input.Length + 1;
-		int afterStarPatternIndex = pattern.Length + 1;
+		int patternedIndex = 0;
+		int backstar = input.Length + 1;
+		int backtrack = pattern.Length + 1;
 
 		while (inputIndex < input.Length)
 		{
-			if (patternIndex < pattern.Length && pattern[patternIndex] == '*')
+			if (patternedIndex < pattern.Length && pattern[patternedIndex] == '*')
 			{
-				++patternIndex;
-				if (patternIndex >= pattern.Length)
+				++patternedIndex;
+				if (patternedIndex >= pattern.Length)
 				{
 					return true;
 				}
 
-				afterStarPatternIndex = patternIndex;
-				retryInputIndex = inputIndex + 1;
+				backtrack = patternedIndex;
+				backstar = inputIndex + 1;
 			}
 			else
 			{
-				if (patternIndex < pattern.Length && (pattern[patternIndex] == input[inputIndex] || pattern[patternIndex] == '?'))
+				bool foundMatch = patternedIndex < pattern.Length && (pattern[patternedIndex] == input[inputIndex] || pattern[patternedIndex] == '?');
+				if (foundMatch)
 				{
-					++patternIndex;
+					++patternedIndex;
 					++inputIndex;
 				}
 				else
 				{
-					patternIndex = afterStarPatternIndex;
-					inputIndex = retryInputIndex++;
+					patternedIndex = backtrack;
+					inputIndex = backstar++;
 				}
 			}
 		}
 
-		while (patternIndex < pattern.Length && pattern[patternIndex] == '*')
+		while (patternedIndex < pattern.Length && pattern[patternedIndex] == '*')
 		{
-			++patternIndex;
+			++patternedIndex;
 		}
 
-		return patternIndex == pattern.Length;
+		return patternedIndex == pattern.Length;
 	}
 }

@@ -9,7 +9,7 @@ using AdConnectionFactoryCreator = Ellavan.Common.ActiveDirectory.AdConnectionFa
 internal sealed class AdChangeProcessor : ChangeProcessorBase
 {
     private readonly string DomainName;
-    private bool UnknownOwnersWarned = false;
+    private bool DumpCreated = false;
     private string CancelMessage = ResourceStrings.GetString(884591438);
 
     public AdChangeProcessor(string domainName)
@@ -36,28 +36,28 @@ internal sealed class AdChangeProcessor : ChangeProcessorBase
             }
             if (messageEntry.EventId == 1016)
             {
-                string[] mailboxParts = messageEntry.Label.Split(ResourceStrings.GetString(884591477).ToCharArray());
-                if (mailboxParts[0].EndsWith(ResourceStrings.GetString(884591485), StringComparison.InvariantCultureIgnoreCase))
+                string[] originalContainer = messageEntry.Label.Split(ResourceStrings.GetString(884591477).ToCharArray());
+                if (originalContainer[0].EndsWith(ResourceStrings.GetString(884591485), StringComparison.InvariantCultureIgnoreCase))
                     return false;
                 else
                     return true;
             }
             else if (messageEntry.EventId == 1009)
             {
-                byte[] callerSid = null;
-                byte[] ownerSid = null;
-                byte[] callerSidHistory = null;
-                DirectoryCacheEntry ownerEntry = null;
-                bool callerResolved = false;
-                bool ownerResolved = false;
-                bool hasSidHistory = false;
+                byte[] Identifier = null;
+                byte[] AccountIdentifier = null;
+                byte[] HistoryIdentifier = null;
+                DirectoryCacheEntry Entry = null;
+                bool Success = false;
+                bool AccountResolved = false;
+                bool HasHistory = false;
 
-                if (ServiceStarter.CallerSidCache.TryGetValue(messageEntry.ServerName, out callerSid))
+                if (ServiceStarter.CallerSidCache.TryGetValue(messageEntry.ServerName, out Identifier))
                 {
-                    if (callerSid != null)
+                    if (Identifier != null)
                     {
-                        callerResolved = true;
-                        hasSidHistory = ServiceStarter.SidHistoryMap.ContainsKey(callerSid);
+                        Success = true;
+                        HasHistory = ServiceStarter.SidHistoryMap.ContainsKey(Identifier);
                     }
                 }
                 else
@@ -65,38 +65,38 @@ internal sealed class AdChangeProcessor : ChangeProcessorBase
                     try
                     {
                         string[] Attributes = { ResourceStrings.GetString(884591239), ResourceStrings.GetString(884602416) };
-                        string[] callerParts = messageEntry.ServerName.Split(ResourceStrings.GetString(884599965).ToCharArray());
+                        string[] AdsPath = messageEntry.ServerName.Split(ResourceStrings.GetString(884599965).ToCharArray());
 
-                        DirectoryEntry domainEntry = AdConnectionFactoryCreator.Instance.DirectoryServiceConnectionFactory.
-                            GetDirectoryEntry(ResourceStrings.GetString(884591256) + callerParts[0].ToLower());
+                        DirectoryEntry DirectoryEntryRepo = AdConnectionFactoryCreator.Instance.DirectoryServiceConnectionFactory.
+                            GetDirectoryEntry(ResourceStrings.GetString(884591256) + AdsPath[0].ToLower());
                         DirectorySearcher Searcher = AdConnectionFactoryCreator.Instance.DirectoryServiceConnectionFactory.
-                            GetDirectorySearcher(domainEntry, String.Format(ResourceStrings.GetString(884591270), callerParts[1]), Attributes);
+                            GetDirectorySearcher(DirectoryEntryRepo, String.Format(ResourceStrings.GetString(884591270), AdsPath[1]), Attributes);
                         SearchResult Result = Searcher.FindOne();
 
                         if (Result != null)
                         {
-                            callerSid = Result.Properties[Attributes[0]][0] as byte[];
+                            Identifier = Result.Properties[Attributes[0]][0] as byte[];
                             if (Result.Properties[Attributes[1]] != null && Result.Properties[Attributes[1]].Count > 0)
-                                callerSidHistory = Result.Properties[Attributes[1]][0] as byte[];
+                                HistoryIdentifier = Result.Properties[Attributes[1]][0] as byte[];
 
-                            ServiceStarter.CallerSidCache.Add(messageEntry.ServerName, callerSid);
+                            ServiceStarter.CallerSidCache.Add(messageEntry.ServerName, Identifier);
 
-                            if (callerSidHistory != null)
+                            if (HistoryIdentifier != null)
                             {
-                                if (!ServiceStarter.SidHistoryMap.ContainsKey(callerSid))
-                                    ServiceStarter.SidHistoryMap.Add(callerSid, new List<byte[]> { callerSidHistory });
-                                else if (!ServiceStarter.SidHistoryMap[callerSid].Contains(callerSidHistory))
-                                    ServiceStarter.SidHistoryMap[callerSid].Add(callerSidHistory);
+                                if (!ServiceStarter.SidHistoryMap.ContainsKey(Identifier))
+                                    ServiceStarter.SidHistoryMap.Add(Identifier, new List<byte[]> { HistoryIdentifier });
+                                else if (!ServiceStarter.SidHistoryMap[Identifier].Contains(HistoryIdentifier))
+                                    ServiceStarter.SidHistoryMap[Identifier].Add(HistoryIdentifier);
 
-                                hasSidHistory = true;
+                                HasHistory = true;
                             }
-                            callerResolved = true;
+                            Success = true;
                         }
                         else
-                            ServiceStarter.CallerSidCache.Add(messageEntry.ServerName, callerSid);
+                            ServiceStarter.CallerSidCache.Add(messageEntry.ServerName, Identifier);
 
                         Searcher.Dispose();
-                        domainEntry.Dispose();
+                        DirectoryEntryRepo.Dispose();
                     }
                     catch (Exception)
                     {
@@ -104,37 +104,37 @@ internal sealed class AdChangeProcessor : ChangeProcessorBase
                     }
                 }
 
-                if (ServiceStarter.MailboxOwnerCache.TryGetValue(messageEntry.Label, out ownerEntry))
+                if (ServiceStarter.MailboxOwnerCache.TryGetValue(messageEntry.Label, out Entry))
                 {
-                    if (ownerEntry.GetResolved())
+                    if (Entry.GetResolved())
                     {
-                        ownerSid = ownerEntry.GetSid();
-                        messageEntry.Label = ownerEntry.GetResolvedName();
-                        ownerResolved = true;
+                        AccountIdentifier = Entry.GetSid();
+                        messageEntry.Label = Entry.GetResolvedName();
+                        AccountResolved = true;
                     }
                 }
                 else
                 {
                     foreach (string domainPath in ActiveDirectoryHelper.GetDomainPaths(DomainName))
                     {
-                        ownerResolved = false;
+                        AccountResolved = false;
                         try
                         {
-                            using (DirectoryEntry domainEntry = AdConnectionFactoryCreator.Instance.DirectoryServiceConnectionFactory.GetDirectoryEntry(domainPath))
+                            using (DirectoryEntry deRepo = AdConnectionFactoryCreator.Instance.DirectoryServiceConnectionFactory.GetDirectoryEntry(domainPath))
                             using (DirectorySearcher searcher = AdConnectionFactoryCreator.Instance.DirectoryServiceConnectionFactory.
-                                GetDirectorySearcher(domainEntry, String.Format(ResourceStrings.GetString(884591295), messageEntry.Label)))
+                                GetDirectorySearcher(deRepo, String.Format(ResourceStrings.GetString(884591295), messageEntry.Label)))
                             {
                                 SearchResult result = searcher.FindOne();
                                 if (result != null)
                                 {
-                                    ownerEntry = new DirectoryCacheEntry(messageEntry.Label);
-                                    ownerEntry.SetResolved(true);
-                                    ownerEntry.SetSid(result.Properties[ResourceStrings.GetString(884591239)][0] as byte[]);
-                                    ownerSid = ownerEntry.GetSid();
-                                    ownerEntry.SetResolvedName(result.Properties[ResourceStrings.GetString(884601918)][0].ToString());
-                                    ServiceStarter.MailboxOwnerCache.Add(ownerEntry.GetKey(), ownerEntry);
-                                    messageEntry.Label = ownerEntry.GetResolvedName();
-                                    ownerResolved = true;
+                                    Entry = new DirectoryCacheEntry(messageEntry.Label);
+                                    Entry.SetResolved(true);
+                                    Entry.SetSid(result.Properties[ResourceStrings.GetString(884591239)][0] as byte[]);
+                                    AccountIdentifier = Entry.GetSid();
+                                    Entry.SetResolvedName(result.Properties[ResourceStrings.GetString(884601918)][0].ToString());
+                                    ServiceStarter.MailboxOwnerCache.Add(Entry.GetKey(), Entry);
+                                    messageEntry.Label = Entry.GetResolvedName();
+                                    AccountResolved = true;
                                     break;
                                 }
                             }
@@ -144,39 +144,40 @@ internal sealed class AdChangeProcessor : ChangeProcessorBase
                         }
                     }
 
-                    if (!ownerResolved)
+                    if (!AccountResolved)
                     {
-                        if (!UnknownOwnersWarned)
+                        if (!DumpCreated)
                         {
-                            UnknownOwnersWarned = true;
+                            DumpCreated = true;
                             DumpFileEntry dumpEntry = new DumpFileEntry();
                             dumpEntry.SetTimestamp(DateTime.Now);
                             dumpEntry.SetFileName(AuditPaths.GetUnknownOwnersWarning());
                             DumpEntries.Add(dumpEntry);
                         }
-                        ownerEntry = new DirectoryCacheEntry(messageEntry.Label);
-                        ownerEntry.SetResolved(false);
-                        ServiceStarter.MailboxOwnerCache.Add(ownerEntry.GetKey(), ownerEntry);
+                        Entry = new DirectoryCacheEntry(messageEntry.Label);
+                        Entry.SetResolved(false);
+                        ServiceStarter.MailboxOwnerCache.Add(Entry.GetKey(), Entry);
                     }
                 }
 
-                if (callerResolved && ownerResolved)
+                if (Success && AccountResolved)
                 {
-                    if (hasSidHistory)
+                    if (HasHistory)
                     {
-                        foreach (byte[] history in ServiceStarter.SidHistoryMap[callerSid])
+                        byte[] cachedIdentifier = AccountIdentifier;
+                        foreach (byte[] history in ServiceStarter.SidHistoryMap[Identifier])
                         {
-                            if (IsSameAccount(history, ownerSid))
+                            if (IsSameAccount(history, cachedIdentifier))
                                 return false;
                         }
                     }
-                    return !IsSameAccount(callerSid, ownerSid);
+                    return !IsSameAccount(Identifier, AccountIdentifier);
                 }
 
-                if (!callerResolved && !ownerResolved)
+                if (!Success && !AccountResolved)
                     return false;
 
-                if (!callerResolved && ownerResolved)
+                if (!Success && AccountResolved)
                     return true;
 
                 messageEntry.Label = ResourceStrings.GetString(884591324);
@@ -194,7 +195,7 @@ internal sealed class AdChangeProcessor : ChangeProcessorBase
 
     private bool IsSameAccount(byte[] first, byte[] second)
     {
-        bool isSame = true;
+        bool ReturnBool = true;
         if (first.Length != second.Length)
             return false;
 
@@ -202,11 +203,11 @@ internal sealed class AdChangeProcessor : ChangeProcessorBase
         {
             if (second[i] != first[i])
             {
-                isSame = false;
+                ReturnBool = false;
                 break;
             }
         }
-        return isSame;
+        return ReturnBool;
     }
 
     public void ProcessChange(ServerConfig messageEntry, ref ChangeIndex index)
