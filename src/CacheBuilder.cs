@@ -43,6 +43,7 @@ internal sealed partial class CacheBuilder
                 else
                 {
                     configIsValid = hasTimestamp && hasConfig;
+                    configIsValid = configIsValid && DateTime.TryParse(timestampStr, out timestamp);
                     if (configIsValid)
                     {
                         var entry = new CacheEntry();

@@ -316,7 +316,15 @@ public sealed class DirectoryAccountReader : InstanceFactory<DirectoryAccountRea
         int interval = ConfigDefaults.GetMinuteIntervalSeconds();
         int shortInterval = ConfigDefaults.GetHalfMinuteSeconds();
         var connection = new PowershellConnection(builder.ConnectionString, username, SecureStringServices.StringToSecureString(password), attempts, interval, shortInterval);
-        connection.Open(ResourceStrings.GetString(884595019));
+        try
+        {
+            connection.Open(ResourceStrings.GetString(884595019));
+        }
+        catch
+        {
+            connection.Dispose();
+            throw;
+        }
         Trace.TraceInformation(ResourceStrings.GetString(884597304), serverName);
         return connection;
     }

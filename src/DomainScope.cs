@@ -78,7 +78,7 @@ internal sealed class DomainScope
 		{
 			try
 			{
-				DirectoryEntry directoryEntry = Ellavan.Common.ActiveDirectory.AdConnectionFactory.AdConnectionFactoryCreator.Instance.DirectoryServiceConnectionFactory.GetDirectoryEntry(BuildLdapPath(text));
+				using DirectoryEntry directoryEntry = Ellavan.Common.ActiveDirectory.AdConnectionFactory.AdConnectionFactoryCreator.Instance.DirectoryServiceConnectionFactory.GetDirectoryEntry(BuildLdapPath(text));
 				_ = directoryEntry.Guid;
 				validDomains.Add(text);
 			}
@@ -104,12 +104,13 @@ internal sealed class DomainScope
 			return MatchesDomain((string)sidNames[adObjectSID]);
 		}
 		bool flag = false;
+		bool lookupFailed = false;
 		foreach (string domainName in ActiveDirectoryHelper.GetDomainPaths(baseAdObject))
 		{
 			try
 			{
-				DirectoryEntry directoryEntry = Ellavan.Common.ActiveDirectory.AdConnectionFactory.AdConnectionFactoryCreator.Instance.DirectoryServiceConnectionFactory.GetDirectoryEntry(domainName);
-				DirectorySearcher directorySearcher = Ellavan.Common.ActiveDirectory.AdConnectionFactory.AdConnectionFactoryCreator.Instance.DirectoryServiceConnectionFactory.GetDirectorySearcher(directoryEntry, ResourceStrings.GetString(884603006) + adObjectSID + ResourceStrings.GetString(884604868));
+				using DirectoryEntry directoryEntry = Ellavan.Common.ActiveDirectory.AdConnectionFactory.AdConnectionFactoryCreator.Instance.DirectoryServiceConnectionFactory.GetDirectoryEntry(domainName);
+				using DirectorySearcher directorySearcher = Ellavan.Common.ActiveDirectory.AdConnectionFactory.AdConnectionFactoryCreator.Instance.DirectoryServiceConnectionFactory.GetDirectorySearcher(directoryEntry, ResourceStrings.GetString(884603006) + adObjectSID + ResourceStrings.GetString(884604868));
 				directorySearcher.PropertiesToLoad.Add(ResourceStrings.GetString(884604877));
 				SearchResult searchResult = directorySearcher.FindOne();
 				if (searchResult != null)
@@ -122,11 +123,15 @@ internal sealed class DomainScope
 			}
 			catch (Exception)
 			{
+				lookupFailed = true;
 			}
 		}
 		if (!flag)
 		{
-			unknownSids.Add(adObjectSID);
+			if (!lookupFailed)
+			{
+				unknownSids.Add(adObjectSID);
+			}
 			throw new UnknownAccountException(adObjectSID);
 		}
 		return MatchesDomain((string)sidNames[adObjectSID]);

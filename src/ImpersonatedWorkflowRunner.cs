@@ -33,7 +33,7 @@ public sealed class ImpersonatedWorkflowRunner : WorkflowComponent
 
             string exePath = Assembly.GetEntryAssembly().Location;
 
-            WorkflowComponent processComponent = CreateProcessComponent(exePath, string.Format("/executorid:{0} /scopeid:{1}", this.executorId, this.scopeSettings.Id) + " /filepath:" + statusFilePath + " /t");
+            WorkflowComponent processComponent = CreateProcessComponent(exePath, string.Format("/executorid:{0} /scopeid:{1}", this.executorId, this.scopeSettings.Id) + " /filepath:\"" + statusFilePath + "\" /t");
             processComponent.Run(cancellationToken);
 
             WorkflowComponentExecutionResult result = statusServer.GetStatus();

@@ -62,6 +62,7 @@ internal sealed class LogFile : IComparable<LogFile>
 
     public void DeleteFiles()
     {
+        filesDeleted = true;
         DeleteFile(realPath);
         DeleteFile(originalPath);
         foreach (string path in relatedPaths)
@@ -69,7 +70,6 @@ internal sealed class LogFile : IComparable<LogFile>
             DeleteFile(path);
             DeleteFile(path + ResourceStrings.GetString(884598052));
         }
-        filesDeleted = true;
     }
 
     private void DeleteFile(string path)
@@ -90,6 +90,7 @@ internal sealed class LogFile : IComparable<LogFile>
         }
         if (failed)
         {
+            filesDeleted = false;
             Trace.TraceWarning(ResourceStrings.GetString(884598071), new object[]
             {
                 realPath,

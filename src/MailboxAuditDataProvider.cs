@@ -28,6 +28,7 @@ internal sealed class MailboxAuditDataProvider : IAuditDataProvider<NOMBA.DataMo
     {
         IDictionary<string, CacheEntry> lastRecords = CacheBuilder.BuildEntries(resultSink);
         Trace.TraceInformation(ResourceStrings.GetString(884592275));
+        using (recordEnumerator)
         foreach (AuditRecord record in AuditEventExtensions.FilterAuditEvents(ReadRecords().Distinct(new ItemEqualityComparer()), lastRecords, identityParser))
         {
             ChangeIndex changes = new ChangeIndex();
@@ -53,7 +54,6 @@ internal sealed class MailboxAuditDataProvider : IAuditDataProvider<NOMBA.DataMo
                 yield return change;
             }
         }
-        recordEnumerator.Dispose();
     }
 
     private IEnumerable<AuditRecord> ReadRecords()

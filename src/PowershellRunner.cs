@@ -49,7 +49,15 @@ internal sealed class PowershellRunner
             var retryInterval = ConfigDefaults.GetHalfMinuteSeconds();
 
         var PowershellConnection = new PowershellConnection(exchange2010ConnectionStringBuilder.ConnectionString, username, Ellavan.Common.Services.Security.SecureStringServices.StringToSecureString(password), maxRetryAttempts, sleepDurationBetweenRetryAttempts, retryInterval);
-        PowershellConnection.Open(ResourceStrings.GetString(884596973));
+        try
+        {
+            PowershellConnection.Open(ResourceStrings.GetString(884596973));
+        }
+        catch
+        {
+            PowershellConnection.Dispose();
+            throw;
+        }
         Trace.TraceInformation(ResourceStrings.GetString(884597304), ex2010ServerName);
         return PowershellConnection;
     }

@@ -111,6 +111,7 @@ internal static class ServiceStarter
             result = new TimeSpan(0, 0, 5);
         }
 
+        key?.Dispose();
         return result;
     }
 }

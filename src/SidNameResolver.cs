@@ -94,6 +94,7 @@ public sealed class SidNameResolver : EllaVanLib.ADChangeSecure
 		}
 		string text = ToOctetString(guid);
 		Trace.TraceInformation(string.Format(ResourceStrings.GetString(884602487), text));
+		lock (syncRoot)
 		if (domainNames == null)
 		{
 			LoadDomainNames(domain);

@@ -28,6 +28,10 @@ public sealed class SingleInstanceGuard : IDisposable
 			this.mutex.WaitOne();
 			result = true;
 		}
+		catch (AbandonedMutexException)
+		{
+			result = true;
+		}
 		return result;
 	}
 

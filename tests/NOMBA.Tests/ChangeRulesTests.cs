@@ -205,4 +205,14 @@ public class ChangeRulesTests
 
         Assert.Equal(kept, result.Contains(record));
     }
+
+    [Fact]
+    public void LastRecordOfANewMailboxWithAnUnreadableTimeIsSkipped()
+    {
+        var sink = new ResultSink();
+        sink.Add(LastRecord(Ceo, "not a time", 5));
+        var record = new ChangeEvent(Line($"MailboxGuid={Ceo}|Time=2026-11-23T08:00:00Z|Identity={Ceo}/4"), Source, false, null);
+
+        Assert.Contains(record, new AuditRecord[] { record }.FilterAuditEvents(CacheBuilder.BuildEntries(sink), new IdentityParser()));
+    }
 }

@@ -57,6 +57,18 @@ public class ContainerRunTests
         Assert.False(File.Exists(first) || File.Exists(second));
     }
 
+    [Fact]
+    public void ScopeProcessReturnsItsStatusThroughAnArchivePathWithASpace()
+    {
+        new StandInHost(root => root.Descendants("AuditArchive").Single().Attribute("ShortTermArchivePath").Value += " 2");
+        var runner = new ContainerWorkflowRunner(StandInHost.ContainerId, TimeSpan.FromMinutes(5));
+        Assembly.SetEntryAssembly(typeof(ContainerWorkflowRunner).Assembly);
+        var component = (WorkflowComponent)typeof(ContainerWorkflowRunner).GetMethod("CreateWorkflowComponent", BindingFlags.NonPublic | BindingFlags.Instance)
+            .Invoke(runner, new object[] { runner.CommonContainerConfiguration.ScopeCommonSettings.Single() });
+
+        Assert.Equal(WorkflowComponentStatus.Success, component.Run(new NoCancellation()).Status);
+    }
+
     private static Change Change(string user, string mailbox, DateTime time)
     {
         var change = new Change();
