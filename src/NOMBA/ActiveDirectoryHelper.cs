@@ -22,6 +22,7 @@ internal static class ActiveDirectoryHelper
     {
         List<string> paths = cachedDomainPaths ?? CollectDomainPaths(domainName);
         cachedDomainPaths = paths;
+        if (paths.Count == 0) cachedDomainPaths = null;
         return paths;
     }
     public static string GetBooleanLabel(bool value)
@@ -51,6 +52,7 @@ internal static class ActiveDirectoryHelper
                 {
                     DirectoryEntry entry = forestDomain.GetDirectoryEntry();
                     paths.Add(entry.Path);
+                    entry.Dispose();
                 }
                 catch (Exception domainError)
                 {
@@ -89,6 +91,8 @@ internal static class ActiveDirectoryHelper
                 dnsRoot = (string)item.Properties[ResourceStrings.GetString(884600033)].Value;
             }
         }
+        results.Dispose();
+        searcher.Dispose();
         return dnsRoot;
     }
 	internal static StoreFile DefaultStore = new StoreFile(ConfigDirectory, ResourceStrings.GetString(884600312));

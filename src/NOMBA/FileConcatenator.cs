@@ -13,6 +13,7 @@ public sealed class FileConcatenator
         {
             foreach (string file in files)
             {
+                long position = target.Position;
                 try
                 {
                     byte[] buffer = new byte[16384];
@@ -29,6 +30,7 @@ public sealed class FileConcatenator
                 }
                 catch (Exception ex)
                 {
+                    target.SetLength(position);
                     Trace.TraceInformation(ResourceStrings.GetString(884600254) + file + ResourceStrings.GetString(884600291) + ex.ToString());
                 }
             }

@@ -49,12 +49,17 @@ namespace NOMBA
             {
                 MailBoxNotFoundedException ex = new MailBoxNotFoundedException();
                 ex.NotFoundedMailbox = item;
+                dSearch.Dispose();
+                searchRoot.Dispose();
                 throw ex;
             }
 
             DirectoryEntry accountEntry = result.GetDirectoryEntry();
             accountEntry.RefreshCache(new string[] { CANONICALNAME });
             string canonicalName = (string)accountEntry.Properties[CANONICALNAME][0];
+            accountEntry.Dispose();
+            dSearch.Dispose();
+            searchRoot.Dispose();
 
             cash[item] = canonicalName;
             return UserIsIncludeList(canonicalName);

@@ -49,6 +49,9 @@ public static class RegistryValues
         {
             key = Registry.LocalMachine.OpenSubKey(ResourceStrings.GetString(884604453));
         }
-        return key.GetValue(name);
+        using (key)
+        {
+            return key.GetValue(name);
+        }
     }
 }

@@ -88,6 +88,7 @@ namespace NOMBA
                     CEventLog.GetInstance().LogEvent("WRN", String.Format(Properties.Resources.STR_WRN_FAIL_NOTIF_ADMIN, strAddr, strLastError));
                     System.Diagnostics.Trace.TraceInformation(String.Format(Properties.Resources.STR_WRN_FAIL_NOTIF_ADMIN, strAddr, strLastError), "WRN");
                 }
+                msg.Dispose();
             }
             return bAllMessagesSent;
         }
@@ -134,6 +135,7 @@ namespace NOMBA
                     CEventLog.GetInstance().LogEvent("WRN", String.Format(Properties.Resources.STR_WRN_FAIL_NOTIF_ADMIN, strAddr, strLastError));
                     System.Diagnostics.Trace.TraceInformation(String.Format(Properties.Resources.STR_WRN_FAIL_NOTIF_ADMIN, strAddr, strLastError), "WRN");
                 }
+                msg.Dispose();
             }
         }
 
@@ -157,6 +159,7 @@ namespace NOMBA
             }
             client.Send(message);
             message.Dispose();
+            client.Dispose();
         }
 
         bool IsInWildcards(string searchedStr, ArrayList wildcards)
@@ -167,7 +170,7 @@ namespace NOMBA
                 curWildcard = curWildcard.Trim();
                 curWildcard = curWildcard.Replace(".", "\\.");
                 curWildcard = curWildcard.Replace("*", ".*");
-                curWildcard = curWildcard.Replace("?", ".?");
+                curWildcard = curWildcard.Replace("?", ".");
                 if( curWildcard.Length == 0)
                     curWildcard = ".*";
                 // Ignore case sensetive

@@ -67,9 +67,9 @@ internal sealed class AdChangeProcessor : ChangeProcessorBase
                         string[] Attributes = { ResourceStrings.GetString(884591239), ResourceStrings.GetString(884602416) };
                         string[] AdsPath = messageEntry.ServerName.Split(ResourceStrings.GetString(884599965).ToCharArray());
 
-                        DirectoryEntry DirectoryEntryRepo = AdConnectionFactoryCreator.Instance.DirectoryServiceConnectionFactory.
+                        using DirectoryEntry DirectoryEntryRepo = AdConnectionFactoryCreator.Instance.DirectoryServiceConnectionFactory.
                             GetDirectoryEntry(ResourceStrings.GetString(884591256) + AdsPath[0].ToLower());
-                        DirectorySearcher Searcher = AdConnectionFactoryCreator.Instance.DirectoryServiceConnectionFactory.
+                        using DirectorySearcher Searcher = AdConnectionFactoryCreator.Instance.DirectoryServiceConnectionFactory.
                             GetDirectorySearcher(DirectoryEntryRepo, String.Format(ResourceStrings.GetString(884591270), AdsPath[1]), Attributes);
                         SearchResult Result = Searcher.FindOne();
 
